@@ -1,0 +1,14 @@
+using System;
+using System.Web;
+using System.Web.Script.Serialization;
+
+namespace ESObjects
+{
+    /// <summary>
+    /// Values are implicit by position; append new types at the end.
+    /// </summary>
+    public enum ESDataType
+    {
+        Unknown, String, Numeric, Date, Boolean, Time, Currency, Picture,Blob, DateTime, HTML, CSS, JS, Object, URL, Formula, PickList, Percent
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+
+namespace ESObjects
+{
+    /// <summary>
+    /// Kind of a dimension member or attribute value.
+    /// </summary>
+    public enum ESMemberType
+    {
+        Unknown, Consolidated, Numeric, String, Attribute
+    }
+}

@@ -1,0 +1,10 @@
+namespace ESObjects
+{
+    /// <summary>
+    /// None is 0, so an unset direction means unsorted.
+    /// </summary>
+    public enum ESSubsetSortDirection
+    {
+        None, ASC, DESC
+    }
+}

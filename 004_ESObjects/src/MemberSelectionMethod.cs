@@ -1,0 +1,13 @@
+using System.Web;
+using System.Web.Script.Serialization;
+
+namespace ESObjects
+{
+    public enum MemberSelectionMethod
+    {
+        /// <summary>
+        /// How members of a dimension are chosen.
+        /// </summary>
+        None, MDX, Member, Subset, Library
+    }
+}

@@ -1,0 +1,14 @@
+using System.Xml;
+using System.Web;
+using System.Web.Script.Serialization;
+
+namespace ESObjects
+{
+    public enum OutputFormat
+    {
+        /// <summary>
+        /// Serialization format of responses; Json is the default value.
+        /// </summary>
+        Json, Xml
+    }
+}

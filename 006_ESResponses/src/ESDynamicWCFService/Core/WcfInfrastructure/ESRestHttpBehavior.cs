@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.Text;
+using System.Web;
+using System.Web.Script.Serialization;
+using System.Xml;
+using System.Xml.Serialization;
+using RenneNia;
+
+namespace ESDynamicWCFService.Core.WcfInfrastructure
+{
+    /// <summary>
+    /// Swaps in a reply formatter that writes the operation result as raw JSON text instead of the
+    /// default WebHttp serialization.
+    /// </summary>
+    public class ESWebHttpBehavior : WebHttpBehavior
+    {
+        /// <summary>
+        /// isRequest is false, so the formatter never builds its parameter-name table; only the
+        /// reply path is used.
+        /// </summary>
+        protected override System.ServiceModel.Dispatcher.IDispatchMessageFormatter  GetReplyDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new JsonDispatchMessageFormatter(operationDescription, isRequest: false);
+        }
+
+        protected override System.ServiceModel.Dispatcher.IClientMessageFormatter GetRequestClientFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new JsonClientMessageFormatter();
+        }
+    }
+
+    /// <summary>
+    /// Same as ESWebHttpBehavior, but the operation is expected to return a Stream that is sent as
+    /// the body unchanged.
+    /// </summary>
+    public class ESStreamHttpBehavior : WebHttpBehavior
+    {
+        protected override System.ServiceModel.Dispatcher.IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new StreamDispatchMessageFormatter(operationDescription, isRequest: false);
+        }
+
+        protected override System.ServiceModel.Dispatcher.IClientMessageFormatter GetRequestClientFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new JsonClientMessageFormatter();
+        }
+    }
+
+        /// <summary>
+        /// Reply formatter variant that emits XML without namespace declarations.
+        /// </summary>
+        public class ESXMLWebHttpBehavior : WebHttpBehavior
+    {
+        protected override System.ServiceModel.Dispatcher.IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new XMLDispatchMessageFormatter(operationDescription, isRequest: false);
+        }
+
+        protected override System.ServiceModel.Dispatcher.IClientMessageFormatter GetRequestClientFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new JsonClientMessageFormatter();
+        }
+    }
+
+    /// <summary>
+    /// Client-side formatter whose members always throw, so these behaviors can only be used on the
+    /// service side, never on a client proxy.
+    /// </summary>
+    public class JsonClientMessageFormatter : System.ServiceModel.Dispatcher.IClientMessageFormatter
+    {
+        public object DeserializeReply(Message message, object[] parameters)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Message SerializeRequest(MessageVersion messageVersion, object[] parameters)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// Turns the operation's return value into a raw JSON reply. Request deserialization is a
+    /// no-op, so incoming parameters reach the invoker as they were allocated.
+    /// </summary>
+    public class JsonDispatchMessageFormatter : System.ServiceModel.Dispatcher.IDispatchMessageFormatter
+    {
+        private OperationDescription _operation;
+        Dictionary<string, int> parameterNames;
+
+        public JsonDispatchMessageFormatter(OperationDescription operation, bool isRequest)
+        {
+            _operation = operation;
+            if (isRequest)
+            {
+                // Parts are indexed by name only when there is more than one body part; with zero
+                // or one part the table stays null.
+                int count = operation.Messages[0].Body.Parts.Count;
+                if (count > 1)
+                {
+                    parameterNames = new Dictionary<string, int>();
+                    for (int i = 0; i < count; i++)
+                    {
+                        parameterNames.Add(operation.Messages[0].Body.Parts[i].Name, i);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Intentionally empty: parameters are read elsewhere, so this leaves the array untouched.
+        /// </summary>
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+            System.Web.Script.Serialization.JavaScriptSerializer jsonSerializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+
+            // A null result yields an empty body, not the JSON literal null.
+            string resultJson = "";
+            if (result != null)
+            {
+                // Raises the serializer's length limit so large result sets do not make Serialize
+                // throw.
+                jsonSerializer.MaxJsonLength = int.MaxValue;
+                // Serialize the object to JSON format
+                resultJson = jsonSerializer.Serialize(result);
+            }
+
+            // Encode the response string as an array of UTF-8 bytes
+            byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(resultJson);
+
+            // Messages[1] is the operation's output message, so the reply carries its Action.
+            Message replyMessage = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new RawBodyWriter(bodyBytes));
+
+            // Set Raw body writer
+            replyMessage.Properties.Add("WebBodyFormatMessageProperty", new WebBodyFormatMessageProperty(WebContentFormat.Raw));
+
+            // Set content-Type to application/json
+            HttpResponseMessageProperty property = new HttpResponseMessageProperty();
+            property.Headers[System.Net.HttpResponseHeader.ContentType] = "application/json";
+            replyMessage.Properties.Add(HttpResponseMessageProperty.Name, property);
+            
+            return replyMessage;
+
+        }
+
+        /// <summary>
+        /// Holds the encoded body. Buffered (base(true)) so the message can be copied or written
+        /// more than once.
+        /// </summary>
+        private class RawBodyWriter : BodyWriter
+        {
+            // The result of the service operation
+            private byte[] _content;
+
+            public RawBodyWriter(byte[] content)
+                : base(true)
+            {
+                _content = content;
+            }
+
+            /// <summary>
+            /// The raw web encoder expects a single element named Binary that holds base64 content.
+            /// A different element name would break the raw body output.
+            /// </summary>
+            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
+            {
+                // Write raw XML element for the JSON result
+                writer.WriteStartElement("Binary");
+                writer.WriteBase64(_content, 0, _content.Length);
+                writer.WriteEndElement();
+            }
+        }
+
+    }
+
+    /// <summary>
+    /// Passes an operation's Stream result straight through as the reply body.
+    /// </summary>
+    public class StreamDispatchMessageFormatter : System.ServiceModel.Dispatcher.IDispatchMessageFormatter
+    {
+        private OperationDescription _operation;
+        Dictionary<string, int> parameterNames;
+
+        public StreamDispatchMessageFormatter(OperationDescription operation, bool isRequest)
+        {
+            _operation = operation;
+            if (isRequest)
+            {
+                int count = operation.Messages[0].Body.Parts.Count;
+                if (count > 1)
+                {
+                    parameterNames = new Dictionary<string, int>();
+                    for (int i = 0; i < count; i++)
+                    {
+                        parameterNames.Add(operation.Messages[0].Body.Parts[i].Name, i);
+                    }
+                }
+            }
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+
+            // Needs a current WebOperationContext, and the result must be a Stream; any other
+            // return type makes the cast throw. The content type is always application/json,
+            // whatever the stream holds.
+            return System.ServiceModel.Web.WebOperationContext.Current.CreateStreamResponse((Stream)result, "application/json");
+
+        }
+
+    }
+
+    
+    /// <summary>
+    /// Serializes the result as namespace-free XML and sends it as a raw body.
+    /// </summary>
+    public class XMLDispatchMessageFormatter : System.ServiceModel.Dispatcher.IDispatchMessageFormatter
+    {
+        private OperationDescription _operation;
+        Dictionary<string, int> parameterNames;
+
+        public XMLDispatchMessageFormatter(OperationDescription operation, bool isRequest)
+        {
+            _operation = operation;
+            if (isRequest)
+            {
+                int count = operation.Messages[0].Body.Parts.Count;
+                if (count > 1)
+                {
+                    parameterNames = new Dictionary<string, int>();
+                    for (int i = 0; i < count; i++)
+                    {
+                        parameterNames.Add(operation.Messages[0].Body.Parts[i].Name, i);
+                    }
+                }
+            }
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+
+            // Despite its name this holds XML text; a null result gives an empty body.
+            string resultJson = "";
+            if (result != null)
+            {
+                using (Stream stream = NamespacelessXmlSerializer.Serialize(result, result.GetType()))
+                {
+                    // The StreamReader reads from the stream's current position, so it relies on
+                    // the serializer returning a stream already positioned at the start.
+                    resultJson = new StreamReader(stream).ReadToEnd();
+                }
+            }
+
+            // Encode the response string as an array of UTF-8 bytes
+            byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(resultJson);
+
+            Message replyMessage = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new RawBodyWriter(bodyBytes));
+
+            // Set Raw body writer
+            replyMessage.Properties.Add("WebBodyFormatMessageProperty", new WebBodyFormatMessageProperty(WebContentFormat.Raw));
+
+            // No Content-Type header is set here, unlike the JSON formatter.
+            HttpResponseMessageProperty property = new HttpResponseMessageProperty();
+            replyMessage.Properties.Add(HttpResponseMessageProperty.Name, property);
+
+            return replyMessage;
+
+        }
+
+        private class RawBodyWriter : BodyWriter
+        {
+            // The result of the service operation
+            private byte[] _content;
+
+            public RawBodyWriter(byte[] content)
+                : base(true)
+            {
+                _content = content;
+            }
+
+            /// <summary>
+            /// Same Binary wrapper convention as the JSON writer, required for raw output.
+            /// </summary>
+            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
+            {
+                // Write raw XML element for the XML result
+                writer.WriteStartElement("Binary");
+                writer.WriteBase64(_content, 0, _content.Length);
+                writer.WriteEndElement();
+            }
+        }
+
+    }
+
+}

@@ -1,0 +1,24 @@
+using ESObjects;
+using System.Runtime.Serialization;
+
+namespace ESResponses
+{
+    /// <summary>
+    /// Returns the list of table views.
+    /// </summary>
+    [DataContract]
+    public class SQLTableViewsResponse : ESBaseResponse
+    {
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public ESList Results;
+
+        /// <summary>
+        /// An empty non-null list is still written, so callers receive an empty list rather than a
+        /// missing one.
+        /// </summary>
+        public SQLTableViewsResponse()
+        {
+            Results = new ESList();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using ESObjects;
+using System.Runtime.Serialization;
+
+namespace ESResponses
+{
+    /// <summary>
+    /// Returns the processes on a server.
+    /// </summary>
+    [DataContract]
+    public class TM1ServerProcessesResponse : ESBaseResponse
+    {
+        /// <summary>
+        /// Left out of the message when null.
+        /// </summary>
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public ESList Results;
+    }
+}
