@@ -448,11 +448,8 @@ namespace ESObjects
         {
             if (pCachedView == null || pCachedView.View == null) return;
 
-            string key;
-            // The key here comes from GetMethodName or ViewName, not GetCacheKey. An entry stored
-            // under a CacheKey or instance id will not be found, and the update does nothing.
-            if (pCachedView.ViewDefn != null) key = pCachedView.ViewDefn.GetMethodName().ToLower();
-            else key = pCachedView.View.ViewName.ToLower();
+            // The entry is found under the key that ViewAdd stored it by.
+            string key = GetCacheKey(pCachedView);
             
             lock (pMutex)
             {

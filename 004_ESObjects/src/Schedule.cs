@@ -361,9 +361,10 @@ namespace ESObjects
 
             foreach (int i in days)
             {
-                // Values of 32 or more are skipped. A negative value throws.
-                if (i >= DaysOfMonth.Length) continue;
-                DaysOfMonth[i] = true;
+                // Days count from 1, as ShouldRun reads them; 32 is the last day of the month.
+                // Larger values are skipped, and 0 or less throws.
+                if (i > DaysOfMonth.Length) continue;
+                DaysOfMonth[i - 1] = true;
             }
         }
 

@@ -1,4 +1,3 @@
-using ESUtilities;
 using System;
 using System.Runtime.Serialization;
 using System.Web.Script.Serialization;

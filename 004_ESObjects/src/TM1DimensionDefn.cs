@@ -43,6 +43,7 @@ namespace ESObjects
         /// Members selected from the dimension
         /// </summary>
         [DataMember(IsRequired = false, EmitDefaultValue = false, Order = 5)]
+        [System.Xml.Serialization.XmlArrayItem(Namespace = "http://schemas.microsoft.com/2003/10/Serialization/Arrays")]
         public ESDimensionMemberList Members { get; set; }
 
         /// <summary>
