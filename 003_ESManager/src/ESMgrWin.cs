@@ -639,5 +639,4 @@ namespace ESManager
 		#endregion
 	}
 
-    public delegate bool UserFilterLevelDelegate(ESTraceItem item);
 }

@@ -22,6 +22,12 @@ namespace ESObjects
         URLExternal = 13,
         WebFolderExternal = 14,
         WebFileExternal = 15,
-        WebFolderReference = 16
+        WebFolderReference = 16,
+        // Other names for the members above, as callers use them.
+        BLOB = Blob, xlBlob = Blob, CHORE = Chore, xlChore = Chore, CUBE = Cube, xlCube = Cube,
+        DIMENSION = Dimension, xlDimension = Dimension, EXTERNAL_BLOB = BlobExternal, xlExternal = BlobExternal,
+        FOLDER = Folder, xlFolder = Folder, xlExplorer = FolderExternal, xlFolderReference = FolderReference,
+        LINK = FolderReference, PROCESS = Process, xlProcess = Process, SUBSET = Subset, xlSubset = Subset,
+        VIEW = View, xlView = View, xlURL = URL, xlWebLink = URLExternal, xlUnknown = Unknown
     }
 }

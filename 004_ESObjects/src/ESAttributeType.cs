@@ -25,6 +25,9 @@ namespace ESObjects
         /// <summary>
         /// Date attribute
         /// </summary>
-        Date
+        Date,
+        None,
+        // Other names for the members above, as callers use them.
+        STRING = String, Integer = Numeric
     }
 }

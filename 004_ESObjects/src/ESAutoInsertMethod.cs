@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum ESAutoInsertMethod
     {
-        ByParent, ByDimension
+        ByParent, ByDimension,
+        // Other names for the members above, as callers use them.
+        Consecutive = ByParent, CreateAfterLastElementInHierarchy = ByParent, CreateAfterLastElementInDimension = ByDimension
     }
 }

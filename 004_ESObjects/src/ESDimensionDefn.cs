@@ -95,6 +95,28 @@ namespace ESObjects
         public string Caption { get; set; }
 
         /// <summary>
+        /// Set when the dimension's members were cut at the large-subset threshold: MemberCount
+        /// is then the full count, and the view keeps using the original view's subset.
+        /// </summary>
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public bool IsAboveThreshold { get; set; }
+
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public bool UseOriginalViewSubset { get; set; }
+
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public int MemberCount { get; set; }
+
+        /// <summary>
+        /// The native subset handle, and the subset read, while a view is being built.
+        /// </summary>
+        [NonSerialized, XmlIgnore, IgnoreDataMember, System.Web.Script.Serialization.ScriptIgnore]
+        public IntPtr _hSubset;
+
+        [NonSerialized, XmlIgnore, IgnoreDataMember, System.Web.Script.Serialization.ScriptIgnore]
+        public ESSubset _subset;
+
+        /// <summary>
         /// The library's MDX with each %Parameter% replaced by its value ("" without a library).
         /// </summary>
         public string LibraryToMDX()

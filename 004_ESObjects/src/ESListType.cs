@@ -5,6 +5,9 @@ namespace ESObjects
     /// </summary>
     public enum ESListType
     {
-        Applications, Chores, Dimensions, Subsets, Cubes, Views, Processes
+        Applications, Chores, Dimensions, Subsets, Cubes, Views, Processes,
+        Unknown,
+        // Other names for the members above, as callers use them.
+        Chore = Chores, Cube = Cubes, PROCESS = Processes, View = Views, ViewDimensions = Dimensions
     }
 }

@@ -5,6 +5,9 @@ namespace ESObjects
     /// </summary>
     public enum ESMemberHandlingMethod
     {
-        Ignore, Error, Add, Increment, Renumber, Manual
+        Ignore, Error, Add, Increment, Renumber, Manual,
+        Replace,
+        // Other names for the members above, as callers use them.
+        Default = Ignore, DefaultBehavior = Ignore, DoNotCreate = Error, ModifyExisting = Add, AutoNum = Increment
     }
 }

@@ -8,6 +8,8 @@ namespace ESObjects
     /// </summary>
     public enum ESMemberType
     {
-        Unknown, Consolidated, Numeric, String, Attribute
+        Unknown, Consolidated, Numeric, String, Attribute,
+        // Other names for the members above, as callers use them.
+        Simple = Numeric, Other = Unknown
     }
 }

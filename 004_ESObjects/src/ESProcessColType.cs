@@ -13,6 +13,13 @@ namespace ESObjects
       Consolidation,
       Attribute,
       Data,
-      Ignore
+      Ignore,
+      Label,
+      ColElements,
+      RowElements,
+      None,
+      // Other names for the members above, as callers use them.
+      Numeric = Label, String = ColElements, AutoSkip = RowElements, MDX = None, Hierarchy = Ignore,
+      Skip = Attribute, Key = Other, Normal = Other
     }
 }

@@ -36,6 +36,12 @@ namespace ESObjects
         /// <summary>
         /// No datasource in use
         /// </summary>
-        None = 9
+        None = 9,
+        WEBDOCUMENT = 10,
+        XML = 11,
+        // Other names for the members above, as callers use them.
+        ASCII = TAB, CharacterDelimitedTab = TAB, CHARACTERDELIMITED = CMA, CharacterDelimitedComma = CSV,
+        CharacterDelimitedSpace = Txt, POSITIONDELIMITED = Fixed, PositionDelimitedFixedWidth = Fixed,
+        OLEDB = ODBO, VIEW = TM1View, TM1 = TM1View, DsTm1 = TM1View, SUBSET = TM1Subset, DsTm1Subsets = TM1Subset
     }
 }

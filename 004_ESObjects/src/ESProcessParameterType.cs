@@ -8,6 +8,8 @@ namespace ESObjects
         /// <summary>
         /// Unknown is 0, so an unset value reads as Unknown.
         /// </summary>
-        Unknown,Numeric,String
+        Unknown,Numeric,String,
+        // Other names for the members above, as callers use them.
+        NUMERIC = Numeric, STRING = String, Any = Unknown
     }
 }

@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum ESSubsetSortDirection
     {
-        None, ASC, DESC
+        None, ASC, DESC,
+        // Other names for the members above, as callers use them.
+        NONE = None, Ascending = ASC, Descending = DESC
     }
 }

@@ -6,7 +6,6 @@ using RenneNia;
 using System.Windows.Forms;
 
 using ESObjects;
-using TM1ODataManager;
 
 
 namespace TM1APINet
@@ -101,27 +100,27 @@ namespace TM1APINet
                     switch (processDefn.Datasource.Type)
                     {
                         case ESProcessDatasourceType.ODBC:
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("ODBC"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("ODBC"));
                             if (!string.IsNullOrEmpty(processDefn.Datasource.DSN))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.DSN));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.DSN));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Query))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceQuery(), TM1ValString(processDefn.Datasource.Query));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceQuery(), TM1ValString(processDefn.Datasource.Query));
                             }
                             // The Unicode flag is passed as an index value, 1 or 0, rather than as
                             // a boolean.
                             int uni = processDefn.Datasource.Unicode == true ? 1 : 0;
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessODBCInterfaceUsesUnicode(), TM1ValIndex(valuePool, uni));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessODBCInterfaceUsesUnicode(), TM1ValIndex(valuePool, uni));
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Username))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceUserName(), TM1ValString(processDefn.Datasource.Username));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceUserName(), TM1ValString(processDefn.Datasource.Username));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Password))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourcePassword(), TM1ValString(processDefn.Datasource.Password));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourcePassword(), TM1ValString(processDefn.Datasource.Password));
                             }
                             string del = ",";
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Delimiter))
@@ -135,14 +134,14 @@ namespace TM1APINet
                             {
                                 del = "\t";
                             }
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(del));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(del));
                             break;
 
                         case ESProcessDatasourceType.CHARACTERDELIMITED:
                         case ESProcessDatasourceType.ASCII:
                         case ESProcessDatasourceType.WEBDOCUMENT:
                         case ESProcessDatasourceType.XML:
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("CHARACTERDELIMITED"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("CHARACTERDELIMITED"));
                             string delimiter = processDefn.Datasource.Delimiter;
                             if (string.IsNullOrEmpty(delimiter))
                             {
@@ -159,36 +158,36 @@ namespace TM1APINet
                             // "\t" becomes the tab character.
                             delimiter = delimiter.Replace(@"\t", "\t");
 
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(delimiter));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(delimiter));
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Filename))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForServer(), TM1ValString(processDefn.Datasource.Filename));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForServer(), TM1ValString(processDefn.Datasource.Filename));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.LocalFilename))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.LocalFilename));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.LocalFilename));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Quote))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIQuoteCharacter(), TM1ValString(processDefn.Datasource.Quote));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIQuoteCharacter(), TM1ValString(processDefn.Datasource.Quote));
                             }
                             // HeaderRecords is always written, even when it is zero, unlike the
                             // optional string settings, which are skipped when empty.
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIHeaderRecords(), TM1ValIndex(valuePool, processDefn.Datasource.HeaderRecords));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIHeaderRecords(), TM1ValIndex(valuePool, processDefn.Datasource.HeaderRecords));
                             if (!string.IsNullOrEmpty(processDefn.Datasource.ThousandsSeparator))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIThousandSeparator(), TM1ValString(processDefn.Datasource.ThousandsSeparator));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIThousandSeparator(), TM1ValString(processDefn.Datasource.ThousandsSeparator));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.DecimalSeparator))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDecimalSeparator(), TM1ValString(processDefn.Datasource.DecimalSeparator));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDecimalSeparator(), TM1ValString(processDefn.Datasource.DecimalSeparator));
                             }
                             break;
                         case ESProcessDatasourceType.POSITIONDELIMITED:
                             // Setting this flag makes the column loop fill in the from/to
                             // positions for each variable.
                             b_PositionType = true;
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("POSITIONDELIMITED"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("POSITIONDELIMITED"));
 
                             string delimiter_position = ",";
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Delimiter))
@@ -196,28 +195,28 @@ namespace TM1APINet
                                 delimiter_position = processDefn.Datasource.Delimiter;
                             }
                             delimiter_position = delimiter_position.Replace(@"\t", "\t");
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(delimiter_position));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(delimiter_position));
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Filename))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForServer(), TM1ValString(processDefn.Datasource.Filename));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForServer(), TM1ValString(processDefn.Datasource.Filename));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.LocalFilename))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.LocalFilename));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.LocalFilename));
                             }
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIHeaderRecords(), TM1ValIndex(valuePool, processDefn.Datasource.HeaderRecords));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIHeaderRecords(), TM1ValIndex(valuePool, processDefn.Datasource.HeaderRecords));
                             if (!string.IsNullOrEmpty(processDefn.Datasource.ThousandsSeparator))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIThousandSeparator(), TM1ValString(processDefn.Datasource.ThousandsSeparator));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIThousandSeparator(), TM1ValString(processDefn.Datasource.ThousandsSeparator));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.DecimalSeparator))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDecimalSeparator(), TM1ValString(processDefn.Datasource.DecimalSeparator));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDecimalSeparator(), TM1ValString(processDefn.Datasource.DecimalSeparator));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Quote))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIQuoteCharacter(), TM1ValString(processDefn.Datasource.Quote));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIQuoteCharacter(), TM1ValString(processDefn.Datasource.Quote));
                             }
                             break;
 
@@ -228,50 +227,50 @@ namespace TM1APINet
                                 // leaves the data source type unset for an OLE DB definition.
                                 if (processDefn.Datasource.Source.ToLower() == "cube")
                                 {
-                                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("ODBOCUBE"));
+                                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("ODBOCUBE"));
                                 }
                                 else if (processDefn.Datasource.Source.ToLower() == "dimension")
                                 {
-                                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("ODBODIMENSION"));
+                                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("ODBODIMENSION"));
                                 }
                                 else if (processDefn.Datasource.Source.ToLower() == "query")
                                 {
-                                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("ODBOMDXQUERY"));
+                                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("ODBOMDXQUERY"));
                                 }
                             }
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Provider))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceODBOProvider(), TM1ValString(processDefn.Datasource.Provider));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceODBOProvider(), TM1ValString(processDefn.Datasource.Provider));
                             }
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Location))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceODBOLocation(), TM1ValString(processDefn.Datasource.Location));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceODBOLocation(), TM1ValString(processDefn.Datasource.Location));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Server))
                             {
                                 // For OLE DB the Server value is stored in the client-side data
                                 // source name.
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.Server));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(processDefn.Datasource.Server));
                             }
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Catalog))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceODBOCatalog(), TM1ValString(processDefn.Datasource.Catalog));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceODBOCatalog(), TM1ValString(processDefn.Datasource.Catalog));
                             }
 
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Query))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceQuery(), TM1ValString(processDefn.Datasource.Query));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceQuery(), TM1ValString(processDefn.Datasource.Query));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Username))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceUserName(), TM1ValString(processDefn.Datasource.Username));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceUserName(), TM1ValString(processDefn.Datasource.Username));
                             }
                             if (!string.IsNullOrEmpty(processDefn.Datasource.Password))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourcePassword(), TM1ValString(processDefn.Datasource.Password));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourcePassword(), TM1ValString(processDefn.Datasource.Password));
                             }
 
                             string oledb_del = ",";
@@ -280,12 +279,12 @@ namespace TM1APINet
                                 oledb_del = processDefn.Datasource.Delimiter;
                             }
                             oledb_del = oledb_del.Replace(@"\t", "\t");
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(oledb_del));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(oledb_del));
                             break;
 
                         case ESProcessDatasourceType.VIEW:
                             b_IsViewDatasource = true;
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("VIEW"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("VIEW"));
                             cube_name = processDefn.Datasource.Cube;
                             view_name = processDefn.Datasource.View;
 
@@ -293,12 +292,12 @@ namespace TM1APINet
                             // source names.
                             if (!string.IsNullOrEmpty(cube_name))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(cube_name));
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForServer(), TM1ValString(cube_name));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(cube_name));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForServer(), TM1ValString(cube_name));
                             }
                             if (!string.IsNullOrEmpty(view_name))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceCubeView(), TM1ValString(view_name));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceCubeView(), TM1ValString(view_name));
                             }
 
                             string view_del = ",";
@@ -307,11 +306,11 @@ namespace TM1APINet
                                 view_del = processDefn.Datasource.Delimiter;
                             }
                             view_del = view_del.Replace(@"\t", "\t");
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(view_del));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(view_del));
                             break;
 
                         case ESProcessDatasourceType.SUBSET:
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("SUBSET"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("SUBSET"));
                             // The local server value is read but never written to the process.
                             string server = processDefn.Datasource.Server;
                             string dim = processDefn.Datasource.Dimension;
@@ -319,13 +318,13 @@ namespace TM1APINet
 
                             if (!string.IsNullOrEmpty(dim))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForServer(), TM1ValString(dim));
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceNameForClient(), TM1ValString(dim));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForServer(), TM1ValString(dim));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceNameForClient(), TM1ValString(dim));
                             }
 
                             if (!string.IsNullOrEmpty(subset))
                             {
-                                TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceDimensionSubset(), TM1ValString(subset));
+                                TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceDimensionSubset(), TM1ValString(subset));
                             }
 
                             string subset_del = ",";
@@ -334,10 +333,10 @@ namespace TM1APINet
                                 subset_del = processDefn.Datasource.Delimiter;
                             }
                             subset_del = subset_del.Replace(@"\t", "\t");
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(subset_del));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceASCIIDelimiter(), TM1ValString(subset_del));
                             break;
                         default:
-                            TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataSourceType(), TM1ValString("NULL"));
+                            TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataSourceType(), TM1ValString("NULL"));
                             break;
                     }
 
@@ -517,10 +516,10 @@ namespace TM1APINet
                     IntPtr varPositionsArray = this.TM1ValArray(valuePool, varPositionsV.ToArray());
                     IntPtr varTypesArray = this.TM1ValArray(valuePool, varTypes);
 
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessVariablesNames(), varNamesArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessVariablesTypes(), varTypesArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessVariablesPositions(), varPositionsArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessVariablesUIData(), varUIDataArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesNames(), varNamesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesTypes(), varTypesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesPositions(), varPositionsArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesUIData(), varUIDataArray);
 
                     if (processDefn.WizardData != null && processDefn.WizardData.AdditionalValues != null)
                     {
@@ -531,7 +530,7 @@ namespace TM1APINet
                             // the same format used for the column UI data.
                             processUIData.Append(tuple.Name + "=" + tuple.Value + Convert.ToChar(12));
                         }
-                        TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessUIData(), TM1ValString(processUIData.ToString()));
+                        TM1ObjectPropertySet(valuePool, processObject, TM1ProcessUIData(), TM1ValString(processUIData.ToString()));
                     }
                 }
 
@@ -586,10 +585,10 @@ namespace TM1APINet
                     IntPtr paramDefaultValuesArray = this.TM1ValArray(valuePool, paramDefaultValues);
                     IntPtr paramPromptStringsArray = this.TM1ValArray(valuePool, paramPromptStrings);
 
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessParametersNames(), paramNamesArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessParametersTypes(), paramTypesArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessParametersDefaultValues(), paramDefaultValuesArray);
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessParametersPromptStrings(), paramPromptStringsArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessParametersNames(), paramNamesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessParametersTypes(), paramTypesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessParametersDefaultValues(), paramDefaultValuesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessParametersPromptStrings(), paramPromptStringsArray);
                 }
 
                 //Prolog
@@ -611,7 +610,7 @@ namespace TM1APINet
                     }
 
                     IntPtr prologLinesArray = this.TM1ValArray(valuePool, prologLines.ToArray());
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessPrologProcedure(), prologLinesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessPrologProcedure(), prologLinesArray);
                 }
 
                 //MetaData
@@ -626,7 +625,7 @@ namespace TM1APINet
                         metaDataLines.Add(this.TM1ValString(valuePool, decodedStr));
                     }
                     IntPtr metaDataLinesArray = this.TM1ValArray(valuePool, metaDataLines.ToArray());
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessMetaDataProcedure(), metaDataLinesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessMetaDataProcedure(), metaDataLinesArray);
                 }
 
                 //Data
@@ -641,7 +640,7 @@ namespace TM1APINet
                         dataLines.Add(this.TM1ValString(valuePool, decodedStr));
                     }
                     IntPtr dataLinesArray = this.TM1ValArray(valuePool, dataLines.ToArray());
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessDataProcedure(), dataLinesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessDataProcedure(), dataLinesArray);
                 }
 
                 //Epilog
@@ -656,7 +655,7 @@ namespace TM1APINet
                         epilogLines.Add(this.TM1ValString(valuePool, decodedStr));
                     }
                     IntPtr epilogLinesArray = this.TM1ValArray(valuePool, epilogLines.ToArray());
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessEpilogProcedure(), epilogLinesArray);
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessEpilogProcedure(), epilogLinesArray);
                 }
 
                 //check process
@@ -692,7 +691,7 @@ namespace TM1APINet
                         // When the process is saved despite errors, it is marked incomplete before
                         // registering. The compile error is still thrown afterwards, and the catch
                         // reports it.
-                        TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessComplete(), TM1ValBool(valuePool, false));
+                        TM1ObjectPropertySet(valuePool, processObject, TM1ProcessComplete(), TM1ValBool(valuePool, false));
 
                         IntPtr registerResult0 = TM1ObjectRegister(valuePool, this.hServer, processObject, processName);
                         if (registerResult0 == IntPtr.Zero)
@@ -781,7 +780,7 @@ namespace TM1APINet
                     }
 
                     // On success the complete flag is set on the local handle after registering.
-                    TM1ObjectPropertySet(valuePool, processObject, this.TM1ProcessComplete(), TM1ValBool(valuePool, true));
+                    TM1ObjectPropertySet(valuePool, processObject, TM1ProcessComplete(), TM1ValBool(valuePool, true));
 
                     // A zero result and a false result are checked separately, and both produce
                     // the same message.

@@ -10,7 +10,6 @@ using ESObjects;
 using RenneNia;
 using System.ComponentModel.Design;
 
-using TM1OData.NET;
 
 namespace TM1APINet
 {

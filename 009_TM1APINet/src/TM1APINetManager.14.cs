@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TM1ODataNetx64;
 using ESObjects;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -14,25 +13,11 @@ namespace TM1APINet
     {
 
         #region private api functions
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1DimensionElements();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ElementParents();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ElementIndex();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ObjectName();
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ObjectAttributes();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1SubsetElements();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1AttributeType();
 
         /// <summary>
         /// Builds the processing options from a subset definition. It may sort the definition's

@@ -78,7 +78,7 @@ namespace TM1APINet
             {
                 // Errors are passed to TM1ErrorException. If that call returns instead of
                 // throwing, the method goes on to return null.
-                TM1ErrorException(ex.Message, errorOccurred:true, callException:ex);
+                TM1ErrorException(ex.Message, ThrowError: true, InnerException: ex);
             }
             finally
             {
@@ -440,7 +440,7 @@ namespace TM1APINet
                 if (errorInfo != null)
                     errorInfo = new Error("", ex.Message, ex);
                 else
-                    TM1ErrorException("Unable to create dynamic subset from XML definition", errorOccurred:true, callException:ex);
+                    TM1ErrorException("Unable to create dynamic subset from XML definition", ThrowError: true, InnerException: ex);
 
             }
             finally

@@ -7,8 +7,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using EvviTix;
+using ES = EvviTix.ES;
 using ESObjects;
-using TM1ODataNetx64;
 
 namespace TM1APINet
 {

@@ -20,40 +20,20 @@ namespace TM1APINet
 
         #region TM1OBJPROP_FUNCTIONS
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1DimensionElements")]
-        private static extern IntPtr TM1DimensionElements();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1DimensionNofLevels")]
-        private static extern IntPtr TM1DimensionNofLevels();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ObjectName")]
-        private static extern IntPtr TM1ObjectName();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ObjectAttributes")]
-        private static extern IntPtr TM1ObjectAttributes();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ObjectParent")]
-        private static extern IntPtr TM1ObjectParent(); // parent dimension for elements, views, subsets, etc.
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ServerCubes")]
-        private static extern IntPtr TM1ServerCubes();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ServerDimensions")]
-        private static extern IntPtr TM1ServerDimensions();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1SubsetElements")]
-        private static extern IntPtr TM1SubsetElements(); // list of a subset's elements
 
         #endregion
 
         #region TM1PROP_FUNCTIONS
 
         //	handle = integer, uses TM1...Set() methods
-        [DllImport("tm1api.dll", EntryPoint = "TM1ViewRowSuppressZeroes")]
-        private static extern IntPtr TM1ViewRowSuppressZeroes();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ViewColumnSuppressZeroes")]
-        private static extern IntPtr TM1ViewColumnSuppressZeroes();
 
         #endregion
 
@@ -110,7 +90,7 @@ namespace TM1APINet
                 IntPtr[] aColSubs = new IntPtr[viewDefn.ColumnDims.Count()];
                 IntPtr[] aTitleSubs = new IntPtr[viewDefn.TitleDims.Count()];
 
-                foreach (TM1DimensionDefn titleDefn in viewDefn.TitleDims)
+                foreach (ESTitleDefn titleDefn in viewDefn.TitleDims)
                 {
                     t = new Task(() =>
                     {
@@ -151,7 +131,7 @@ namespace TM1APINet
                 // Element counts are kept only for row dimensions. They feed the preview size
                 // estimate and the row trimming below.
                 int[] subsetLengths = new int[viewDefn.RowDims.Count];
-                foreach (TM1DimensionDefn rowDefn in viewDefn.RowDims)
+                foreach (ESRowDefn rowDefn in viewDefn.RowDims)
                 {
                     t = new Task(() =>
                     {
@@ -188,7 +168,7 @@ namespace TM1APINet
                     System.Threading.Thread.Sleep(200);
                 }
 
-                foreach (TM1DimensionDefn colDefn in viewDefn.ColumnDims)
+                foreach (ESColumnDefn colDefn in viewDefn.ColumnDims)
                 {
                     t = new Task(() =>
                     {

@@ -1,16 +1,12 @@
 using EvviTix;
 using EvviTix.ES;
 using ESObjects;
-using Dranotix;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using EvviTix.Cryptography;
-using EvviTix.CData;
-using EvviTix.FNs;
 using RenneNia;
 
 namespace TM1APINet

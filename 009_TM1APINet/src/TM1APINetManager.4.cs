@@ -17,8 +17,6 @@ namespace TM1APINet
     {
         #region Handle to TM1 API Calls in Dimensions\Cube
 
-        [DllImport(@"tm1api.dll")]
-        static extern IntPtr TM1CubeDimensions();
 
         protected IntPtr TM1DimensionCreateEmpty(IntPtr hWorkPool)
         {
@@ -51,15 +49,7 @@ namespace TM1APINet
             return returnValue;
         }
 
-        [DllImport(@"tm1api.dll")]
-        static extern IntPtr TM1ElementType();
-        [DllImport(@"tm1api.dll")]
-        static extern IntPtr TM1ElementLevel();
-        [DllImport(@"tm1api.dll")]
-        static extern IntPtr TM1ElementIndex();
 
-        [DllImport(@"tm1api.dll")]
-        static extern IntPtr TM1ServerDimensions();
 
         #endregion
 

@@ -10,8 +10,6 @@ namespace TM1APINet
 	{
 		#region Methods
 
-		[DllImport("tm1api.dll")]
-		private static extern IntPtr TM1ElementType();
 
 		#region TM1APIManager Wrapper
 

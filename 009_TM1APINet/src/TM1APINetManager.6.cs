@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Linq.Expressions;
 using System.Xml.Linq;
-using TM1.ODataNet;
 using RenneNia;
 using ESObjects;
 

@@ -9,35 +9,15 @@ namespace TM1APINet
     public partial class TM1APINetManager
     {
        
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1DimensionElements();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ObjectName();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ObjectAttributes();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ObjectParent();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1SubsetElements();
 
-        [DllImport("tm1api.dll")]
-        private static extern uint TM1ValTypeString();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ViewRowSubsets();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ViewColumnSubsets();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ViewTitleSubsets();
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ViewTitleElements();
 
         //---------------------------------------------------------------------------
         // LoadTitleNamesIntoPools := load the names of the title elements into the pools
@@ -1096,7 +1076,7 @@ namespace TM1APINet
             foreach (RenneNia.Parameter parameter in ParamList)
             {
                 lParam                    = new ESObjects.ESProcessParameter();
-                lParam.Default            = parameter.ParamValue;
+                lParam.Default            = parameter.ParamValue?.ToString();
                 lParam.Name               = parameter.ParamName;
 
                 if (string.IsNullOrEmpty(parameter.ParamType))

@@ -12,8 +12,6 @@ namespace TM1APINet
 {
     public partial class TM1APINetManager
     {
-        [DllImport("tm1api.dll", EntryPoint = "TM1ServerProcesses")]
-        private static extern IntPtr TM1ServerProcesses();
 
         public Error TM1ProcessExecute(string sProcessName, List<ESProcessParameter> ParamList, EmailInfo emailInfo)
         {

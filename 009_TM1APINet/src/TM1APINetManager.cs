@@ -1249,7 +1249,7 @@ namespace TM1APINet
         private static extern IntPtr _dllTM1ViewArrayValueGet(IntPtr hPool, IntPtr hView, IntPtr hColumn, IntPtr hRow);
 
         [DllImport("tm1api.dll", EntryPoint = "TM1ViewArrayFormattedValueGet")]
-        private static extern double _dllTM1ViewArrayFormattedValueGet(IntPtr hPool, IntPtr hView, IntPtr hColumn, IntPtr hRow);
+        private static extern IntPtr _dllTM1ViewArrayFormattedValueGet(IntPtr hPool, IntPtr hView, IntPtr hColumn, IntPtr hRow);
 
         /// <summary>
         /// The maximum size is returned as UInt32, not as a TM1Val handle like the neighbouring

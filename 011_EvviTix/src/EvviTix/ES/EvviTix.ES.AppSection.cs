@@ -29,6 +29,9 @@ namespace EvviTix.ES
         Chores,
         Applications,
         Extracts,
-        StoredProcedures
+        StoredProcedures,
+        // Other names for the members above, as callers use them.
+        GENERAL = Startup, API = Startup, Server = Connections, ENTERPRISE_VENDOR = Connections,
+        View = Views, tm1views_mgr = Views, Import = Views, DATA = Views, TM1API = Processes, Subset = Subsets, BusinessRule = Subsets
     }
 }

@@ -13,6 +13,10 @@ namespace EvviTix.ES
         Warning,
         Info,
         Trace,
-        Debug
+        Debug,
+        // Other names for the members above, as callers use them.
+        ERROR = Error, Error_ = Error, Warn = Warning, Warn_ = Warning, Information = Info, INFO_NORMAL = Info,
+        TRACE = Trace, Detail = Trace, DETAIL = Trace, INFO_DETAIL = Trace,
+        DEBUG = Debug, SuperDetail = Debug, Verbose = Debug, DIAGNOSTIC = Debug
     }
 }
