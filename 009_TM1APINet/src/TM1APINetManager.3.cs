@@ -64,6 +64,11 @@ namespace TM1APINet
 
             try
             {
+                if (_use_OData)
+                {
+                    _oDataNet.TM1ChoreExecute(sChoreName);
+                    return;
+                }
                 hPool = TM1ValPoolCreate();
                 hChore = TM1ObjectListHandleByNameGet(hPool, hServer, TM1ServerChores(), sChoreName);
 

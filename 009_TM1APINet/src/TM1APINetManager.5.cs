@@ -360,6 +360,11 @@ namespace TM1APINet
 			IntPtr hWorkPool = IntPtr.Zero;
 			try
 			{
+				if (_use_OData)
+				{
+					_oDataNet.TM1DimensionElementDelete(sDimName, sElemName, deleteChildren);
+					return;
+				}
 				hWorkPool = TM1ValPoolCreate();
 				IntPtr hDim = TM1DimensionHandleGet(hWorkPool, sDimName, ref errorInfo);
 				// The delete is applied to a copy, then TM1DimensionUpdate swaps it in as a single

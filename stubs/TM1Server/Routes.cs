@@ -166,6 +166,12 @@ namespace TM1Server
                         return dim.Depth().ToString();
                     return List(Enumerable.Range(0, dim.Depth()).Select(l => new JObject { ["Number"] = l, ["Name"] = "Level" + l.ToString("000") }));
                 case "Edges":
+                    if (method == "POST")
+                    {
+                        AddEdge(dim, (string)body["ParentName"], (string)body["ComponentName"], (double?)body["Weight"] ?? 1);
+                        dim.Build();
+                        return null;
+                    }
                     return List(dim.Elements.SelectMany(p => p.Children.Select(c => new JObject { ["ParentName"] = p.Name, ["ComponentName"] = c, ["Weight"] = p.Weight(c) })));
             }
             throw new HttpError(404, "Resource not found: " + s[i].Name);
