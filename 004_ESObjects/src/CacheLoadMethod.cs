@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum CacheLoadMethod
     {
-        OnStartup, OnDemand
+        OnStartup, OnDemand, None,
+        // Other names for the members above, as callers use them.
+        StartupOnly = OnStartup
     }
 }

@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum CacheStoreMethod
     {
-        InMemory, OnDisk, SQLite
+        InMemory, OnDisk, SQLite, Delivered,
+        // Other names for the members above, as callers use them.
+        Disk = OnDisk, File = OnDisk, SQLiteDB = SQLite
     }
 }

@@ -153,6 +153,19 @@ namespace ESObjects
         [XmlIgnore]
         [IgnoreDataMember]
         public string SQLTableName { get; set; }
+
+        /// <summary>
+        /// The layout a configured cache view serves: the cleaned, lower-case names of its title,
+        /// row and column dimensions.
+        /// </summary>
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public List<string> TitleNames { get; set; } = new List<string>();
+
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public List<string> RowNames { get; set; } = new List<string>();
+
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public List<string> ColumnNames { get; set; } = new List<string>();
     }
 
     public class CachedDimension : CachedObject

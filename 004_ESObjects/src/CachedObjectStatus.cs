@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum CachedObjectStatus
     {
-        Waiting, Loading, Loaded, Refreshing, Error
+        Waiting, Loading, Loaded, Refreshing, Error, Checking,
+        // Other names for the members above, as callers use them.
+        Ready = Loaded, Completed = Loaded, Failed = Error
     }
 }

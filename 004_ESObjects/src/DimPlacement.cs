@@ -5,6 +5,8 @@ namespace ESObjects
     /// </summary>
     public enum DimPlacement
     {
-        Titles, Columns, Rows
+        Titles, Columns, Rows,
+        // Other names for the members above, as callers use them.
+        Column = Columns, Row = Rows
     }
 }

@@ -28,6 +28,10 @@ namespace ESObjects
         DIMENSION = Dimension, xlDimension = Dimension, EXTERNAL_BLOB = BlobExternal, xlExternal = BlobExternal,
         FOLDER = Folder, xlFolder = Folder, xlExplorer = FolderExternal, xlFolderReference = FolderReference,
         LINK = FolderReference, PROCESS = Process, xlProcess = Process, SUBSET = Subset, xlSubset = Subset,
-        VIEW = View, xlView = View, xlURL = URL, xlWebLink = URLExternal, xlUnknown = Unknown
+        VIEW = View, xlView = View, xlURL = URL, xlWebLink = URLExternal, xlUnknown = Unknown,
+        None = Unknown, Document = Blob, CubeView = View, Reference = FolderReference, ReferenceFile = WebFileExternal,
+        ReferenceFolder = WebFolderExternal, ReferencePath = WebFolderReference, WebFolder = WebFolderReference,
+        // The entries of the web service's own application tree.
+        Book = 17, CubeViewer = 18, TM1Folder = 19, TM1Path = 20, PublishedApp = 21, LocalApplication = 22
     }
 }

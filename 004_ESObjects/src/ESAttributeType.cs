@@ -28,6 +28,6 @@ namespace ESObjects
         Date,
         None,
         // Other names for the members above, as callers use them.
-        STRING = String, Integer = Numeric
+        STRING = String, Integer = Numeric, Measure = Numeric, Other = None
     }
 }

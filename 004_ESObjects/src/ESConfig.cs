@@ -37,6 +37,7 @@ namespace ESObjects
         [DataMember(EmitDefaultValue = false)] public string LanguagePath { get; set; }
         [DataMember(EmitDefaultValue = false)] public string TM1WebUrl { get; set; }
         [DataMember(EmitDefaultValue = false)] public string Proxy { get; set; }
+        [DataMember(EmitDefaultValue = true)] public bool UseTm1WebProxy { get; set; }
 
         [DataMember(EmitDefaultValue = true)] public bool EnableLogging { get; set; }
         [DataMember(EmitDefaultValue = false)] public string LogFile { get; set; }

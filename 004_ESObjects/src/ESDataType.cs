@@ -9,8 +9,8 @@ namespace ESObjects
     /// </summary>
     public enum ESDataType
     {
-        Unknown, String, Numeric, Date, Boolean, Time, Currency, Picture,Blob, DateTime, HTML, CSS, JS, Object, URL, Formula, PickList, Percent,
+        Unknown, String, Numeric, Date, Boolean, Time, Currency, Picture,Blob, DateTime, HTML, CSS, JS, Object, URL, Formula, PickList, Percent, Varchar,
         // Other names for the members above, as callers use them.
-        NUMERIC = Numeric, Number = Numeric, STRING = String, Undefined = Unknown
+        NUMERIC = Numeric, Number = Numeric, STRING = String, Undefined = Unknown, Other = Unknown
     }
 }

@@ -54,5 +54,8 @@ namespace ESObjects
 
         [DataMember(IsRequired = false, EmitDefaultValue = false, Order = 3)]
         public List<ESAttribute> Attributes { get; set; }
+
+        [DataMember(IsRequired = false, EmitDefaultValue = false, Order = 4)]
+        public ESDataType DataType { get; set; }
     }
 }

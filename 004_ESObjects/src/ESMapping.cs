@@ -57,6 +57,29 @@ namespace ESObjects
         /// column comes after the columns it is computed from; a mapping is added once.
         /// referenced tells that mapping was reached through another's formula.
         /// </summary>
+        /// <summary>
+        /// The type of the mapped column: its output format type, else its data type.
+        /// </summary>
+        public FormattedType FormattedTypeGet()
+        {
+            switch ((String.IsNullOrEmpty(OutputFormatType) ? DataType : OutputFormatType)?.ToLower())
+            {
+                case "numeric":
+                    return FormattedType.Numeric;
+                case "date":
+                case "datecustom":
+                    return FormattedType.Date;
+                case "datetime":
+                    return FormattedType.DateTime;
+                case "bool":
+                case "boolean":
+                case "boolcustom":
+                    return FormattedType.Boolean;
+                default:
+                    return FormattedType.String;
+            }
+        }
+
         public static void OrderMappingsRecurse(List<ESMapping> mappings, List<ESMapping> ordered, ESMapping mapping, bool referenced)
         {
             if (mapping == null || ordered.Contains(mapping))

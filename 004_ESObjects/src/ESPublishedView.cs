@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -25,6 +26,70 @@ namespace ESObjects
         public ESResponse Results { get; set; }
 
         public Type ResponseType { get; set; }
+
+        /// <summary>
+        /// The name a SQL query gives the view as its table: its method name.
+        /// </summary>
+        [IgnoreDataMember, XmlIgnore]
+        public string Id
+        {
+            get { return ViewDefn == null ? null : ViewDefn.GetMethodName(); }
+        }
+
+        private StreamReader _package;
+        private bool _packageRowsStarted;
+
+        /// <summary>
+        /// Hands the view the stream of its response as the web service streams it: the part
+        /// before the rows, each row, then the rest, one record each, ended by a carriage return.
+        /// GetRow reads it.
+        /// </summary>
+        public void SetPackageStream(Stream stream)
+        {
+            _package = stream == null ? null : new StreamReader(stream);
+            _packageRowsStarted = false;
+        }
+
+        public Stream GetPackageStream()
+        {
+            return _package == null ? null : _package.BaseStream;
+        }
+
+        /// <summary>
+        /// The next row of the package as JSON, "]}" once the rows are done, or null when the
+        /// package ends (or an error took the place of the rows).
+        /// </summary>
+        public string GetRow()
+        {
+            string record;
+            while ((record = ReadPackageRecord()) != null)
+            {
+                if (!_packageRowsStarted)
+                {
+                    if (!record.TrimEnd().EndsWith("\"Rows\":["))
+                        return null;
+                    _packageRowsStarted = true;
+                    continue;
+                }
+                record = record.Trim();
+                if (record.StartsWith("]"))
+                    return "]}";
+                if (record.Length > 0)
+                    return record.TrimStart(',');
+            }
+            return null;
+        }
+
+        private string ReadPackageRecord()
+        {
+            if (_package == null)
+                return null;
+            var record = new StringBuilder();
+            int c;
+            while ((c = _package.Read()) != -1 && c != '\r')
+                record.Append((char)c);
+            return c == -1 && record.Length == 0 ? null : record.ToString();
+        }
 
         /// <summary>
         /// Removes the stored file if it exists. It does nothing for an empty path or a missing

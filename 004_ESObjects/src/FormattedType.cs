@@ -8,6 +8,8 @@ namespace ESObjects
     /// </summary>
     public enum FormattedType
     {
-        Unknown, String, Numeric, Date, Boolean, DateTime, Time, Currency, Percent
+        Unknown, String, Numeric, Date, Boolean, DateTime, Time, Currency, Percent, Mixed,
+        // Other names for the members above, as callers use them.
+        None = Unknown, other = Unknown, Number = Numeric, numeric = Numeric, Text = String, text = String
     }
 }

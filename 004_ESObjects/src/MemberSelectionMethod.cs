@@ -8,6 +8,8 @@ namespace ESObjects
         /// <summary>
         /// How members of a dimension are chosen.
         /// </summary>
-        None, MDX, Member, Subset, Library
+        None, MDX, Member, Subset, Library, TurnList,
+        // Other names for the members above, as callers use them.
+        UsingMDX = MDX, SubsetXMLString = Subset, ElementDefinitions = Member
     }
 }

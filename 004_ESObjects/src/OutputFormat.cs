@@ -9,6 +9,8 @@ namespace ESObjects
         /// <summary>
         /// Serialization format of responses; Json is the default value.
         /// </summary>
-        Json, Xml
+        Json, Xml,
+        // Other names for the members above, as callers use them.
+        JSON = Json, XML = Xml
     }
 }

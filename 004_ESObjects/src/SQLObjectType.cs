@@ -8,6 +8,8 @@ namespace ESObjects
         /// <summary>
         /// Kinds of database object; Unknown is the default value.
         /// </summary>
-        Unknown, Table, View, StoredProcedure
+        Unknown, Table, View, StoredProcedure,
+        // Other names for the members above, as callers use them.
+        None = Unknown, Undefined = Unknown, StoredProc = StoredProcedure
     }
 }

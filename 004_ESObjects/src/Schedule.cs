@@ -48,6 +48,7 @@ namespace ESObjects
         public enum Epoch
         {
             None = -1,
+            Never = None,
             Once,
             Hourly,
             Daily,

@@ -20,6 +20,8 @@ namespace ESObjects
         /// <summary>
         /// numeric
         /// </summary>
-        Numeric
+        Numeric,
+        // Other names for the members above, as callers use them.
+        Default = Unknown
     }
 }

@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 using RenneNia;
 using EvviTix.ES;
 using ESObjects;
-using ESObjects.Schedule;
+using static ESObjects.Schedule;
 using ESManager.Utils;
 
 namespace ESManager

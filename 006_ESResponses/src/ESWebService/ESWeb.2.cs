@@ -19,7 +19,7 @@ namespace ESWebService
             List<CachedView> views = _esConfig.GlobalCacheViews;
             if (views != null)
             {
-                views = views.Where(x => x.CacheLoadMethod != CachedLoadMethod.None).ToList();
+                views = views.Where(x => x.CacheLoadMethod != CacheLoadMethod.None).ToList();
                 string viewLower = viewName.ToLower();
                 CachedView view = views.FirstOrDefault(x => !string.IsNullOrEmpty(x.Name) && x.Name.ToLower() == viewLower);
                 if (view != null)
@@ -84,7 +84,7 @@ namespace ESWebService
             List<CachedDimension> dims = _esConfig.GlobalCacheDimensions;
             if (dims != null)
             {
-                dims = dims.Where(x => x.CacheLoadMethod != CachedLoadMethod.None).ToList();
+                dims = dims.Where(x => x.CacheLoadMethod != CacheLoadMethod.None).ToList();
                 CachedDimension dim = dims.FirstOrDefault(x => !string.IsNullOrEmpty(x.Name) && x.Name.ToLower() == dimLower);
                 if (dim != null)
                 {

@@ -1,10 +1,9 @@
 using AutoMapper;
 using EvviTix.ES;
-using EvviTix.ES.SQLiteManager;
 using RenneNia;
-using ESMgr.ESCubeFiles;
 using ESObjects;
 using ESWebService.Utils;
+using MiscUtils = RenneNia.MiscUtils;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -20,7 +19,6 @@ using System.Web;
 using System.Web.SessionState;
 using System.Xml.Serialization;
 using TM1APINet;
-using TM1APIMgr;
 
 namespace ESWebService 
 {

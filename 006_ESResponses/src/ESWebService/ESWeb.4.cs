@@ -9,8 +9,6 @@ using System.Runtime.Serialization;
 using EvviTix.ES;
 using ESObjects;
 using ESManager;
-using ESExceptions;
-using ESUtils;
 using ESResponses;
 using ESDynamicWCFService;
 using RenneNia;
@@ -58,14 +56,14 @@ namespace ESWebService
             try
             {
                 apiManager = new TM1APINet.TM1APINetManager(
-                    language: Global.GetLanguage(), 
-                    logger: Global.GetLogger()
+                    Lang: Global.GetLanguage(), 
+                    Logger: Global.GetLogger()
                     );
 
                 apiManager.Initialize(
-                    config: Global.GetConfig(), 
-                    cache: Global.GetDataCache(), 
-                    defaultConnectionName: Global.GetDefaultConnectionName()
+                    Config: Global.GetConfig(), 
+                    Cache: Global.GetDataCache(), 
+                    ConnectionName: Global.GetDefaultConnectionName()
                     );
 
                 TM1Login(true, apiManager);
@@ -77,14 +75,9 @@ namespace ESWebService
                     .TM1DimensionMembersByMDX(
                         DimName: DimName,
                         MDX: mdx,
-                        SortOutput: true,
-                        SortStyle: default(ESSubsetSortDirection),
-                        AttributeNames: listAttrnames,
-                        UseDimNameForAttributeLabelPrefix: true,
-                        AllowEmptyMemberNameAlias: true,
-                        AllowDoubleQuoteAsAllPipe: true,
-                        AllowAttributeOverrides: true,
-                        ExpandExpression: true
+                        sort: default(ESSubsetSortDirection),
+                        sAttributes: listAttrnames,
+                        addToCache: true
                         )
                     ;
 

@@ -5,6 +5,7 @@ using ESManager;
 using ESObjects;
 using ESResponses;
 using ESWebService.Utils;
+using MiscUtils = ESWebService.Utils.MiscUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;

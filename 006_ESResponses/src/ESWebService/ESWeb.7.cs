@@ -15,6 +15,7 @@ using ESManager;
 using ESObjects;
 using ESResponses;
 using ESWebService.Utils;
+using MiscUtils = ESWebService.Utils.MiscUtils;
 using Parser;
 
 namespace ESWebService
@@ -429,7 +430,7 @@ namespace ESWebService
                            var mdx = "";
                            if (!dimLike)
                            {
-                              mdx = ESMgrWeb.EvaluateDimensionQueryParameter(dimValue.Trim(), ref memberSelectionMethod);
+                              mdx = ESMgrWeb.EvaluateDimensionQueryParameter(dimValue.Trim(), out memberSelectionMethod);
                            }
                            else
                            {
@@ -659,6 +660,12 @@ namespace ESWebService
                }
             }
 
+            if (!foundInCache)
+            {
+               // getView reads the rows of the view, filtered as above, from its streamed response.
+               esPublishedView = new ESPublishedView() { ViewDefn = viewDefn, Results = esPublishedView.Results, ResponseType = esPublishedView.ResponseType };
+               esPublishedView.SetPackageStream((Stream)InvokePublishedView(esPublishedView, new ParameterList(), true));
+            }
             Action<Stream> getView = (writeStream) =>
             {
                Action<string> write = (text) =>

@@ -20,8 +20,7 @@ using ESManager;
 using TM1APINet;
 using System.Web;
 using RenneNia;
-using SQLParser;
-using static EvviTix.ES;
+using EvviTix.ES;
 using System.Web.Configuration;
 using ESWebService.Utils;
 
@@ -574,8 +573,8 @@ namespace ESWebService
 
                 if (userSettings == null) userSettings = new UserSettings();
 
-                if (!Registration.UserIsRegistered(userSettings, ApplicationName, ApplicationVersion.FileVersion, ref _isTrial,
-                        ref _trialDaysLeft, false))
+                if (!Registration.UserIsRegistered(userSettings, ApplicationName, ApplicationVersion.FileVersion, out _isTrial,
+                        out _trialDaysLeft, false))
                 {
                     throw (new Exception("Software is not registered or the registration key is invalid."));
                 }

@@ -397,7 +397,7 @@ namespace ESWebService
                 // Matching is on the stored procedure name, ignoring case. One procedure can have
                 // several published views, and each is listed under its own method name.
                 foreach (ESPublishedStoredProc pubObject in PublishedStoredProcedures
-                    .Where(x => x.StoredProcDefn.SpName.ToLower() == ProcedureName.ToLower())
+                    .Where(x => x.StoredProcDefn.Name.ToLower() == ProcedureName.ToLower())
                     .ToList())
                 {
                     string theName = pubObject.StoredProcDefn.GetMethodName();

@@ -7,7 +7,6 @@ using System.Reflection;
 using ESManager;
 using ESWebService;
 using ESResponses;
-using SQLParser;
 using RenneNia;
 using ESObjects;
 using ESWebService.Utils;

@@ -8,14 +8,13 @@ using ESManager;
 using ESObjects;
 using ESResponses;
 using Parser;
-using TM1ODataNetx64.ODataAgent;
-using TM1ODataNetx64.ODataQueryAPI;
 using ESWebService.Utils;
-using RenneNia.Extensions;
 using System.Data.SQLite;
 using System.Dynamic;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
+using System.Linq.Dynamic.Core;
+using GroupResult = Parser.GroupResult;
 
 namespace ESWebService
 {
@@ -110,7 +109,7 @@ namespace ESWebService
 
                         if (dimDef != null)
                         {
-                            string dimQueryExpr = ESMgrWeb.EvaluateDimensionQueryParameter(value.Trim(), ref selection);
+                            string dimQueryExpr = ESMgrWeb.EvaluateDimensionQueryParameter(value.Trim(), out selection);
 
                             switch (selection)
                             {

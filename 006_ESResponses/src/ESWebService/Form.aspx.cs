@@ -29,7 +29,7 @@ namespace ESWebService
                 Response.Write(FormatError("Unable to render application. Path is not specified."));
                 return;
             }
-            var config = Global.ESSessionGet(HttpContext.Current).ESManager;
+            var config = Global.ESSessionGet(HttpContext.Current, null, null).ESManager;
             var esConfig = Global.GetESConfig();
 
             string filePath = Path.Combine(ESUtils.PathUtils.ESWebDataPath, "Forms");
@@ -48,7 +48,7 @@ namespace ESWebService
             else
             {
                 ESApplicationType appType = ESApplicationType.None;
-                path = ESManager.ESMgrWeb.PathParse(folderPath, ref appType);
+                path = ESManager.ESMgrWeb.PathParse(folderPath, out appType);
 
 
                 if (string.IsNullOrEmpty(path) || appType == ESApplicationType.None)

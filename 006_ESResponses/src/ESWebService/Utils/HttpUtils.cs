@@ -1,4 +1,3 @@
-using ESODataManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

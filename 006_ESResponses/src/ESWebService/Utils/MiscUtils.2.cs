@@ -7,12 +7,12 @@ using System.Web.Script.Serialization;
 
 namespace ESWebService.Utils
 {
-    public class MiscUtils
+    public static partial class MiscUtils
     {
         /// <summary>
         /// Any format other than Json is serialized as namespace-free XML.
         /// </summary>
-        public static string ObjectToString(object instance, ESObjects.OutputFormat format)
+        public static string ObjectToString(this object instance, ESObjects.OutputFormat format)
         {
             if (format == ESObjects.OutputFormat.Json)
             {
@@ -52,7 +52,7 @@ namespace ESWebService.Utils
         /// completion handler runs only if writeAction does not throw, and an exception there is
         /// unhandled on the pool thread.
         /// </summary>
-        public static Stream GetPipedStream(Action<Stream> writeAction, Action<String> completionHandler, String methodName)
+        public static Stream GetPipedStream(this Action<Stream> writeAction, Action<String> completionHandler, String methodName)
         {
             var pipeServer = new AnonymousPipeServerStream();
             pipeServer.ReadMode = PipeTransmissionMode.Byte;
@@ -74,24 +74,48 @@ namespace ESWebService.Utils
             return new AnonymousPipeClientStream(PipeDirection.In, pipeServer.ClientSafePipeHandle);
         }
 
-        public static void PipeWriteLine(StreamWriter writer, String line)
-        {
-            try
-            {
-                // Writes only while a reader is connected; write errors after the reader goes away
-                // are swallowed.
-                if ((writer.BaseStream as AnonymousPipeServerStream).IsConnected)
-                    writer.WriteLine(line);
-            }
-            catch
-            {
-            }
-        }
-
         /// <summary>
         /// Looks up the operation by its name on the instance type by reflection; an overloaded or
         /// missing name makes GetMethod fail.
         /// </summary>
+        /// <summary>
+        /// Text encrypted with a password: AES with a PBKDF2 key from the password and salt (a
+        /// fixed salt when null), and the IV given or else stored before the ciphertext, which is
+        /// base64 when isBase64 is set and Latin-1 bytes otherwise.
+        /// </summary>
+        public static string Decrypt(string cipherText, string password, byte[] salt, byte[] iv, bool isBase64)
+        {
+            byte[] data = isBase64 ? Convert.FromBase64String(cipherText) : System.Text.Encoding.GetEncoding(28591).GetBytes(cipherText);
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var key = new System.Security.Cryptography.Rfc2898DeriveBytes(password, salt ?? System.Text.Encoding.UTF8.GetBytes("ESWebService.Salt"), 1000))
+            {
+                aes.Key = key.GetBytes(32);
+                int offset = 0;
+                if (iv == null)
+                {
+                    iv = new byte[aes.BlockSize / 8];
+                    Array.Copy(data, iv, iv.Length);
+                    offset = iv.Length;
+                }
+                aes.IV = iv;
+                using (var decryptor = aes.CreateDecryptor())
+                {
+                    byte[] plain = decryptor.TransformFinalBlock(data, offset, data.Length - offset);
+                    return System.Text.Encoding.UTF8.GetString(plain);
+                }
+            }
+        }
+
+        public static int GetCollectionIndex(string collectionName, string path)
+        {
+            return RenneNia.MiscUtils.GetCollectionIndex(collectionName, path);
+        }
+
+        public static void SetObjectProperty(string path, object obj, object value)
+        {
+            RenneNia.MiscUtils.SetObjectProperty(path, obj, value);
+        }
+
         public static Object InvokeOperation(Object instance, Object[] webParams)
         {
             // Get session manager and check for running threads

@@ -1,13 +1,7 @@
 using EvviTix.ES;
-using EvviTix.TM1.API;
-using EvviTix.TM1.OData;
 using RenneNia;
-using ESDynamicWSProxy;
-using ESMgr;
 using ESObjects;
 using ESWebService.Utils;
-using ESWSProxy;
-using Microsoft.Web.Infrastructure.DynamicModuleHelper;
 using Parser;
 using System;
 using System.Data;
@@ -15,17 +9,16 @@ using System.Data.SQLite;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
-using Transmission;
 
 namespace ESWebService.Utils
 {
-    public partial class MiscUtils
+    public static partial class MiscUtils
     {
         /// <summary>
         /// Serializes with the runtime type of t rather than T, so a value passed through a
         /// base-typed variable still writes all of its own members.
         /// </summary>
-        public static string GetJson<T>(T t)
+        public static string GetJson<T>(this T t)
         {
             DataContractJsonSerializer ser = new DataContractJsonSerializer(t.GetType());
             MemoryStream stream = new MemoryStream(); ser.WriteObject(stream, t);
@@ -44,7 +37,7 @@ namespace ESWebService.Utils
         /// own. The stream reader splits the streamed chunks on CR, so each call becomes exactly
         /// one record. Nothing is written when writer is null.
         /// </summary>
-        public static void PipeWriteLine(StreamWriter writer, string s)
+        public static void PipeWriteLine(this StreamWriter writer, string s)
         {
             int idx = -1;
             if (writer != null)

@@ -1,7 +1,4 @@
-using ESIBMDataManager;
-using ESODataManager;
 using ESObjects;
-using ESWebService.ESResponses;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -751,6 +751,7 @@ namespace ESWebService.Utils
 
             selCol.DisplayName = ColumnDisplayNameGet(column, ref computedColumn, ref isDisplayName);
             selCol.IsAlias = isDisplayName;
+            selCol.IsLiteral = isLiteral;
             selCol.IsExpression = IsExpression(column);
             // A column is fully qualified only when it is not a literal, not a number and not an
             // expression. In effect this is a plain column reference.
@@ -827,6 +828,7 @@ namespace ESWebService.Utils
             if (!String.IsNullOrEmpty(functionName))
             {
                 functionName = functionName.ToLower();
+                selCol.ExpressionName = functionName.ToUpper();
                 if (functionName == "convert")
                 {
                     // For CONVERT the target type is the last comma-separated argument. Only the

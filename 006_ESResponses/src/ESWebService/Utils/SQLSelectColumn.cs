@@ -23,6 +23,8 @@ namespace ESWebService.Utils
         public bool IsFullyQualified { get; set; }
         public bool IsExpression { get; set; }
         public bool IsAlias { get; set; }
+        public bool IsLiteral { get; set; }
+        public string ExpressionName { get; set; }
         public string ColumnOrExpression { get; set; }
         public string DisplayName { get; set; }
         public string AggregateFunction { get; set; }

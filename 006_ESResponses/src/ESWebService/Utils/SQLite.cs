@@ -362,6 +362,65 @@ namespace ESWebService.Utils
             }
         }
 
+        [ThreadStatic]
+        private static List<KeyValuePair<string, List<KeyValuePair<string, object>>>> _pendingRows;
+        private const int InsertBatchSize = 500;
+
+        /// <summary>
+        /// Queues a row of column values for a table and writes the queue every InsertBatchSize
+        /// rows; returns the number of rows queued so far. InsertTableValuesFinalize writes the
+        /// rest.
+        /// </summary>
+        public static int InsertTableValues(string tableName, List<KeyValuePair<string, object>> values, int rowIdx)
+        {
+            if (_pendingRows == null)
+            {
+                _pendingRows = new List<KeyValuePair<string, List<KeyValuePair<string, object>>>>();
+            }
+            _pendingRows.Add(new KeyValuePair<string, List<KeyValuePair<string, object>>>(tableName, values));
+            if (_pendingRows.Count >= InsertBatchSize)
+            {
+                InsertTableValuesFinalize(rowIdx + 1);
+            }
+            return rowIdx + 1;
+        }
+
+        /// <summary>
+        /// Writes the rows this thread has queued, in one transaction.
+        /// </summary>
+        public static void InsertTableValuesFinalize(int rowIdx)
+        {
+            if (_pendingRows == null || _pendingRows.Count == 0)
+            {
+                return;
+            }
+            lock (SharedConnection)
+            {
+                using (var transaction = SharedConnection.BeginTransaction())
+                {
+                    foreach (var row in _pendingRows)
+                    {
+                        using (var command = new SQLiteCommand(SharedConnection))
+                        {
+                            command.Transaction = transaction;
+                            var names = new List<string>();
+                            var parameters = new List<string>();
+                            foreach (var column in row.Value)
+                            {
+                                names.Add(QuoteIdentifier(column.Key));
+                                parameters.Add("@p" + parameters.Count);
+                                command.Parameters.AddWithValue(parameters.Last(), column.Value);
+                            }
+                            command.CommandText = "insert into " + QuoteIdentifier(row.Key) + " (" + String.Join(",", names) + ") values (" + String.Join(",", parameters) + ")";
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    transaction.Commit();
+                }
+            }
+            _pendingRows.Clear();
+        }
+
         public static void InsertViewRow(string viewName, object row, List<ESDataColumnInfo> viewColumns, Hashtable viewTitles, SQLiteCommand insertCommand)
         {
             // write the upsert

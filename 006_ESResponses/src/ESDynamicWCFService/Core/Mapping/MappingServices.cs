@@ -103,7 +103,7 @@ namespace ESDynamicWCFService.Core.Mapping
 		/// convert each row
 		/// </summary>
 		/// <param name="instance"></param>
-		public void InstanceMapping(object instance, Type destinationType, ColumnInfoResolver colInfoResolver)
+		public void InstanceMapping(object instance, Type destinationType, ColumnInfoResolver colInfoResolver = null)
 		{
 			Type sourceType = instance.GetType();
 			foreach (MemberInfo propInfo in BuilderHelper.GetProprtiesAndFields(sourceType))

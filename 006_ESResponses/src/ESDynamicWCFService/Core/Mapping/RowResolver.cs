@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using ESWebService;
 using ESWebService.Utils;
+using MiscUtils = RenneNia.MiscUtils;
 
 namespace ESDynamicWCFService.Core.Mapping
 {
@@ -103,10 +104,10 @@ namespace ESDynamicWCFService.Core.Mapping
 				}
 
 				int currHash = source.GetHashCode();
-				if (currHash != CurrentRowHash)
+				if (currHash != RowResolverInfo.CurrentRowHash)
 				{
-					ResolvedValues.Clear();
-					CurrentRowHash = currHash;
+					RowResolverInfo.ResolvedValues.Clear();
+					RowResolverInfo.CurrentRowHash = currHash;
 				}
 
 				string formula = this.RowResolverInfo.ESMapping.Formula;
@@ -129,9 +130,9 @@ namespace ESDynamicWCFService.Core.Mapping
 						}
 						else
 						{
-							if (ResolvedValues.ContainsKey(cRef.FixedPath))
+							if (RowResolverInfo.ResolvedValues.ContainsKey(cRef.FixedPath))
 							{
-								val = ResolvedValues[cRef.FixedPath];
+								val = RowResolverInfo.ResolvedValues[cRef.FixedPath];
 							}
 						}
 
@@ -212,9 +213,9 @@ namespace ESDynamicWCFService.Core.Mapping
 						{
 							colRefInfo.FixedPath = cleanColName;
 
-							if (ResolvedValues.ContainsKey(cleanColName))
+							if (RowResolverInfo.ResolvedValues.ContainsKey(cleanColName))
 							{
-								val = ResolvedValues[cleanColName];
+								val = RowResolverInfo.ResolvedValues[cleanColName];
 							}
 						}
 
@@ -271,9 +272,9 @@ namespace ESDynamicWCFService.Core.Mapping
 						this.RowResolverInfo.ESMapping.OutputFormat, this.RowResolverInfo.ESMapping.OutputFormatType,
 						this.RowResolverInfo.ESMapping.WritebackFormat, this.RowResolverInfo.ESMapping.WritebackFormatType, this.RowResolverInfo.ESMapping.ColumnName, false);
 
-					if (!ResolvedValues.ContainsKey(this.RowResolverInfo.ESMapping.ColumnName) && ret != null)
+					if (!RowResolverInfo.ResolvedValues.ContainsKey(this.RowResolverInfo.ESMapping.ColumnName) && ret != null)
 					{
-						ResolvedValues.Add(this.RowResolverInfo.ESMapping.ColumnName, ret);
+						RowResolverInfo.ResolvedValues.Add(this.RowResolverInfo.ESMapping.ColumnName, ret);
 					}
 
 					return ret;

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using Nocturnal.SQL.ScalarFunctions;
 
 namespace ESWebService.Utils.ESWebService.Utils.SQLite.ScalarFunctions
 {

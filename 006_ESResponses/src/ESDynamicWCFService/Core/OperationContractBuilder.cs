@@ -1,0 +1,35 @@
+using System;
+using System.Reflection;
+using System.Reflection.Emit;
+
+
+namespace ESDynamicWCFService.Core
+{
+    /// <summary>
+    /// One operation of the service type. Its body is never run: the operation's ESOperationAttribute
+    /// replaces the invoker.
+    /// </summary>
+    public class OperationContractBuilder
+    {
+        private readonly MethodBuilder _methodBuilder;
+
+        protected OperationContractBuilder(MethodBuilder methodBuilder)
+        {
+            _methodBuilder = methodBuilder;
+        }
+
+        public static OperationContractBuilder CreateMethod(TypeBuilder typeBuilder, String methodName)
+        {
+            MethodBuilder method = typeBuilder.DefineMethod(methodName, MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig,
+                typeof(object), Type.EmptyTypes);
+            return new OperationContractBuilder(method);
+        }
+
+        public void Build()
+        {
+            ILGenerator il = _methodBuilder.GetILGenerator();
+            il.Emit(OpCodes.Newobj, typeof(NotSupportedException).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Throw);
+        }
+    }
+}
