@@ -57,7 +57,7 @@ namespace ESObjects
 
         /// <summary>
         /// The next row of the package as JSON, "]}" once the rows are done, or null when the
-        /// package ends (or an error took the place of the rows).
+        /// package ends. A response that is an error instead of rows throws its message.
         /// </summary>
         public string GetRow()
         {
@@ -67,7 +67,10 @@ namespace ESObjects
                 if (!_packageRowsStarted)
                 {
                     if (!record.TrimEnd().EndsWith("\"Rows\":["))
-                        return null;
+                    {
+                        var response = new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<ESResponse>(record);
+                        throw new Exception(response?.ErrorInfo?.Message ?? "The view returned no rows.");
+                    }
                     _packageRowsStarted = true;
                     continue;
                 }

@@ -1344,7 +1344,8 @@ namespace ESManager
             }
             if (!string.IsNullOrEmpty(fileDefn.Filename) && !appPathStr.ToLower().EndsWith(fileDefn.Filename.ToLower()))
             {
-                appPathStr += "/";
+                if (appPathStr.Length > 0)
+                    appPathStr += "/";
                 appPathStr += fileDefn.Filename;
             }
 

@@ -4,6 +4,6 @@ namespace ESWebService
   {
     protected global::System.Web.UI.HtmlControls.HtmlForm form1;
 
-    protected global::System.Web.UI.HtmlControls.HtmlIframe appIframe;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl appIframe;
   }
 }

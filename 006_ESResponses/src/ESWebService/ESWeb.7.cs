@@ -347,6 +347,8 @@ namespace ESWebService
 
             result.CubeName = esPublishedView.ViewDefn.CubeName;
             result.ViewName = esPublishedView.ViewDefn.GetMethodName();
+            if (esPublishedView.ResponseType == null)
+               esPublishedView.ResponseType = ESDynamicWCFService.ServiceContractGenerator.GenerateResponseType(esPublishedView);
 
             object mappedResponse = null;
             lock (_mapperLock)
@@ -873,7 +875,7 @@ namespace ESWebService
             {
                innerException = ex.InnerException.Message;
             }
-            WriteLog(LogLevel.ERROR, AppSection.ESWEBSERVICE, "Error occured while processing SQL.  Error reason: " + ex.Message.Replace(Environment.NewLine, " "), innerException);
+            WriteLog(LogLevel.ERROR, AppSection.ESWEBSERVICE, "Error occured while processing SQL.  Error reason: " + ex.Message.Replace(Environment.NewLine, " "), innerException); 
             viewBySqlResponse.ErrorInfo = ESErrorGet(ex, System.Reflection.MethodBase.GetCurrentMethod());
          }
          return viewBySqlResponse;

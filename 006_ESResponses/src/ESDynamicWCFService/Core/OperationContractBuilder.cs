@@ -25,6 +25,26 @@ namespace ESDynamicWCFService.Core
             return new OperationContractBuilder(method);
         }
 
+        /// <summary>
+        /// The operation's return type and its parameters, by type and name.
+        /// </summary>
+        public OperationContractBuilder SetSignature(Type returnType, ParameterInfo[] parameters)
+        {
+            _methodBuilder.SetReturnType(returnType);
+            _methodBuilder.SetParameters(Array.ConvertAll(parameters, p => p.ParameterType));
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                _methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, parameters[i].Name);
+            }
+            return this;
+        }
+
+        public OperationContractBuilder SetAttribute(Attribute attribute)
+        {
+            _methodBuilder.SetCustomAttribute(BuilderHelper.GetAttributeConstructor(attribute));
+            return this;
+        }
+
         public void Build()
         {
             ILGenerator il = _methodBuilder.GetILGenerator();

@@ -56,6 +56,9 @@ namespace ESWebService.Utils
         {
             var pipeServer = new AnonymousPipeServerStream();
             pipeServer.ReadMode = PipeTransmissionMode.Byte;
+            // The reading end is made before the writer starts, which may finish and close the
+            // pipe first.
+            var pipeClient = new AnonymousPipeClientStream(PipeDirection.In, pipeServer.ClientSafePipeHandle);
 
             ThreadPool.QueueUserWorkItem(state =>
             {
@@ -64,14 +67,15 @@ namespace ESWebService.Utils
                 {
                     writeAction(pipeServer);
                     // Waits until the reader has consumed the data before disposing the write end.
-                    pipeServer.WaitForPipeDrain();
+                    // Mono can't wait; there a closed write end keeps its unread data for the reader.
+                    try { pipeServer.WaitForPipeDrain(); } catch (PlatformNotSupportedException) { }
                 }
 
                 // After everything is written sucessfully, initiate the callback if applicable
                 if (completionHandler != null)
                     completionHandler(methodName);
             });
-            return new AnonymousPipeClientStream(PipeDirection.In, pipeServer.ClientSafePipeHandle);
+            return pipeClient;
         }
 
         /// <summary>

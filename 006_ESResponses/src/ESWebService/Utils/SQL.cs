@@ -235,7 +235,16 @@ namespace ESWebService.Utils
                 dbConn.ConnectionString = connString;
                 dbConn.Open();
 
-                DataTable schemaTable = dbConn.GetSchema("Tables");
+                DataTable schemaTable;
+                try
+                {
+                    schemaTable = dbConn.GetSchema("Tables");
+                }
+                catch (ArgumentNullException)
+                {
+                    // Mono's ODBC provider has no schema collections; there the type stays unknown.
+                    return SQLObjectType.None;
+                }
 
                 foreach (DataRow row in schemaTable.Rows)
                 {

@@ -14,11 +14,13 @@ namespace ESDynamicWCFService.Core.OperationAttributes
     /// </summary>
     public class ESOperationAttribute : Attribute, System.ServiceModel.Dispatcher.IOperationInvoker, System.ServiceModel.Description.IOperationBehavior
     {
+        private int _inputCount = 30;
+
         public virtual Object[] AllocateInputs()
         {
-            // Fixed-size input array; with DeserializeRequest a no-op, these slots stay null
-            // unless something else fills them.
-            return new object[30];
+            // One slot per parameter of the operation (30 until it is applied); Mono's request
+            // formatters need the exact count.
+            return new object[_inputCount];
         }
 
         public virtual object Invoke(object instance, object[] inputs, out object[] outputs)
@@ -61,11 +63,36 @@ namespace ESDynamicWCFService.Core.OperationAttributes
             // Replaces the default invoker, so the service method itself is not called unless
             // Invoke forwards to it.
             dispatchOperation.Invoker = this;
+            _inputCount = operationDescription.Messages[0].Body.Parts.Count;
         }
 
         public void Validate(OperationDescription operationDescription)
         {
 
+        }
+
+        /// <summary>
+        /// Mono's WCF runs an operation without the ASP.NET request as HttpContext.Current, which
+        /// the service reads (session cookie, URL, query string); it is taken from the channel's
+        /// request context for the call.
+        /// </summary>
+        protected static object InvokeInHttpContext(Func<object> invoke)
+        {
+            if (System.Web.HttpContext.Current != null || OperationContext.Current == null)
+            {
+                return invoke();
+            }
+            object requestContext = OperationContext.Current.RequestContext;
+            object contextInfo = requestContext?.GetType().GetField("context", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(requestContext);
+            System.Web.HttpContext.Current = contextInfo?.GetType().GetProperty("Source")?.GetValue(contextInfo, null) as System.Web.HttpContext;
+            try
+            {
+                return invoke();
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = null;
+            }
         }
 
         /// <summary>
@@ -86,7 +113,7 @@ namespace ESDynamicWCFService.Core.OperationAttributes
             outputs = new object[0];
             // Routes all marked operations through one shared invoker; there are no out
             // parameters.
-            return ESWebService.Utils.MiscUtils.InvokeOperation(instance, webParams);
+            return InvokeInHttpContext(() => ESWebService.Utils.MiscUtils.InvokeOperation(instance, webParams));
         }
     }
 
@@ -110,7 +137,7 @@ namespace ESDynamicWCFService.Core.OperationAttributes
         public override object Invoke(object instance, object[] webParams, out object[] outputs)
         {
             outputs = new object[0];
-            return ESWebService.Utils.MiscUtils.InvokeOperation(instance, webParams);
+            return InvokeInHttpContext(() => ESWebService.Utils.MiscUtils.InvokeOperation(instance, webParams));
         }
     }
 }

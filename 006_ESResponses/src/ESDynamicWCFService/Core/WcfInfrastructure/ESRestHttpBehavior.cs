@@ -42,9 +42,60 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
     /// </summary>
     public class ESStreamHttpBehavior : WebHttpBehavior
     {
+        /// <summary>
+        /// Mono's web dispatcher does not record the operation's name as "HttpOperationName",
+        /// which HttpUtils.GetOperationName reads.
+        /// </summary>
+        protected override System.ServiceModel.Dispatcher.WebHttpDispatchOperationSelector GetOperationSelector(ServiceEndpoint endpoint)
+        {
+            return new NamedOperationSelector(endpoint);
+        }
+
+        /// <summary>
+        /// On Mono an operation's exception becomes a SOAP fault that the web encoder cannot write;
+        /// the handler answers HTTP 500 instead.
+        /// </summary>
+        protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher endpointDispatcher)
+        {
+            base.AddServerErrorHandlers(endpoint, endpointDispatcher);
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new HttpErrorHandler());
+        }
+
+        private class NamedOperationSelector : System.ServiceModel.Dispatcher.WebHttpDispatchOperationSelector
+        {
+            public NamedOperationSelector(ServiceEndpoint endpoint) : base(endpoint)
+            {
+            }
+
+            protected override string SelectOperation(ref Message message, out bool uriMatched)
+            {
+                string name = base.SelectOperation(ref message, out uriMatched);
+                message.Properties["HttpOperationName"] = name;
+                return name;
+            }
+        }
+
+        private class HttpErrorHandler : System.ServiceModel.Dispatcher.IErrorHandler
+        {
+            public bool HandleError(Exception error)
+            {
+                return false;
+            }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                if (error is EndpointNotFoundException)
+                {
+                    return;
+                }
+                fault = Message.CreateMessage(version, null);
+                fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty() { StatusCode = System.Net.HttpStatusCode.InternalServerError });
+            }
+        }
+
         protected override System.ServiceModel.Dispatcher.IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
         {
-            return new StreamDispatchMessageFormatter(operationDescription, isRequest: false);
+            return new StreamDispatchMessageFormatter(operationDescription, isRequest: false, base.GetReplyDispatchFormatter(operationDescription, endpoint));
         }
 
         protected override System.ServiceModel.Dispatcher.IClientMessageFormatter GetRequestClientFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
@@ -190,11 +241,13 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
     public class StreamDispatchMessageFormatter : System.ServiceModel.Dispatcher.IDispatchMessageFormatter
     {
         private OperationDescription _operation;
+        private System.ServiceModel.Dispatcher.IDispatchMessageFormatter _webFormatter;
         Dictionary<string, int> parameterNames;
 
-        public StreamDispatchMessageFormatter(OperationDescription operation, bool isRequest)
+        public StreamDispatchMessageFormatter(OperationDescription operation, bool isRequest, System.ServiceModel.Dispatcher.IDispatchMessageFormatter webFormatter)
         {
             _operation = operation;
+            _webFormatter = webFormatter;
             if (isRequest)
             {
                 int count = operation.Messages[0].Body.Parts.Count;
@@ -216,10 +269,19 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
         public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
         {
 
-            // Needs a current WebOperationContext, and the result must be a Stream; any other
-            // return type makes the cast throw. The content type is always application/json,
-            // whatever the stream holds.
-            return System.ServiceModel.Web.WebOperationContext.Current.CreateStreamResponse((Stream)result, "application/json");
+            // The result must be a Stream; any other return type makes the cast throw. The content
+            // type is always application/json, whatever the stream holds. Mono has no
+            // WebOperationContext.CreateStreamResponse; its web formatter sends a Stream result as
+            // the raw body.
+            Message reply = _webFormatter.SerializeReply(messageVersion, parameters, (Stream)result);
+            object property;
+            if (!reply.Properties.TryGetValue(HttpResponseMessageProperty.Name, out property))
+            {
+                property = new HttpResponseMessageProperty();
+                reply.Properties.Add(HttpResponseMessageProperty.Name, property);
+            }
+            ((HttpResponseMessageProperty)property).Headers[System.Net.HttpResponseHeader.ContentType] = "application/json";
+            return reply;
 
         }
 
