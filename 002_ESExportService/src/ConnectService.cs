@@ -4,7 +4,6 @@ using System.ServiceProcess;
 using System.Runtime.CompilerServices;
 
 using ESObjects;
-using ESManagerWin;
 
 // ReSharper disable once InconsistentNaming
 namespace ESExportService

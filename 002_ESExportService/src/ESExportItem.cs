@@ -722,10 +722,10 @@ namespace ESExportService
                                             head.BigEndian = false;
                                             head.ByteWidth = 1;
                                             head.CodePage = "65001";
-                                            head.Extent = QvxFieldHeader.QvxFieldExtent.ZeroTerminated;
+                                            head.Extent = QvxFieldHeader.QvxFieldExtent.QVX_ZERO_TERMINATED;
                                             head.FixPointDecimals = 0;
-                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QvNull;
-                                            head.Type = QvxFieldHeader.QvxFieldType.String;
+                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QVX_NULL_NEVER;
+                                            head.Type = QvxFieldHeader.QvxFieldType.QVX_TEXT;
                                             if (col.Index >= retVal.ColumnCount())
                                             {
                                                 head.FieldName = "-";
@@ -833,10 +833,10 @@ namespace ESExportService
                                             head.BigEndian = false;
                                             head.ByteWidth = 1;
                                             head.CodePage = "65001";
-                                            head.Extent = QvxFieldHeader.QvxFieldExtent.ZeroTerminated;
+                                            head.Extent = QvxFieldHeader.QvxFieldExtent.QVX_ZERO_TERMINATED;
                                             head.FixPointDecimals = 0;
-                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QvNull;
-                                            head.Type = QvxFieldHeader.QvxFieldType.String;
+                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QVX_NULL_NEVER;
+                                            head.Type = QvxFieldHeader.QvxFieldType.QVX_TEXT;
                                             if (col.Index >= rows.ColumnCount())
                                             {
                                                 head.FieldName = "-";
@@ -1083,7 +1083,7 @@ namespace ESExportService
                                                 // This looks up the column by the value's position,
                                                 // which assumes Values and rows.Columns line up one
                                                 // to one from the first column.
-                                                if (rows.Columns.ElementAt(valIndex).MemberType == ESMemberType.NUMERIC)
+                                                if (rows.Columns.ElementAt(valIndex).MemberType == ESMemberType.Numeric)
                                                 {
                                                     delimLine += "0";
                                                 }
@@ -1694,11 +1694,11 @@ namespace ESExportService
                 }
                 if (dimString.Length > 7)
                 {
-                    // Cutting the last 6 characters removes the final "'|' |" and its newline from
-                    // the row segments. The appended ",' |" makes a comma the separator between
-                    // the row indexes and the column indexes. If there are no row segments, this
-                    // step is skipped because the string is 7 characters or shorter.
-                    dimString = dimString.Substring(0, dimString.Length - 6) + ",' |" + Environment.NewLine;
+                    // Cutting the final "|' |" and its newline from the row segments leaves their
+                    // last "'", and the appended ",' |" makes a comma the separator between the
+                    // row indexes and the column indexes. If there are no row segments, this step
+                    // is skipped because the string is 7 characters or shorter.
+                    dimString = dimString.Substring(0, dimString.Length - 4 - Environment.NewLine.Length) + ",' |" + Environment.NewLine;
                 }
 
                 //Columns
@@ -1723,10 +1723,10 @@ namespace ESExportService
                 }
                 if (dimString.Length > 9)
                 {
-                    // Cutting the last 10 characters removes the trailing " | '|' |" and its
-                    // newline and closes the TurboIntegrator statement with ";". With no column
-                    // dimensions, this step trims whatever the row step left behind.
-                    dimString = dimString.Substring(0, dimString.Length - 10) + ";" + Environment.NewLine;
+                    // Cutting the trailing " | '|' |" and its newline closes the TurboIntegrator
+                    // statement with ";". With no column dimensions, this step trims whatever the
+                    // row step left behind.
+                    dimString = dimString.Substring(0, dimString.Length - 8 - Environment.NewLine.Length) + ";" + Environment.NewLine;
                 }
 
                 StringBuilder vTypeCheck = new StringBuilder();

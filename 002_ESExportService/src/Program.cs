@@ -15,7 +15,7 @@ namespace ESExportService
         public static Form1 _MainForm = null;
         public static string _ServiceName = "TM1Connect Data Agent";
         public static string _ConfigFileName = "DataAgent.config";
-        public static string _ConfigDir = System.Windows.Forms.Application.StartupPath;
+        public static string _ConfigDir = Path.GetDirectoryName(typeof(Program).Assembly.Location);
         public static string _ConfigPath = Path.Combine(_ConfigDir, _ConfigFileName);
 
         #endregion --- Constants ---
@@ -25,7 +25,7 @@ namespace ESExportService
             try
             {
                 // look for user settings file
-                string exefile = Path.Combine(System.Windows.Forms.Application.StartupPath, "ESExportService.exe.config");
+                string exefile = Path.Combine(_ConfigDir, "ESExportService.exe.config");
                 if (File.Exists(exefile))
                 {
                     // read application config

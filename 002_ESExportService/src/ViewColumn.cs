@@ -27,7 +27,7 @@ namespace ESExportService
         public ESDimensionDefn DimDefn { get; set; }
 
         private ESSubset _subset;
-        public ESMemberType MemberType = ESMemberType.None;
+        public ESMemberType MemberType = ESMemberType.Unknown;
 
         #region --- Hash Properties For Members ---
 

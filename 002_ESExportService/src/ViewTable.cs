@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 
-using ESManagerWin;
 using ESObjects;
 
 namespace ESExportService

@@ -13,9 +13,9 @@ namespace ESExportService.Classes
         /// </summary>
         public ConnectData ConnectData { get; set; }
         /// <summary>
-        /// Defaults to TM1ProcessNone, so a server whose JSON omits ProcType keeps that value.
+        /// Defaults to None, so a server whose JSON omits ProcType keeps that value.
         /// </summary>
-        private ESProcessDatasourceType _procType = ESProcessDatasourceType.TM1ProcessNone;
+        private ESProcessDatasourceType _procType = ESProcessDatasourceType.None;
         public ESProcessDatasourceType ProcType
         {
             get
