@@ -158,6 +158,8 @@ namespace ESManager
 			Warning = 0x00000004,  
 			Error = 0x00000008,
 			User = 0x00000010,
+			// Other names for the members above, as callers use them.
+			Debug = All,
 		}
 		#endregion Enums and Methods
 

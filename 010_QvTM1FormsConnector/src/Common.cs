@@ -1,5 +1,4 @@
 using ESObjects;
-using QvxLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

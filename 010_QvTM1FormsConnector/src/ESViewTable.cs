@@ -74,7 +74,7 @@ namespace QvTM1FormsConnector
             {
                 // The table is always filled from the SQL results; the view definition only
                 // supplies the table name.
-                ServiceReference.ESViewBySqlResponse viewResponse = _es.WebService.ESViewBySql(_sql);
+                ESResponses.ESViewBySqlResponse viewResponse = _es.WebService.ESViewBySql(_sql);
                 if (viewResponse == null || viewResponse.Results == null)
                 {
                     throw new Exception("Data table is empty");

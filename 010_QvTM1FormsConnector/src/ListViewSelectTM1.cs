@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Diagnostics;
 using System.Windows.Forms;
-using ESMgrWin;
 using ESObjects;
-using ESCDC;
 
 namespace QvTM1FormsConnector
 {

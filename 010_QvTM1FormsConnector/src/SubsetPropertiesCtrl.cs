@@ -9,6 +9,7 @@ using ESObjects;
 using ESManager;
 
 using QvTM1FormsConnector.WebRef;
+using ESResponses;
 
 using QvTM1FormsConnector.Code;
 
@@ -93,7 +94,7 @@ namespace QvTM1FormsConnector
             PageType = OriginalData.SubsetType;
 
             ESLibrariesGetResponse libs = SelectionDlg.WebService.WebService.ESLibrariesGet();
-            if (libs == null || libs.Libraries == null || libs.Libraries.Length < 1)
+            if (libs == null || libs.Libraries == null || libs.Libraries.Count < 1)
             {
                 // The radio button is disabled only when it is not the saved type, so a saved
                 // library selection can still be shown even if the server now lists no libraries.
@@ -210,7 +211,7 @@ namespace QvTM1FormsConnector
                         ComboBoxLibraryType.Items.Clear();
 
                         ESLibrariesGetResponse libs = SelectionDlg.WebService.WebService.ESLibrariesGet();
-                        if (libs != null && libs.Libraries != null && libs.Libraries.Length > 0)
+                        if (libs != null && libs.Libraries != null && libs.Libraries.Count > 0)
                         {
                             ComboBoxLibraryType.Items.AddRange(libs.Libraries.Select(x => x.Name).ToArray());
 
@@ -517,7 +518,7 @@ namespace QvTM1FormsConnector
             try
             {
                 ESLibrariesGetResponse libs = SelectionDlg.WebService.WebService.ESLibrariesGet();
-                if (libs != null && libs.Libraries.Length > 0)
+                if (libs != null && libs.Libraries.Count > 0)
                 {
                     string sSelValue = ComboBoxLibraryType.SelectedItem.ToString();
                     ESLibrary temp = libs.Libraries.First(x => x.Name == sSelValue);

@@ -1,5 +1,7 @@
 namespace QvTM1FormsConnector.WebRef {
     using System;
+    using ESResponses;
+    using ESObjects;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -1,4 +1,6 @@
 namespace QvTM1FormsConnector.WebRef {
+    using ESResponses;
+    using ESObjects;
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class ESWebClient : System.ServiceModel.ClientBase<QvTM1FormsConnector.WebRef.ESWeb>, QvTM1FormsConnector.WebRef.ESWeb {

@@ -1,5 +1,4 @@
 using RenneNia;
-using ESMgrWin;
 using QvTM1FormsConnector.WebRef;
 using System.CodeDom.Compiler;
 using System.Runtime.Serialization;
