@@ -56,3 +56,43 @@ namespace Backend.Tests.QvTM1FormsConnector
         }
     }
 }
+
+namespace Backend.Tests.QvTM1FormsConnector
+{
+    using System.Reflection;
+    using QlikView.Qvx.QvxLibrary;
+
+    public class ViewTableTests
+    {
+        /// <summary>
+        /// The rows ESViewTable serves for the data table ESViewBySql answers with (reached only
+        /// behind the licence check, so the table is set here as the web service would fill it).
+        /// </summary>
+        [Fact]
+        public void TheQvxRowsFollowTheDataTablesColumns()
+        {
+            Type viewTableType = typeof(ESConnection).Assembly.GetType("QvTM1FormsConnector.ESViewTable");
+            object viewTable = viewTableType.GetConstructor(new[] { typeof(global::QvTM1FormsConnector.WebServiceManager), typeof(ESViewDefn) })
+                .Invoke(new object[] { null, null });
+            var data = new ESDataTable
+            {
+                Columns = new List<ESDataColumnInfo> { new ESDataColumnInfo { Name = "Region" }, new ESDataColumnInfo { Name = "Jan" } },
+                Rows = new List<List<ESDataColumn>>
+                {
+                    new List<ESDataColumn> { new ESDataColumn { Value = "Norway" }, new ESDataColumn { Value = 10.0 } },
+                    new List<ESDataColumn> { new ESDataColumn { Value = "Sweden" }, new ESDataColumn { Value = null } }
+                }
+            };
+            var table = new QvxTable();
+            viewTableType.GetField("_dataTable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(viewTable, data);
+            viewTableType.GetField("_table", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(viewTable, table);
+
+            table.Fields = (QvxField[])viewTableType.GetMethod("CreateFields").Invoke(viewTable, null);
+            var rows = ((IEnumerable<QvxDataRow>)viewTableType.GetMethod("GetRows", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewTable, null)).ToList();
+
+            Assert.Equal(new[] { "Region", "Jan" }, table.Fields.Select(f => f.FieldName));
+            Assert.Equal(new object[] { "Norway", "10" }, table.Fields.Select(f => rows[0][f]));
+            Assert.Equal("", rows[1][table.Fields[1]]);
+        }
+    }
+}
