@@ -4,8 +4,6 @@ using System.ServiceProcess;
 using System.Windows;
 using System.Windows.Media;
 using RenneNia;
-using RenneNia.Management;
-using ESMgrWin;
 using MahApps.Metro;
 using Microsoft.Web.Administration;
 using Mono.Options;
@@ -150,7 +148,7 @@ namespace ServerConfiguration
                                         ServiceInstaller.InstallService(
                                             $"TM1Connect Data Agent",
                                             "TM1Connect Data Agent",
-                                            Path.Combine(RenneNia.WebDirectory.CDCProgramDir,"TM1Connect", "DataAgent", "ESExportService.exe"));
+                                            Path.Combine(WebDirectory.DALRIVIKProgramDir,"TM1Connect", "DataAgent", "ESExportService.exe"));
                                         Lgr.LogInfo("New DataAgent Service Installed");
                                     }
                                     catch (Exception err)

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Telerik.Windows.Controls;
 using System.Xml.XPath;
 using Microsoft.Web.Administration;
-using ESMgrWin;
 using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;

@@ -7,10 +7,9 @@ using System.Windows.Forms;
 using MahApps.Metro.Controls;
 using Microsoft.Web.Administration;
 using Newtonsoft.Json;
-using ServerConfiguration.Client;
-using ServerConfiguration.Controllers;
 using MessageBox = System.Windows.MessageBox;
 using TreeView = System.Windows.Controls.TreeView;
+using ESExportService.Classes;
 
 namespace ServerConfiguration
 {

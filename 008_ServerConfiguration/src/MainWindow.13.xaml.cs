@@ -12,12 +12,6 @@ namespace ServerConfiguration
     /// </summary>
     public partial class MainWindow
     {
-        /// <summary>
-        /// Typed dynamic, so ItemType and the call to UpgradeApplication are bound at run time; a
-        /// missing member throws RuntimeBinderException rather than failing the build.
-        /// </summary>
-        public static dynamic ActiveObject { get; set; }
-
         private void btnUpgrade_Click(object sender, RoutedEventArgs e)
         {
             // Closing the dialog cannot return anything but Yes or No here, so every answer other

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using Telerik.Windows.Controls;
 using System.Windows.Threading;
 
-using ESMgrWin;
 using System.ComponentModel;
 using log4net.Core;
 using System.Xml.Linq;

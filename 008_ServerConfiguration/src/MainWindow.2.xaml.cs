@@ -2,11 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using ESMgrWin;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using RenneNia;
-using RenneNia.UI;
 using Newtonsoft.Json;
 using ServerConfiguration.Properties;
 
@@ -66,20 +64,20 @@ namespace ServerConfiguration
                 //Set header text color
                 ServersText.Foreground = Globals.ProductColorBrush;
                 //Update settings on new version
-                if (Settings.Default.UpdateRequired)
+                if (Properties.Settings.Default.UpdateRequired)
                 {
-                    Settings.Default.Upgrade();
-                    Settings.Default.UpdateRequired = false;
+                    Properties.Settings.Default.Upgrade();
+                    Properties.Settings.Default.UpdateRequired = false;
                 }
 
                 //Was the last mode basic or advanced?
-                Globals.ViewMode = Settings.Default.LastViewedMode;
+                Globals.ViewMode = Properties.Settings.Default.LastViewedMode;
                 //Was there a last viewed application
-                if (!String.IsNullOrEmpty(Settings.Default.LastViewedApplication))
+                if (!String.IsNullOrEmpty(Properties.Settings.Default.LastViewedApplication))
                 {
                     //Deserialize the last viewed application
                     Globals.LastViewedApplication =
-                        JsonConvert.DeserializeObject<ApplicationItem>(Settings.Default.LastViewedApplication);
+                        JsonConvert.DeserializeObject<ApplicationItem>(Properties.Settings.Default.LastViewedApplication);
                     
                     ActiveObject = Globals.LastViewedApplication;
 

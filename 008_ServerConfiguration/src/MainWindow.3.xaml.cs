@@ -9,7 +9,6 @@ using log4net.Appender;
 using System.Windows.Threading;
 using System.Threading;
 using System.ComponentModel.Design;
-using ESMgrWin;
 using System.ServiceProcess;
 using Microsoft.Web.Administration;
 using log4net.Util;
@@ -25,7 +24,6 @@ using System.Runtime.Serialization.Json;
 using Telerik.Windows.Controls.Navigation;
 using System.Linq.Expressions;
 using Telerik.Windows.Controls.GridView;
-using ActiveDatabases;
 using Telerik.Windows.Data;
 
 namespace ServerConfiguration

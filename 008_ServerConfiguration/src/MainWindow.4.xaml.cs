@@ -13,7 +13,6 @@ using log4net;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
-using TM1APIMgr;
 using ESObjects;
 
 using Newtonsoft.Json;
@@ -26,7 +25,6 @@ using MahApps.Metro.Controls;
 using System.Xml.Serialization;
 
 using Path = System.IO.Path;
-using TM1ODataNetx64;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
 using System.Xml.XPath;

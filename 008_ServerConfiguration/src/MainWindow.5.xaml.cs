@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Microsoft.Web.Administration;
+using ESExportService.Classes;
 
 namespace ServerConfiguration
 {

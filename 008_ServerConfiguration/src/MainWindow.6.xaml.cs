@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 
-using ArmoryIISMgr;
-using ArmoryESMgr;
 using System.Windows.Threading;
 
 namespace ServerConfiguration

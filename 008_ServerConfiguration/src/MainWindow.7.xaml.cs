@@ -32,20 +32,16 @@ using System.Security.AccessControl;
 using System.ComponentModel.Design;
 
 using System.Security;
-using CAMMgr;
 using System.Drawing;
 using System.ServiceProcess;
 using Microsoft.CSharp.RuntimeBinder;
 using SITE = Microsoft.Web.Administration.Site;
 using APP = Microsoft.Web.Administration.Application;
 using VDIR = Microsoft.Web.Administration.VirtualDirectory;
-using TM1 = TM1ApiMgr;
 using System.Windows.Interop;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.CompilerServices;
-using TM1;
-using ODataDriver;
-using TM1ODataNetx64;
+using ESExportService.Classes;
 
 
 

@@ -6,13 +6,11 @@ using System.Windows.Shapes;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Application = System.Windows.Application;
-using User = ServerConfiguration.TM1NetAdmin.User;
 using System.Linq.Expressions;
 using log4net.Plugin;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Json;
-using ESMgr;
 using MahApps.Metro.Controls;
 using Path = System.IO.Path;
 

@@ -1,5 +1,4 @@
 using RenneNia;
-using ESMgrWin;
 using MahApps.Metro.Controls;
 using System;
 
@@ -19,7 +18,7 @@ namespace ServerConfiguration
         /// </summary>
         private static dynamic _activeObject;
 
-        public static object ActiveObject
+        public static dynamic ActiveObject
         {
             get
             {
@@ -48,12 +47,8 @@ namespace ServerConfiguration
         }
 
         public ucApplicationPoolEditor applicationPoolEditor;
-        public ucServerApplicationEditor serverApplicationEditor;
-        public ucDataAgentEditor dataAgentEditor;
         public static ucDataAgentList dataAgentList;
-        public ucSiteEditor siteEditor;
 
-        bool IsEditMode;
         bool IsRegistered;
         bool IsExpired;
         int trialDaysLeft;

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TM1.Utilities;
 using Telerik.Windows.Controls;
+using ESExportService.Classes;
 
 namespace ServerConfiguration
 {

@@ -2,16 +2,12 @@ using System;
 using System.ServiceProcess;
 using System.Windows;
 using System.Windows.Controls;
-using ES_Classes;
-using ES_Mgr;
 using IWshRuntimeLibrary;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
-using ServerConfigurationClasses;
-using TM1;
-using TM1ApiMgr;
 using Button = Telerik.Windows.Controls.Navigation.Button;
 using MessageBox = System.Windows.MessageBox;
+using ESExportService.Classes;
 
 namespace ServerConfiguration
 {

@@ -25,7 +25,7 @@ namespace ServerConfiguration
                     this.txtPoolName.IsEnabled = true;
                     // A pool still used by at least one application keeps its current name, so the
                     // name box is locked before it is filled.
-                    if (IISMgr.GetApplicationsUsingPool(MainWindow.ActiveObject.Name).Count >= 1)
+                    if (IISMgr.GetApplicationsUsingPool(MainWindow.ActiveObject.Name) >= 1)
                     {
                         this.txtPoolName.IsEnabled = false;
                     }

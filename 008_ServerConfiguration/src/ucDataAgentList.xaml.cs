@@ -6,10 +6,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ServerConfiguration.Objects;
 using Newtonsoft.Json;
 using System.Windows.Forms;
-using Data_Integrator;
 
 namespace ServerConfiguration
 {

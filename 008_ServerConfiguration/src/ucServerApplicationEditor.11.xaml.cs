@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using Microsoft.Web.Administration;
 using log4net; 
 
-using Longitude.BIAPI;
 namespace ServerConfiguration
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
-using Utils;
 using System.IO;
 using Microsoft.Web.Administration;
 using System.Xml;
@@ -199,7 +198,7 @@ namespace ServerConfiguration
 
                         // The settings are saved before the pool restarts, so the application
                         // starts with the new configuration.
-                        SaveSettings(settings, settings.Config);
+                        settings.SaveSettings(settings.Config);
 
                         //Start the App Pool again
                         if ((ap != null) && (ap.State == ObjectState.Stopped))

@@ -7,7 +7,6 @@ using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Web.Administration;
-using TM1ODataNetv4.Integration;
 using Newtonsoft.Json;
 
 namespace ServerConfiguration

@@ -13,6 +13,7 @@ using RenneNia;
 using Microsoft.Win32;
 using System.ServiceProcess;
 using System.Net.NetworkInformation;
+using Application = System.Windows.Application;
 
 
 namespace ServerConfiguration

@@ -10,7 +10,7 @@ using Microsoft.Win32;
 
 namespace ServerConfiguration
 {
-    public partial class ucServerApplicationEditor : System.Windows.Controls.UserControl, IComponentConnector
+    public partial class ucServerApplicationEditor : System.Windows.Controls.UserControl
     {
         #region Private controls
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.IO;
 using System.ServiceProcess;
 using System.Windows.Threading;
-using ESMgrWin;
 using Microsoft.Win32;
 using Telerik.Windows.Controls;
 

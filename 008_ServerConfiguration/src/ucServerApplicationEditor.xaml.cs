@@ -15,15 +15,9 @@ using System.Security.Principal;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using TABX;
-using ESYNC;
-using TM1ODataNetx64;
-using TM1ODataNetx64.Impl.V11;
-using TM1ODataNetx64.Serializers;
 using System.Security.Policy;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
-using static ServerConfiguration.General;
 
 namespace ServerConfiguration
 {
@@ -58,7 +52,7 @@ namespace ServerConfiguration
         /// <summary>
         /// Declared as Object, so any reader has to cast it before using it as a specific type.
         /// </summary>
-        public Object sourceItem { get; set; }
+        public dynamic sourceItem { get; set; }
         public string siteName { get; set; }
         #endregion
 

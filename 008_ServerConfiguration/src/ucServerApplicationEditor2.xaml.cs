@@ -1,5 +1,5 @@
 using RenneNia;
-using ESManager.ESMgrWin;
+using static ESManager.ESMgrWin;
 using ServerConfiguration.Properties;
 using System;
 using System.ComponentModel;
@@ -177,7 +177,7 @@ namespace ServerConfiguration
 
             var headlessBrowserPath = System.IO.Path.Combine(MiscUtils.GetCurrentDirectory(), "phantomjs.exe");
             tempTM1.HeadlessBrowserPath = tempTM1Admin.HeadlessBrowserPath = headlessBrowserPath;
-            tempTM1.AuthScript = tempTM1Admin.AuthScript = Settings.Default.AuthScript;
+            tempTM1.AuthScript = tempTM1Admin.AuthScript = Properties.Settings.Default.AuthScript;
 
             bool isIntegrated = true;
             // A null IsChecked keeps the integrated path, so no credentials are asked for or

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ESManager;
 
@@ -39,7 +40,7 @@ namespace ESExportService.Classes
         public TraceConfiguration LogData { get; set; }
 
         [JsonProperty]
-        public TM1ConnectServer[] TM1ConnectServers { get; set; }
+        public List<TM1ConnectServer> TM1ConnectServers { get; set; }
 
 
 
