@@ -35,12 +35,7 @@ namespace ESExportService
         /// </summary>
         public static string MakeUrl(string uri)
         {
-            string url = (uri ?? "").Trim().TrimEnd('/');
-            if (url.EndsWith("/soap", StringComparison.OrdinalIgnoreCase))
-                return url;
-            if (!url.EndsWith(".svc", StringComparison.OrdinalIgnoreCase))
-                url += "/ESWeb.svc";
-            return url + "/soap";
+            return ESResponses.ESWebEndpoint.SoapUrl(uri);
         }
 
         /// <summary>

@@ -119,42 +119,7 @@ namespace ServerConfiguration
                                 // the agent.
                                 if (Globals.DataAgentInstall == "true")
                                 {
-                                    
-                                        // An existing service is removed first so the install
-                                        // below does not meet a service of the same name; a failed
-                                        // removal is only logged and the install is still tried.
-                                        try
-                                        {
-                                            if (Globals.IsDataAgentInstalled)
-                                            {
-                                                ServiceInstaller.Uninstall("TM1Connect Data Agent");
-                                                Lgr.LogInfo("DataAgent Service Uninstalled");
-                                            }
-                                            else
-                                            {
-                                                Lgr.LogInfo("TM1Connect Data Agent Service Not Present");
-                                        }
-
-                                        }
-                                        catch (Exception error)
-                                        {
-                                            Lgr.LogError(error.Message, error);
-                                        }
-
-                                    try
-                                    {
-                                        // Install failures are logged but do not stop startup; the
-                                        // window still opens.
-                                        ServiceInstaller.InstallService(
-                                            $"TM1Connect Data Agent",
-                                            "TM1Connect Data Agent",
-                                            Path.Combine(WebDirectory.DALRIVIKProgramDir,"TM1Connect", "DataAgent", "ESExportService.exe"));
-                                        Lgr.LogInfo("New DataAgent Service Installed");
-                                    }
-                                    catch (Exception err)
-                                    {
-                                        Lgr.LogError(err.Message, err);
-                                    }
+                                    DataAgent.InstallService();
                                 }
 
                                 ThemeManager.ChangeAppStyle(Current, ThemeManager.GetAccent("TM1Connect"), themeData.Item1);

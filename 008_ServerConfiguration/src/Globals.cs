@@ -105,9 +105,12 @@ namespace ServerConfiguration
             get { return Host + "/"; }
         }
 
+        /// <summary>The web sites folder's name holds the IIS version, read once from the registry.</summary>
+        private static string _webSitesFolder;
+
         public static string WebSitesPath
         {
-            get { return ServerPath + "Web Sites (IIS " + IISMgr.GetIISVersion() + ")/"; }
+            get { return ServerPath + (_webSitesFolder ?? (_webSitesFolder = "Web Sites (IIS " + IISMgr.GetIISVersion() + ")")) + "/"; }
         }
 
         public static string AgentsPath

@@ -24,19 +24,6 @@ namespace QvTM1FormsConnector
         public string LastError { get; private set; }
 
         /// <summary>
-        /// The SOAP endpoint of a web service given by its site, its ESWeb.svc or the endpoint itself.
-        /// </summary>
-        public static string MakeUrl(string uri)
-        {
-            string url = (uri ?? "").Trim().TrimEnd('/');
-            if (url.EndsWith("/soap", StringComparison.OrdinalIgnoreCase))
-                return url;
-            if (!url.EndsWith(".svc", StringComparison.OrdinalIgnoreCase))
-                url += "/ESWeb.svc";
-            return url + "/soap";
-        }
-
-        /// <summary>
         /// Signs in to the web service at url; false, with LastError, when it refuses.
         /// </summary>
         public bool Initialize(string url, TM1Connection connection)
@@ -44,7 +31,7 @@ namespace QvTM1FormsConnector
             LastError = null;
             try
             {
-                URL = MakeUrl(url);
+                URL = ESResponses.ESWebEndpoint.SoapUrl(url);
                 WebService = new ESWebClient(new BasicHttpBinding { AllowCookies = true, MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(URL));
                 ESError error = WebService.TM1Login(connection.UserName, connection.Password, connection.CamNamespace, connection.CamPassport).ErrorInfo;
                 if (error == null || error.Success)
