@@ -88,6 +88,70 @@ namespace Backend.Tests.ESWebService
         }
 
         [Fact]
+        public void AWrappedJsonBodyOfSeveralParametersReachesEachOperation()
+        {
+            string body = "{\"Email\":\"\",\"ProcessName\":\"Load Sales\",\"Param1\":\"2030\",\"ChoreName\":\"Nightly\",\"Name\":\"Plans\",\"Path\":\"\","
+                + "\"Type\":\"tm1folder\",\"Reference\":\"\",\"Delete\":false,\"RenameSource\":false}";
+
+            foreach (string operation in new[] { "TM1ProcessExecute", "TM1ProcessExecuteBackground", "TM1ChoreExecuteBackground", "ESApplicationCreate", "ESApplicationRemove", "ESApplicationRename" })
+            {
+                JObject response = Post(operation, body, "application/json");
+
+                Assert.True(((string)response["ErrorInfo"]["Details"] + response["ErrorInfo"]["Message"]).Contains(NotRegistered), operation + ": " + response);
+            }
+        }
+
+        [Fact]
+        public void AnEmptyJsonBodyIsAnsweredAndTheServiceGoesOn()
+        {
+            JObject response = Post("TM1PublishedViewListGet", "", "application/json");
+
+            Assert.Contains(NotRegistered, (string)response["ErrorInfo"]["Message"]);
+            Assert.True((bool)Get("TM1IsAdmin")["Results"]);
+        }
+
+        [Fact]
+        public void AnOperationThatTakesTheRawBodyTakesItWhateverItsContentType()
+        {
+            JObject response = Post("ESViewBySql", "select 6*7 as answer", "application/json");
+
+            Assert.Equal(42, (int)response["Results"]["Rows"][0][0]["Value"]);
+        }
+
+        [Fact]
+        public void ADeleteReachesItsOperationWithItsBody()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Delete, SiteFixture.Url + "json/SQLStoredProcedureDefnDelete")
+            {
+                Content = new StringContent("{\"StoredProcedureDefn\":{\"Name\":\"Managers\"}}", Encoding.UTF8, "application/json")
+            };
+
+            JObject response = JObject.Parse(_site.Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+
+            Assert.Equal("SQLStoredProcedureDefnDelete", (string)response["ErrorInfo"]["Method"]);
+            Assert.Contains(NotRegistered, (string)response["ErrorInfo"]["Message"]);
+        }
+
+        [Fact]
+        public void APublishedObjectTakesItsParametersFromTheQueryString()
+        {
+            JObject response = Get("NordicRegions?Members=Norway;Italy");
+
+            Assert.Equal(new[] { "Norway", "Italy" }, response["Results"]["Members"].Select(m => (string)m["ID"]));
+        }
+
+        [Fact]
+        public void TheConnectorsProxyCallsESViewBySqlOverSoapAsItDeclaresIt()
+        {
+            var webService = new global::QvTM1FormsConnector.WebServiceManager();
+            webService.Initialize("http://127.0.0.1:8080", new global::RenneNia.TM1Connection { AuthType = "TM1", UserName = "admin", Password = "apple" });
+
+            ESResponses.ESViewBySqlResponse response = webService.WebService.ESViewBySql("select Region, Jan from UnitsByRegion");
+
+            Assert.Contains(NotRegistered, response.ErrorInfo.Message);
+        }
+
+        [Fact]
         public void AnOperationBehindTheLicenceCheckAnswersOverSoapWithItsRefusal()
         {
             var request = new StringContent("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><TM1ServerCubes xmlns=\"http://tempuri.org/\">"
@@ -106,7 +170,7 @@ namespace Backend.Tests.ESWebService
             string name = "test-" + Guid.NewGuid().ToString("N") + ".txt";
             try
             {
-                JObject put = Post("ESApplicationFilePut", "{\"Filename\":\"" + name + "\",\"Path\":\"\",\"Content\":[104,105,33]}", "text/plain");
+                JObject put = Post("ESApplicationFilePut", "{\"Filename\":\"" + name + "\",\"Path\":\"\",\"Content\":[104,105,33]}", "application/json");
                 JObject get = Get("ESApplicationFileGet?Path=" + name);
 
                 Assert.True((bool)put["ErrorInfo"]["Success"]);

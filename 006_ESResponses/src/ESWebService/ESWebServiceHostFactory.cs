@@ -7,8 +7,13 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
 
 namespace ESWebService
 {
@@ -30,10 +35,68 @@ namespace ESWebService
             Type serviceType = ServiceTypeGet();
             var host = new ServiceHost(serviceType, baseAddresses);
 
-            var webBinding = new WebHttpBinding { MaxReceivedMessageSize = int.MaxValue, TransferMode = TransferMode.StreamedResponse };
+            var webBinding = new WebHttpBinding { MaxReceivedMessageSize = int.MaxValue, TransferMode = TransferMode.StreamedResponse, ContentTypeMapper = new ESStreamHttpBehavior.RawContentTypeMapper() };
             host.AddServiceEndpoint(serviceType, webBinding, "json").Behaviors.Add(new ESStreamHttpBehavior());
-            host.AddServiceEndpoint(serviceType, new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, "soap");
+            host.AddServiceEndpoint(serviceType, new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, "soap").Behaviors.Add(new SoapStreamBehavior());
             return host;
+        }
+
+        /// <summary>
+        /// On the SOAP endpoint, an operation that takes the raw body (one Stream parameter) takes
+        /// its element's base64 content, as the contract has it, or else the element's text: the
+        /// clients' proxies send ESViewBySql's SQL as a string.
+        /// </summary>
+        private class SoapStreamBehavior : IEndpointBehavior
+        {
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+            {
+            }
+
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+            {
+            }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                foreach (DispatchOperation operation in endpointDispatcher.DispatchRuntime.Operations)
+                {
+                    var parts = endpoint.Contract.Operations.Find(operation.Name).Messages[0].Body.Parts;
+                    if (parts.Count == 1 && parts[0].Type == typeof(Stream))
+                        operation.Formatter = new SoapStreamFormatter(operation.Formatter);
+                }
+            }
+
+            public void Validate(ServiceEndpoint endpoint)
+            {
+            }
+        }
+
+        private class SoapStreamFormatter : IDispatchMessageFormatter
+        {
+            private readonly IDispatchMessageFormatter _formatter;
+
+            public SoapStreamFormatter(IDispatchMessageFormatter formatter)
+            {
+                _formatter = formatter;
+            }
+
+            public void DeserializeRequest(Message message, object[] parameters)
+            {
+                string text = "";
+                using (XmlDictionaryReader reader = message.GetReaderAtBodyContents())
+                {
+                    reader.ReadStartElement();
+                    if (reader.IsStartElement())
+                        text = reader.ReadElementContentAsString();
+                }
+                bool base64 = text.Length % 4 == 0 && Regex.IsMatch(text, "^[A-Za-z0-9+/]*={0,2}$");
+                parameters[0] = new MemoryStream(base64 ? Convert.FromBase64String(text) : Encoding.UTF8.GetBytes(text));
+            }
+
+            public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+            {
+                return _formatter.SerializeReply(messageVersion, parameters, result);
+            }
         }
 
         public static Type ServiceTypeGet()

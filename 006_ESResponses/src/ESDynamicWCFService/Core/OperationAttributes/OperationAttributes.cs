@@ -82,9 +82,7 @@ namespace ESDynamicWCFService.Core.OperationAttributes
             {
                 return invoke();
             }
-            object requestContext = OperationContext.Current.RequestContext;
-            object contextInfo = requestContext?.GetType().GetField("context", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(requestContext);
-            System.Web.HttpContext.Current = contextInfo?.GetType().GetProperty("Source")?.GetValue(contextInfo, null) as System.Web.HttpContext;
+            System.Web.HttpContext.Current = RequestHttpContext();
             try
             {
                 return invoke();
@@ -93,6 +91,16 @@ namespace ESDynamicWCFService.Core.OperationAttributes
             {
                 System.Web.HttpContext.Current = null;
             }
+        }
+
+        /// <summary>
+        /// The ASP.NET request of the current call, from the channel's request context.
+        /// </summary>
+        public static System.Web.HttpContext RequestHttpContext()
+        {
+            object requestContext = OperationContext.Current?.RequestContext;
+            object contextInfo = requestContext?.GetType().GetField("context", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(requestContext);
+            return contextInfo?.GetType().GetProperty("Source")?.GetValue(contextInfo, null) as System.Web.HttpContext;
         }
 
         /// <summary>

@@ -1,16 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Web;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
+using Newtonsoft.Json.Linq;
 using RenneNia;
 
 namespace ESDynamicWCFService.Core.WcfInfrastructure
@@ -71,6 +74,8 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
             {
                 string name = base.SelectOperation(ref message, out uriMatched);
                 message.Properties["HttpOperationName"] = name;
+                // As under IIS, Via is the request's address with its query, which HttpUtils reads.
+                message.Properties.Via = message.Headers.To ?? message.Properties.Via;
                 return name;
             }
         }
@@ -90,6 +95,23 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
                 }
                 fault = Message.CreateMessage(version, null);
                 fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty() { StatusCode = System.Net.HttpStatusCode.InternalServerError });
+            }
+        }
+
+        protected override System.ServiceModel.Dispatcher.IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+        {
+            return new JsonRequestDispatchMessageFormatter(operationDescription, base.GetRequestDispatchFormatter(operationDescription, endpoint));
+        }
+
+        /// <summary>
+        /// The binding's content type mapper: every body is read raw, whatever its content type,
+        /// so that the request formatter gets it as the client sent it.
+        /// </summary>
+        public class RawContentTypeMapper : WebContentTypeMapper
+        {
+            public override WebContentFormat GetMessageFormatForContentType(string contentType)
+            {
+                return WebContentFormat.Raw;
             }
         }
 
@@ -233,6 +255,59 @@ namespace ESDynamicWCFService.Core.WcfInfrastructure
             }
         }
 
+    }
+
+    /// <summary>
+    /// Binds an operation's parameters from the request as its clients send it. A GET, and an
+    /// operation that takes the raw body (a Stream parameter), go to the web formatter; any other
+    /// operation's parameters come from its JSON body, by name where the body is wrapped. Mono's
+    /// web formatter binds no wrapped JSON body, and its channel drops the body of a DELETE, so
+    /// the body is read from the request. An empty body leaves the parameters unset.
+    /// </summary>
+    public class JsonRequestDispatchMessageFormatter : System.ServiceModel.Dispatcher.IDispatchMessageFormatter
+    {
+        private OperationDescription _operation;
+        private System.ServiceModel.Dispatcher.IDispatchMessageFormatter _webFormatter;
+
+        public JsonRequestDispatchMessageFormatter(OperationDescription operation, System.ServiceModel.Dispatcher.IDispatchMessageFormatter webFormatter)
+        {
+            _operation = operation;
+            _webFormatter = webFormatter;
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+            MessagePartDescriptionCollection parts = _operation.Messages[0].Body.Parts;
+            object request;
+            message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out request);
+            if ((request as HttpRequestMessageProperty)?.Method == "GET" || parts.Any(p => p.Type == typeof(Stream)))
+            {
+                _webFormatter.DeserializeRequest(message, parameters);
+                return;
+            }
+            string body = new StreamReader(OperationAttributes.ESOperationAttribute.RequestHttpContext().Request.InputStream).ReadToEnd();
+            if (body.Trim().Length == 0)
+            {
+                return;
+            }
+            JToken json = JToken.Parse(body);
+            WebMessageBodyStyle style = _operation.Behaviors.Find<WebInvokeAttribute>()?.BodyStyle ?? WebMessageBodyStyle.Bare;
+            bool wrapped = parts.Count > 1 || style == WebMessageBodyStyle.Wrapped || style == WebMessageBodyStyle.WrappedRequest;
+            for (int i = 0; i < parts.Count; i++)
+            {
+                JToken value = wrapped ? (json as JObject)?[parts[i].Name] : json;
+                if (value != null)
+                {
+                    var serializer = new DataContractJsonSerializer(parts[i].Type);
+                    parameters[i] = serializer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(value.ToString(Newtonsoft.Json.Formatting.None))));
+                }
+            }
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+            return _webFormatter.SerializeReply(messageVersion, parameters, result);
+        }
     }
 
     /// <summary>
