@@ -31,7 +31,8 @@ namespace ESObjects
         VIEW = View, xlView = View, xlURL = URL, xlWebLink = URLExternal, xlUnknown = Unknown,
         None = Unknown, Document = Blob, CubeView = View, Reference = FolderReference, ReferenceFile = WebFileExternal,
         ReferenceFolder = WebFolderExternal, ReferencePath = WebFolderReference, WebFolder = WebFolderReference,
-        // The entries of the web service's own application tree.
-        Book = 17, CubeViewer = 18, TM1Folder = 19, TM1Path = 20, PublishedApp = 21, LocalApplication = 22
+        // The entries of the web service's own application tree; a folder of TM1 applications
+        // goes by both names.
+        Book = 17, CubeViewer = 18, TM1Path = 20, PublishedApp = 21, LocalApplication = 22, TM1Folder = TM1Path
     }
 }

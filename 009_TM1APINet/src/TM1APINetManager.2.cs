@@ -1011,6 +1011,7 @@ namespace TM1APINet
             {
                 ESApplicationDefn app = new ESApplicationDefn();
                 ((TM1ApplicationDefn)app).ID = Name;
+                ((TM1ApplicationDefn)app).ApplicationTypeEnum = ESApplicationType.Blob;
                 _oDataNet.TM1AplicationDelete(app);
                 return;
             }

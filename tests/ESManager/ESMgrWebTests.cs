@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using Backend.Tests.TM1;
 using ESManager;
 using ESObjects;
+using TM1APINet;
 using Xunit;
 
 namespace Backend.Tests.ESManager
@@ -49,6 +52,39 @@ namespace Backend.Tests.ESManager
             ESPublishedView saved = ESPublishedView.Load(Path.Combine(_data, "WebMethods", "CustomViews", "Sales", "SalesUnits.view"));
             Assert.Equal("Units", saved.ViewDefn.ViewName);
             Assert.Equal("SalesUnits", ((ESView)saved.Results.Results).ViewName);
+        }
+    }
+
+    [Collection("TM1 server")]
+    public class ESMgrWebApplicationTests : IDisposable
+    {
+        private readonly string _data = Path.Combine(Path.GetTempPath(), "eswebdata-" + Guid.NewGuid().ToString("N"));
+        private readonly TM1ServerFixture _server;
+
+        public ESMgrWebApplicationTests(TM1ServerFixture server)
+        {
+            _server = server;
+            Directory.CreateDirectory(Path.Combine(_data, "WebMethods"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_data, true);
+        }
+
+        [Fact]
+        public void AnApplicationOfTypeTM1FolderIsListedInTheTree()
+        {
+            TM1APINetManager api = _server.Login().Api;
+            api.TM1ApplicationURLAdd("http://localhost/budget.html", "Budget", "Applications/Plans");
+            ESMgrWeb.Init(_data, api);
+            var connection = new global::RenneNia.TM1Connection { VersionMajor = 11 };
+            string error = "";
+
+            ESMgrWeb.ESAppSave(new ESApplicationDefn { ESPath = "", Name = "Plans", TM1Path = "", ApplicationTypeEnum = ESApplicationType.TM1Folder }, connection, api, "", false, ref error);
+            ESApplicationDefn tree = ESMgrWeb.PublishedApplicationsGet("", connection, api, "", ref error, false, false);
+
+            Assert.Contains("Plans", tree.Children.Select(c => c.Name));
         }
     }
 }

@@ -64,6 +64,24 @@ namespace Backend.Tests.ESWebService
         }
 
         [Fact]
+        public void APublishedSqlDefinitionTakesItsRowLimit()
+        {
+            JObject response = Get("RegionManagers?RowLimit=2");
+
+            Assert.Equal(new[] { "Italy", "Norway" }, response["Results"]["RowSet"]["Rows"].Select(r => (string)r["Region"]));
+        }
+
+        [Fact]
+        public void ARefusedViewLeavesNoResponseTypeBehind()
+        {
+            Assert.Contains(NotRegistered, (string)Get("UnitsByRegion")["ErrorInfo"]["Message"]);
+
+            JObject columns = Get("ESViewColumnsGet?CubeName=Sales&ViewName=UnitsByRegion");
+
+            Assert.Equal(new[] { "Region", "Jan", "Feb", "Mar" }, columns["Results"].Select(c => (string)c["Name"]));
+        }
+
+        [Fact]
         public void OperationsBehindTheLicenceCheckAnswerWithItsRefusal()
         {
             var responses = new Dictionary<string, JObject>

@@ -79,6 +79,58 @@ namespace Backend.Tests.TM1
         }
 
         [Fact]
+        public void AStreamedViewHandsOnItsHeaderBeforeItsRows()
+        {
+            var handedOn = new List<ESBase>();
+            bool above = false;
+            _api.TM1ViewByDefn(UnitsByCountry(true), 0, ref above, false, 0, 0, null, false, handedOn.Add, 5000);
+
+            ESView header = Assert.IsType<ESView>(handedOn[0]);
+            Assert.Equal(new[] { "Region" }, header.RowTemplate.RowDimensions.Select(d => d.DimName));
+            Assert.Equal(new[] { "Norway", "Sweden", "Spain" }, handedOn.Skip(1).Cast<ESRow>().Select(r => r.RowDimensions[0].ID));
+        }
+
+        [Fact]
+        public void ASessionsLoginLeavesTheConfiguredServiceAccountAsItIs()
+        {
+            ESConfig shared = _server.Config();
+            shared.TM1Connection.UserName = "admin";
+            shared.TM1Connection.Password = "apple";
+            var config = new ConfigNet(shared);
+            Func<TM1APINetManager> session = () =>
+            {
+                var language = new LanguageNet(Path.GetTempPath(), "Language", "en");
+                var api = new TM1APINetManager(language, new LoggerNet(language));
+                api.Initialize(config, null, "Default");
+                return api;
+            };
+
+            TM1APINetManager planner = session();
+            planner.UpdateConnection("planner", "wrong", "", "");
+
+            Assert.False(planner.IsConnected());
+            Assert.Equal("admin", shared.TM1Connection.UserName);
+            Assert.True(session().IsConnected());
+        }
+
+        [Fact]
+        public void MemberChildrenLeavesAndDrillFindTheirDimensionInTheirMdx()
+        {
+            Assert.Equal(new[] { "Spain", "Italy" }, _api.TM1MemberChildren("Region", "South", "", "", "", "", "", "").Members.Select(m => m.ID));
+            Assert.Equal(new[] { "Norway", "Sweden" }, _api.TM1MemberLeaves("Region", "North", "", "", "", "", "", "").Members.Select(m => m.ID));
+            Assert.Contains("Italy", _api.TM1MemberDrill("Region", "South", true, "", "", "", "", "", "").Members.Select(m => m.ID));
+        }
+
+        [Fact]
+        public void AnApplicationLinkAtTheRootIsDeleted()
+        {
+            _api.TM1ApplicationURLAdd("http://localhost/plan.html", "Plan", "");
+            _api.TM1ApplicationURLDelete("", "Plan");
+
+            Assert.ThrowsAny<Exception>(() => _api.TM1ApplicationDefnGet("Plan", "", false));
+        }
+
+        [Fact]
         public void ViewDefinedByMdxAloneReadsItsAxes()
         {
             bool above = false;

@@ -309,6 +309,9 @@ namespace ESWebService
                                             }
                                         }
 
+                                        // A view loaded from its file gets its type here, before its rows are mapped.
+                                        if (esPublishedView.ResponseType == null)
+                                            esPublishedView.ResponseType = ServiceContractGenerator.GenerateResponseType(new ESPublishedView { ViewDefn = esViewDefn, Results = new ESResponse { Results = instance } });
                                         if (esPublishedView.ResponseType != null)
                                         {
                                             var esResponse = new ESResponse();
@@ -513,6 +516,9 @@ namespace ESWebService
 
                     try
                     {
+                        // A failed call has no view to shape the type, and leaves none behind.
+                        if (!viewResponse.ErrorInfo.Success)
+                            return esPubView.Results;
                         if (esPublishedView.ResponseType == null)
                             esPublishedView.ResponseType = ServiceContractGenerator.GenerateResponseType(esPubView);
                         WriteLog(LogLevel.Trace, EvviTix.ES.AppSection.ESManager, "View [" + viewName + "] - Service contract generated");

@@ -284,6 +284,7 @@ namespace ESWebService
                 }
 
                 _tm1ApiManager.Initialize(Config, Cache, ConnectionName);
+                PrepareCache();
             }
             catch (Exception ex)
             {

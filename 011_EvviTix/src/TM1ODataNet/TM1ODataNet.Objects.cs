@@ -446,11 +446,13 @@ namespace EvviTix.ES
             Send("PUT", folder + "/Contents" + Key(name) + "/Document/Content", content, "application/octet-stream");
         }
 
-        /// <summary>Deletes an entry, or its folder when no entry is named.</summary>
+        /// <summary>Deletes an entry, or its folder when no entry is named. As on creation, an
+        /// empty path is the applications' root, or the Blobs folder for a blob.</summary>
         public void TM1AplicationDelete(ESApplicationDefn defn)
         {
             string name = String.IsNullOrEmpty(defn.ID) ? defn.Name : defn.ID;
-            bool blob = String.IsNullOrEmpty(defn.TM1Path) || (defn.TM1Path ?? "").TrimStart('/').StartsWith("Blobs", StringComparison.OrdinalIgnoreCase);
+            bool blob = String.IsNullOrEmpty(defn.TM1Path) && defn.ApplicationTypeEnum == ESApplicationType.Blob
+                || (defn.TM1Path ?? "").TrimStart('/').StartsWith("Blobs", StringComparison.OrdinalIgnoreCase);
             string folder = FolderPath(defn.TM1Path, blob);
             string path = String.IsNullOrEmpty(name) ? folder : folder + "/Contents" + Key(name);
             if (Exists(path))

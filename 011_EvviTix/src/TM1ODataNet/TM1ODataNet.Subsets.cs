@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ESObjects;
 using Newtonsoft.Json.Linq;
 
@@ -86,6 +87,9 @@ namespace EvviTix.ES
         {
             var subsetDefn = defn as ESSubsetDefn;
             string dimName = subsetDefn != null && !String.IsNullOrEmpty(subsetDefn.DimName) ? subsetDefn.DimName : defn.Name;
+            // A definition by its MDX alone names its dimension there, in its first [name].
+            if (String.IsNullOrEmpty(dimName) && !String.IsNullOrEmpty(defn.MDX))
+                dimName = Regex.Match(defn.MDX, @"\[((?:[^\]]|\]\])*)\]").Groups[1].Value.Replace("]]", "]");
             List<JToken> selected = EvaluateSet(SelectionMdx(dimName, defn));
 
             List<ESAttribute> attributeDefns = TM1DimensionAttributes(dimName);

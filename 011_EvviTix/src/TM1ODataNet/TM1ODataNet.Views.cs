@@ -105,7 +105,8 @@ namespace EvviTix.ES
         /// Reads a view definition's cells into an ESView: a row per row tuple with its
         /// dimensions' members (named by alias, with the attributes and lineage asked for) and
         /// a column per column tuple. A definition with only its MDX runs that query.
-        /// onObjectCreated, when given, receives the rows instead.
+        /// onObjectCreated, when given, receives the view (its titles and row template) first,
+        /// then the rows instead of the view's row set, as the native route hands them on.
         /// </summary>
         public ESView GetView(ESViewDefn viewDefn, Action<ESBase> onObjectCreated)
         {
@@ -178,6 +179,9 @@ namespace EvviTix.ES
                 return column ?? new ESColumn();
             }).ToList();
 
+            view.RowTemplate = RowTemplate(viewDefn, subsets, membersOf, columnTemplates);
+            if (onObjectCreated != null)
+                onObjectCreated(view);
             int limit = viewDefn.RowLimit > 0 ? viewDefn.RowLimit : int.MaxValue;
             for (int r = 0; r < rows.Count && view.RowSet.Rows.Count < limit; r++)
             {
@@ -222,7 +226,6 @@ namespace EvviTix.ES
             }
             view.RowSet.RowCount = view.RowSet.Rows.Count;
             view.RowSet.TotalRowCount = rows.Count;
-            view.RowTemplate = RowTemplate(viewDefn, subsets, membersOf, columnTemplates);
             return view;
         }
 

@@ -136,6 +136,8 @@ namespace EvviTix.ES
         {
             if (connection == null)
                 return;
+            // A copy of its own: a session's credentials never reach the caller's connection.
+            connection = Copy(connection);
             if (_configured == null)
                 _configured = connection;
             if (String.IsNullOrEmpty(connection.ODATAUrl) && _configured != null)
@@ -163,12 +165,17 @@ namespace EvviTix.ES
         public void UpdateConnection(string userName, string password, string camNamespace, string camPassport)
         {
             if (_connection == null)
-                _connection = _configured ?? new TM1Connection();
+                _connection = Copy(_configured) ?? new TM1Connection();
             _connection.UserName = userName;
             _connection.Password = password;
             _connection.CamNamespace = camNamespace;
             _connection.CamPassport = camPassport;
             _cookies = new CookieContainer();
+        }
+
+        private static TM1Connection Copy(TM1Connection connection)
+        {
+            return connection == null ? null : JsonConvert.DeserializeObject<TM1Connection>(JsonConvert.SerializeObject(connection));
         }
 
         public void Abort()
