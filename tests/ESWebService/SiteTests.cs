@@ -120,6 +120,16 @@ namespace Backend.Tests.ESWebService
         }
 
         [Fact]
+        public void ESViewBySqlOnTheTableMappingRouteAnswersTheLicenceRefusalWithNoRows()
+        {
+            JObject response = Post("ESViewBySql", "select Region, Jan from UnitsByRegion", "text/plain");
+
+            Assert.Contains(NotRegistered, (string)response["ErrorInfo"]["Message"]);
+            Assert.Null(response["Results"]);
+            Assert.True((bool)Get("TM1IsAdmin")["Results"]);
+        }
+
+        [Fact]
         public void AnEmptyJsonBodyIsAnsweredAndTheServiceGoesOn()
         {
             JObject response = Post("TM1PublishedViewListGet", "", "application/json");
@@ -131,9 +141,9 @@ namespace Backend.Tests.ESWebService
         [Fact]
         public void AnOperationThatTakesTheRawBodyTakesItWhateverItsContentType()
         {
-            JObject response = Post("ESViewBySql", "select 6*7 as answer", "application/json");
+            JObject response = Post("ESViewBySql", "select Region, Jan from UnitsByRegion where Jan > 5", "application/json");
 
-            Assert.Equal(42, (int)response["Results"]["Rows"][0][0]["Value"]);
+            Assert.Contains(NotRegistered, (string)response["ErrorInfo"]["Message"]);
         }
 
         [Fact]

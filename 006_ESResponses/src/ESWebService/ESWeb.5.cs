@@ -78,7 +78,7 @@ namespace ESWebService
         /// and disconnected in finally, instead of the shared session; paging, preview limits and
         /// dimension cache loading apply only to the non-admin path.
         /// </summary>
-        private TM1ViewByDefnResponse TM1ViewByDefn(ESViewDefn ViewDefn, bool setParent, bool useAdmin = false, Action<ESBase> onObjectCreated = null)
+        internal TM1ViewByDefnResponse TM1ViewByDefn(ESViewDefn ViewDefn, bool setParent, bool useAdmin = false, Action<ESBase> onObjectCreated = null)
         {
             TM1ViewByDefnResponse response = new TM1ViewByDefnResponse();
             TM1APINet.TM1APINetManager tm1ApiManager = null;

@@ -39,7 +39,8 @@ namespace ESWebService
                      PublishedViews.Add(view);
                   }
                }
-               return view;
+               // TableMapper reads the view's rows through this session, behind its licence check.
+               return view == null ? null : new ESPublishedView { ViewDefn = view.ViewDefn, Results = view.Results, ResponseType = view.ResponseType ?? ESDynamicWCFService.ServiceContractGenerator.GenerateResponseType(view), RefParent = this };
             };
             Func<ESPublishedView, ESViewDefn> GetViewDefn = (view) =>
             {
@@ -104,10 +105,18 @@ namespace ESWebService
                }
                return values;
             };
-            return MiscUtils.GetPipedStream((writeStream) =>
+            Action<Stream> returnRecords = (writeStream) =>
             {
                TableMapper.ReturnJsonRecords(sql, writeStream, GetView, GetViewDefn, GetViewColumns, GetMappedValues, false);
-            }, MethodCompletedCallback, "ESViewBySql");
+            };
+            if (!streaming)
+            {
+               // A caller that is not streamed (SOAP, ESViewBySql(Stream)) gets the response itself.
+               var records = new MemoryStream();
+               returnRecords(records);
+               return Newtonsoft.Json.JsonConvert.DeserializeObject<ESViewBySqlResponse>(Encoding.UTF8.GetString(records.ToArray()));
+            }
+            return MiscUtils.GetPipedStream(returnRecords, MethodCompletedCallback, "ESViewBySql");
          }
 
          var parsers = new List<SqlParser>();

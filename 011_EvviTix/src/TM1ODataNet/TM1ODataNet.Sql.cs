@@ -27,23 +27,45 @@ namespace EvviTix.ES
         public void ESViewBySql(string sql, Stream outputStream, Func<string, ESPublishedView> getPublishedView, Func<ESPublishedView, List<ESDataColumnInfo>> getViewColumns,
             Func<ESPublishedView, ESRow, Hashtable> getMappedValues, Func<ESPublishedView, ESViewDefn> getViewDefn, RequestContextNet context)
         {
+            string error = WriteSqlResponse(outputStream, () => SqlResults(sql, getPublishedView, getViewColumns, getMappedValues, getViewDefn, (published, defn) => GetView(defn, null),
+                (dim, pattern) => EvaluateSet("{TM1FILTERBYPATTERN(TM1SubsetAll([" + dim.Name.Replace("]", "]]") + "]), \"" + pattern.Replace("%", "*").Replace("\"", "\"\"") + "\")}").Select(m => (string)m["Name"]), false));
+            if (error != null)
+                Log(LogLevel.Error, AppSection.SQL, "ESViewBySql [" + sql + "] failed: " + error);
+        }
+
+        /// <summary>
+        /// Writes the JSON of an ESViewBySqlResponse to the stream: the Results that results
+        /// gives, or its exception as the ErrorInfo. Returns the error's message, or null.
+        /// </summary>
+        public static string WriteSqlResponse(Stream outputStream, Func<JToken> results)
+        {
             var response = new JObject { ["ErrorInfo"] = new JObject { ["Success"] = true } };
+            string error = null;
             try
             {
-                response["Results"] = SqlResults(sql, getPublishedView, getViewColumns, getMappedValues, getViewDefn);
+                response["Results"] = results();
             }
             catch (Exception e)
             {
-                Log(LogLevel.Error, AppSection.SQL, "ESViewBySql [" + sql + "] failed: " + e.Message);
+                error = e.Message;
                 response["ErrorInfo"] = new JObject { ["Success"] = false, ["Message"] = e.Message, ["Method"] = "ESViewBySql" };
             }
             byte[] bytes = new UTF8Encoding(false).GetBytes(response.ToString(Formatting.None));
             outputStream.Write(bytes, 0, bytes.Length);
             outputStream.Flush();
+            return error;
         }
 
-        private JObject SqlResults(string sql, Func<string, ESPublishedView> getPublishedView, Func<ESPublishedView, List<ESDataColumnInfo>> getViewColumns,
-            Func<ESPublishedView, ESRow, Hashtable> getMappedValues, Func<ESPublishedView, ESViewDefn> getViewDefn)
+        /// <summary>
+        /// The Results of a SELECT over the published view that its FROM clause names. readView
+        /// reads the view by a definition in which the WHERE conditions on its dimensions have
+        /// selected their members (membersLike gives those of a LIKE pattern; without it, LIKE
+        /// filters the rows); when it gives no view, the published view's own rows (its Results)
+        /// are filtered by every condition. DISTINCT, or distinct, keeps the first of equal rows.
+        /// </summary>
+        public static JObject SqlResults(string sql, Func<string, ESPublishedView> getPublishedView, Func<ESPublishedView, List<ESDataColumnInfo>> getViewColumns,
+            Func<ESPublishedView, ESRow, Hashtable> getMappedValues, Func<ESPublishedView, ESViewDefn> getViewDefn, Func<ESPublishedView, ESViewDefn, ESView> readView,
+            Func<ESDimensionDefn, string, IEnumerable<string>> membersLike, bool distinct)
         {
             string statement = ParserBase.CleanSql(sql);
             int index = 0, limit = 0;
@@ -54,6 +76,7 @@ namespace EvviTix.ES
             parser.Parse(statement);
             if (!String.IsNullOrEmpty(parser.LimitClause))
                 limit = int.Parse(parser.LimitClause.Split(' ', ',')[0], CultureInfo.InvariantCulture);
+            distinct |= Regex.IsMatch(parser.SelectClause, @"^distinct\s", RegexOptions.IgnoreCase);
 
             string table = parser.GetTableName().Split(' ')[0].Trim('[', ']', '"');
             if (String.IsNullOrEmpty(table))
@@ -62,7 +85,8 @@ namespace EvviTix.ES
             ESViewDefn viewDefn = getViewDefn != null ? getViewDefn(published) : published.ViewDefn.Clone();
 
             List<WhereClauseParam> conditions = parser.WhereClauseParse();
-            foreach (WhereClauseParam condition in conditions.ToList())
+            var selecting = new List<WhereClauseParam>();
+            foreach (WhereClauseParam condition in conditions)
             {
                 ESDimensionDefn dim = viewDefn.GetDimensionDefnByName(condition.Name);
                 if (dim == null || condition.ConditionalOperator == "OR" || conditions.Any(c => c.ConditionalOperator == "OR"))
@@ -77,7 +101,9 @@ namespace EvviTix.ES
                         dim.Members = new ESDimensionMemberList(value.Trim('(', ')').Split(',').Select(v => v.Trim().Trim('\'')));
                         break;
                     case "like":
-                        dim.Members = new ESDimensionMemberList(EvaluateSet("{TM1FILTERBYPATTERN(TM1SubsetAll([" + dim.Name.Replace("]", "]]") + "]), \"" + value.Replace("%", "*").Replace("\"", "\"\"") + "\")}").Select(m => (string)m["Name"]));
+                        if (membersLike == null)
+                            continue;
+                        dim.Members = new ESDimensionMemberList(membersLike(dim, value));
                         break;
                     default:
                         continue;
@@ -85,10 +111,14 @@ namespace EvviTix.ES
                 dim.MDX = "";
                 dim.Subset = "";
                 dim.Library = null;
-                conditions.Remove(condition);
+                selecting.Add(condition);
             }
 
-            ESView view = GetView(viewDefn, null);
+            ESView view = readView?.Invoke(published, viewDefn);
+            if (view != null)
+                conditions = conditions.Except(selecting).ToList();
+            else
+                view = published.Results?.Results as ESView ?? throw new Exception("Published view [" + table + "] has no rows");
             List<ESDataColumnInfo> viewColumns = getViewColumns != null ? getViewColumns(published) : null;
             var rows = new List<Dictionary<string, object>>();
             foreach (ESRow row in view.RowSet.Rows)
@@ -140,6 +170,8 @@ namespace EvviTix.ES
                 Func<Dictionary<string, object>, object> value = r => Lookup(r, key);
                 rows = (desc ? rows.OrderByDescending(value, ValueComparer.Instance) : rows.OrderBy(value, ValueComparer.Instance)).ToList();
             }
+            if (distinct)
+                rows = rows.GroupBy(r => String.Join("\u0001", selected.Select(c => Convert.ToString(Lookup(r, c.Key), CultureInfo.InvariantCulture)))).Select(g => g.First()).ToList();
             if (limit > 0)
                 rows = rows.Take(limit).ToList();
 
