@@ -1,7 +1,8 @@
 // Stand-in for a TM1 server, which can't be had here. It serves the server's REST API
 // (OData v4 under /api/v1) on 127.0.0.1 from an in-memory planning model loaded from a JSON
 // file, checks users by basic authentication, and keeps application and blob files in a
-// folder. Running a process or chore only records the run: TurboIntegrator is not rebuilt.
+// folder. Running a process or chore records the run; TurboIntegrator is not rebuilt, and only a
+// process that uses what Processes.cs runs (the data agent's export processes) is run.
 //
 //   mono TM1Server.exe [--port 8010] [--address 127.0.0.1] [--model model.json] [--files dir]
 using System;

@@ -330,15 +330,22 @@ namespace TM1Server
             }
             if (s[1].Name == "tm1.Execute" || s[1].Name == "tm1.ExecuteWithReturn")
             {
-                RunProcess(process, body?["Parameters"] as JArray, null);
+                try
+                {
+                    RunProcess(process, body?["Parameters"] as JArray, null);
+                }
+                catch (ProcessAborted e) when (s[1].Name == "tm1.ExecuteWithReturn")
+                {
+                    return new JObject { ["ProcessExecuteStatusCode"] = "Aborted", ["ErrorLogFile"] = new JObject { ["Filename"] = e.Message } };
+                }
                 return s[1].Name == "tm1.Execute" ? null : new JObject { ["ProcessExecuteStatusCode"] = "CompletedSuccessfully", ["ErrorLogFile"] = null };
             }
             throw new HttpError(404, "Resource not found: " + s[1].Name);
         }
 
         /// <summary>
-        /// TurboIntegrator is not rebuilt: a run checks its parameters against the process and
-        /// is recorded with them.
+        /// A run checks its parameters against the process and is recorded with them; a process
+        /// that uses only what Processes.cs runs is then run.
         /// </summary>
         private void RunProcess(Process process, JArray parameters, string chore)
         {
@@ -354,6 +361,7 @@ namespace TM1Server
                     run.Parameters[defined.Name] = p["Value"]?.ToString() ?? "";
                 }
             _model.ProcessRuns.Add(run);
+            Execute(process, run.Parameters);
         }
 
         private JObject ChoreJson(Chore c)

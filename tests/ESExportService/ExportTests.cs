@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
+using Backend.Tests.ESWebService;
 using ESExportService;
 using ESExportService.Classes;
+using ESManager;
 using ESObjects;
 using RenneNia;
 using Xunit;
@@ -12,20 +14,13 @@ using Xunit;
 namespace Backend.Tests.ESExportService
 {
     /// <summary>
-    /// The agent's export: the records its TI process writes (.cma) become a table of the view,
-    /// written out as QVX, CSV or TXT. It reports to the site's web service and reads TM1 through
-    /// the site's TM1 stand-in.
+    /// The agent's export of UnitsByRegion, as ESExportItemManager runs it: its TI process runs on
+    /// the site's TM1 stand-in and writes the view's cells into a blob, which becomes QVX, CSV or
+    /// TXT. It reports its status to the site's web service.
     /// </summary>
     [Collection("Site")]
     public class ExportTests : IDisposable
     {
-        private class Export : ESExportItem
-        {
-            public Export(TM1ConnectServer server) : base(server) { }
-
-            public bool Process() { return ProcessCmaFile(); }
-        }
-
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
@@ -34,7 +29,7 @@ namespace Backend.Tests.ESExportService
                 Directory.Delete(_dir, true);
         }
 
-        private string Run(string extractType)
+        private ESExportItem Start(string extractType, string password = "apple")
         {
             var connect = new TM1ConnectServer
             {
@@ -43,37 +38,50 @@ namespace Backend.Tests.ESExportService
                 WorkingDirectory = Path.Combine(_dir, "work"),
                 ExportPath = Path.Combine(_dir, "export"),
                 ProcType = ESProcessDatasourceType.DsTm1,
-                ConnectData = new ConnectData { ConnectionType = "TM1OData", TM1ODataUrl = "http://127.0.0.1:8010", AuthenticationType = "TM1", AdminUsername = "admin", AdminPassword = "apple".Encrypt() }
+                ConnectData = new ConnectData { ConnectionType = "TM1OData", TM1ODataUrl = "http://127.0.0.1:8010", AuthenticationType = "TM1", AdminUsername = "admin", AdminPassword = password.Encrypt() }
             };
-            var defn = new ESViewDefn { CubeName = "Sales", ViewName = "Units", MethodName = "Units", ExtractType = extractType };
-            defn.RowDims.Add(new ESRowDefn { Name = "Region", Members = new ESDimensionMemberList(new[] { "Norway", "Sweden" }) });
-            defn.ColumnDims.Add(new ESColumnDefn { Name = "Month", Members = new ESDimensionMemberList(new[] { "Jan", "Feb" }) });
-            var export = new Export(connect) { ViewDefn = defn };
-            Assert.True(export.Login());
-
-            // Records as the TI process writes them: "row index,column index;value", each ended by
-            // CHAR(3), the element indexes of Region (Norway 3, Sweden 4) and Month (Jan 3, Feb 4).
-            string end = "\u0003\"";
-            File.WriteAllText(export.WorkingPath, "\"3,3;10" + end + "\n\"3,4;12" + end + "\n\"4,3;20" + end + "\n");
-            Assert.True(export.Process());
-            return export.ExportPath;
+            ESViewDefn defn = ESPublishedView.Load(Path.Combine(SiteFixture.SitePart, "ESWebData", "WebMethods", "CustomViews", "Sales", "UnitsByRegion.view")).ViewDefn;
+            defn.IsConnectExtract = true;
+            defn.ExtractType = extractType;
+            var export = new ESExportItem(connect) { ViewDefn = defn };
+            export.Start();
+            return export;
         }
 
         [Fact]
-        public void TheRecordsOfTheViewAreWrittenAsQvxCsvAndTxt()
+        public void TheViewIsExportedAsCsvWithTheModelsCells()
         {
-            string[] csv = File.ReadAllLines(Run("csv"));
-            string[] txt = File.ReadAllLines(Run("txt"));
-            byte[] qvx = File.ReadAllBytes(Run("qvx"));
+            ESExportItem export = Start("csv");
 
-            Assert.Equal(new[] { "Region,Jan,Feb", "Norway,10,12", "Sweden,20,0" }, csv);
-            Assert.Equal(new[] { "Region\tJan\tFeb", "Norway\t10\t12", "Sweden\t20\t0" }, txt);
-            // A QVX file is its XML table header, a zero byte, then the zero-terminated fields.
+            Assert.Equal("Complete", export.ViewDefn.ConnectExtractStatus);
+            Assert.Equal(new[] { "Region,Jan,Feb,Mar", "Norway,10,12,0", "Sweden,20,0,5", "Spain,0,30,0" }, File.ReadAllLines(export.ExportPath));
+        }
+
+        [Fact]
+        public void TheViewIsExportedAsQvxWithTheModelsCells()
+        {
+            byte[] qvx = File.ReadAllBytes(Start("qvx").ExportPath);
+
+            // A QVX file is its XML table header, a zero byte, then the zero-terminated fields; an
+            // empty field (a tab) is a cell that the extract skipped as zero.
             int end = Array.IndexOf(qvx, (byte)0);
             XDocument header = XDocument.Parse(Encoding.UTF8.GetString(qvx, 0, end).TrimStart('\uFEFF'));
-            Assert.Equal(new[] { "Region", "Jan", "Feb" }, header.Descendants("FieldName").Select(f => f.Value));
-            Assert.Equal("QVX_TEXT", header.Descendants("Type").First().Value);
-            Assert.Equal(new[] { "Norway", "10", "12", "Sweden", "20" }, Encoding.UTF8.GetString(qvx, end + 1, qvx.Length - end - 1).Split('\0').Take(5));
+            Assert.Equal(new[] { "Region", "Jan", "Feb", "Mar" }, header.Descendants("FieldName").Select(f => f.Value));
+            Assert.Equal(new[] { "Norway", "10", "12", "0", "Sweden", "20", "0", "5", "Spain", "0", "30", "0" },
+                Encoding.UTF8.GetString(qvx, end + 1, qvx.Length - end - 1).Split('\0').Take(12).Select(f => f == "\t" ? "0" : f));
+        }
+
+        [Fact]
+        public void AWrongPasswordEndsTheExportAsFailed()
+        {
+            ESTraceLog.Configuration.SetTraceMemory(true);
+            ESTraceLog.ClearLog();
+
+            ESExportItem export = Start("csv", "wrong");
+
+            Assert.Equal("Failed", export.ViewDefn.ConnectExtractStatus);
+            Assert.Contains(ESTraceLog.ToTextList(), line => line.Contains("Unable to login. Export aborted."));
+            Assert.False(File.Exists(export.ExportPath));
         }
     }
 }

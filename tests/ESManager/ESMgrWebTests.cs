@@ -18,7 +18,7 @@ namespace Backend.Tests.ESManager
 
         public ESMgrWebTests()
         {
-            Directory.CreateDirectory(_data);
+            Directory.CreateDirectory(Path.Combine(_data, "WebMethods"));
             ESMgrWeb.Init(_data, null);
         }
 
