@@ -285,38 +285,32 @@ namespace TM1Server
             return statements;
         }
 
+        private delegate Func<TiRun, object> TiParser(List<string> tokens, ref int pos);
+
         private Func<TiRun, object> Expression(List<string> tokens, ref int pos)
         {
-            Func<TiRun, object> left = Comparison(tokens, ref pos);
-            while (pos < tokens.Count && tokens[pos] == "%")
-            {
-                pos++;
-                Func<TiRun, object> l = left, r = Comparison(tokens, ref pos);
-                left = run => Number(l(run)) != 0 || Number(r(run)) != 0 ? 1.0 : 0.0;
-            }
-            return left;
+            return Binary(tokens, ref pos, "%", Comparison, (l, r) => Number(l) != 0 || Number(r) != 0 ? 1.0 : 0.0);
         }
 
         private Func<TiRun, object> Comparison(List<string> tokens, ref int pos)
         {
-            Func<TiRun, object> left = Concatenation(tokens, ref pos);
-            if (pos < tokens.Count && tokens[pos] == "@=")
-            {
-                pos++;
-                Func<TiRun, object> l = left, r = Concatenation(tokens, ref pos);
-                left = run => String.Equals(Text(l(run)), Text(r(run)), StringComparison.OrdinalIgnoreCase) ? 1.0 : 0.0;
-            }
-            return left;
+            return Binary(tokens, ref pos, "@=", Concatenation, (l, r) => String.Equals(Text(l), Text(r), StringComparison.OrdinalIgnoreCase) ? 1.0 : 0.0);
         }
 
         private Func<TiRun, object> Concatenation(List<string> tokens, ref int pos)
         {
-            Func<TiRun, object> left = Primary(tokens, ref pos);
-            while (pos < tokens.Count && tokens[pos] == "|")
+            return Binary(tokens, ref pos, "|", Primary, (l, r) => Text(l) + Text(r));
+        }
+
+        /// <summary>Operands joined by an operator, left to right.</summary>
+        private Func<TiRun, object> Binary(List<string> tokens, ref int pos, string op, TiParser operand, Func<object, object, object> combine)
+        {
+            Func<TiRun, object> left = operand(tokens, ref pos);
+            while (pos < tokens.Count && tokens[pos] == op)
             {
                 pos++;
-                Func<TiRun, object> l = left, r = Primary(tokens, ref pos);
-                left = run => Text(l(run)) + Text(r(run));
+                Func<TiRun, object> l = left, r = operand(tokens, ref pos);
+                left = run => combine(l(run), r(run));
             }
             return left;
         }
