@@ -204,7 +204,8 @@ namespace RenneNia
             ProcessStartInfo info = data.ProcessInfo ?? new ProcessStartInfo();
             var start = new System.Diagnostics.ProcessStartInfo(info.ExePath)
             {
-                Arguments = Quote(data.ScriptPath) + " " + Quote(data.ScriptArgs ?? "") + (String.IsNullOrEmpty(info.Arguments) ? "" : " " + info.Arguments),
+                // The script's arguments come escaped for the command line, as Application.aspx writes them.
+                Arguments = Quote(data.ScriptPath) + " \"" + (data.ScriptArgs ?? "") + "\"" + (String.IsNullOrEmpty(info.Arguments) ? "" : " " + info.Arguments),
                 UseShellExecute = false,
                 CreateNoWindow = true,
                 RedirectStandardOutput = true,
@@ -222,24 +223,40 @@ namespace RenneNia
             }
             using (Process process = new Process { StartInfo = start })
             {
-                process.OutputDataReceived += (s, e) => { if (e.Data != null) info.OutputDataReceived?.Invoke(e.Data); };
-                process.ErrorDataReceived += (s, e) => { if (e.Data != null) info.ErrorDataReceived?.Invoke(e.Data); };
+                // The lines reach the callbacks on the caller's thread (Application.aspx writes
+                // them to its response), the output's as they come and the errors' at the end.
+                var errors = new List<string>();
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (errors) errors.Add(e.Data); };
                 process.Start();
-                process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
-                if (!process.WaitForExit(info.Timeout > 0 ? info.Timeout : int.MaxValue))
+                bool timedOut = false;
+                using (new System.Threading.Timer(_ => { timedOut = true; try { process.Kill(); } catch (InvalidOperationException) { } }, null, info.Timeout > 0 ? info.Timeout : System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite))
                 {
-                    process.Kill();
-                    throw new TimeoutException("The headless browser script [" + data.ScriptPath + "] did not finish in time.");
+                    string line;
+                    while ((line = process.StandardOutput.ReadLine()) != null)
+                        info.OutputDataReceived?.Invoke(line);
+                    process.WaitForExit();
                 }
-                process.WaitForExit();
+                lock (errors)
+                    errors.ForEach(line => info.ErrorDataReceived?.Invoke(line));
+                if (timedOut)
+                    throw new TimeoutException("The headless browser script [" + data.ScriptPath + "] did not finish in time.");
                 return process.ExitCode;
             }
         }
 
         private static string Quote(string arg)
         {
-            return "\"" + (arg ?? "").Replace("\"", "\\\"") + "\"";
+            return "\"" + Escape(arg) + "\"";
+        }
+
+        /// <summary>
+        /// Text as one quoted command-line argument holds it: each quote escaped, and the
+        /// backslashes before a quote or the end doubled.
+        /// </summary>
+        private static string Escape(string arg)
+        {
+            return Regex.Replace(arg ?? "", @"(\\*)(""|$)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Value == "\"" ? "\\\"" : ""));
         }
 
         public static CAMAuthData CAMPassportGet(TM1Connection connection)
@@ -275,7 +292,7 @@ namespace RenneNia
                 psi.ExePath = connection.HeadlessBrowserPath;
             if (psi.Timeout <= 0)
                 psi.Timeout = connection.AuthScriptTimeout;
-            return RunAuthScript(new HeadlessBrowserData { ProcessInfo = psi, ScriptPath = connection.AuthScript, ScriptArgs = JsonConvert.SerializeObject(scriptData) }, scriptData.AuthScriptOutputFile, connection.AuthScriptDeleteOutputFile);
+            return RunAuthScript(new HeadlessBrowserData { ProcessInfo = psi, ScriptPath = connection.AuthScript, ScriptArgs = Escape(JsonConvert.SerializeObject(scriptData)) }, scriptData.AuthScriptOutputFile, connection.AuthScriptDeleteOutputFile);
         }
 
         /// <summary>
@@ -290,7 +307,7 @@ namespace RenneNia
             if (String.IsNullOrEmpty(data.ProcessInfo.ExePath))
                 data.ProcessInfo.ExePath = connection.HeadlessBrowserPath;
             if (String.IsNullOrEmpty(data.ScriptArgs))
-                data.ScriptArgs = JsonConvert.SerializeObject(new AuthScriptData { CamDispatchUri = connection.CamUri, CamNamespace = connection.CamNamespace, UserAgent = connection.UserAgent, Timeout = connection.AuthScriptTimeout });
+                data.ScriptArgs = Escape(JsonConvert.SerializeObject(new AuthScriptData { CamDispatchUri = connection.CamUri, CamNamespace = connection.CamNamespace, UserAgent = connection.UserAgent, Timeout = connection.AuthScriptTimeout }));
             return RunAuthScript(data, null, true);
         }
 

@@ -57,7 +57,7 @@ namespace RenneNia
     /// <summary>
     /// Holds the passport together with the cookies from a CAM login.
     /// </summary>
-    public class CAMAuthData
+    public struct CAMAuthData
     {
         public string Passport { get; set; }
         public Dictionary<string, string> Cookies { get; set; }

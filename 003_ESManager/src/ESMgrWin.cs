@@ -124,7 +124,7 @@ namespace ESManager
                                 throw new Exception("Unable to get CAM dispatch URI.");
                             }
 
-                            string sPassport = MiscUtils.CAMPassportGet(new TM1Connection { CamUri = camUriNs, UserName = tm1Connection.UserName, Password = tm1Connection.Password, CamNamespace = tm1Connection.CamNamespace, VersionMajor = Api.API_Major_Version, VersionMinor = Api.API_Minor_Version, AuthScript = tm1Connection.AuthScript }, null).Passport;
+                            string sPassport = MiscUtils.CAMPassportGet(new TM1Connection { CamUri = camUriNs, UserName = tm1Connection.UserName, Password = tm1Connection.Password, CamNamespace = tm1Connection.CamNamespace, VersionMajor = Api.API_Major_Version, VersionMinor = Api.API_Minor_Version, AuthScript = tm1Connection.AuthScript, HeadlessBrowserPath = tm1Connection.HeadlessBrowserPath }, null).Passport;
 
                             if(string.IsNullOrEmpty(sPassport))
                             {
@@ -146,9 +146,11 @@ namespace ESManager
 									CamUri = tm1Connection.CamUri,
 									UserName = tm1Connection.UserName,
 									Password = tm1Connection.Password,
+									CamNamespace = tm1Connection.CamNamespace,
 									VersionMajor = Api.API_Major_Version,
 									VersionMinor = Api.API_Minor_Version,
-									AuthScript = tm1Connection.AuthScript
+									AuthScript = tm1Connection.AuthScript,
+									HeadlessBrowserPath = tm1Connection.HeadlessBrowserPath
 								};
 								string sPassport = MiscUtils.CAMPassportGet(conn, null).Passport;
 
@@ -156,6 +158,7 @@ namespace ESManager
 								{
 									throw new Exception("Unable to get CAM passport using dispatch URI [" + tm1Connection.CamUri + "]");
 								}
+								tm1Connection.CamPassport = sPassport;
 							}
                             Api.TM1SystemServerConnectWithCAMPassport(tm1Connection, false);
                             break;

@@ -13,6 +13,9 @@ namespace TM1Server
         public string ServerName = "Planning";
         public string ProductVersion = "11.8";
         public string AdminHost = "127.0.0.1";
+        /// <summary>The CAM server that signs the model's users on (stubs/CAM), and its namespace.</summary>
+        public string ClientCAMURI;
+        public string CAMNamespace;
         public List<User> Users = new List<User>();
         public List<Dimension> Dimensions = new List<Dimension>();
         public List<Cube> Cubes = new List<Cube>();

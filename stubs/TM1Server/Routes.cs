@@ -62,7 +62,7 @@ namespace TM1Server
                 ["SecurityMode"] = "BasicOnly",
                 ["PrincipalName"] = "",
                 ["SecurityPackageName"] = "",
-                ["ClientCAMURIs"] = new JArray(),
+                ["ClientCAMURIs"] = String.IsNullOrEmpty(_model.ClientCAMURI) ? new JArray() : new JArray(_model.ClientCAMURI),
                 ["WebCAMURI"] = "",
                 ["ClientPingCAMPassport"] = 0,
                 ["ServerCAMURI"] = "",

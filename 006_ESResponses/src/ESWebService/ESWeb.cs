@@ -42,7 +42,7 @@ namespace ESWebService
         private string _password = "";
         private string _camNamespace = "";
         private string _camPassport = "";
-        private RenneNia.CAMAuthData _camAuthData = null;
+        private RenneNia.CAMAuthData _camAuthData;
 
         private EventWaitHandle _initWaitHandle = null;
         private TM1APINetManager _tm1ApiManager = null;

@@ -967,7 +967,7 @@ namespace ESWebService
 			ESConfig oConfig = Global.GetESConfig();
 
 			// TM1Web is the name of the virtual directory set up at TM1
-			string validatedPath = System.Text.RegularExpressions.Regex.Replace(context.Request.Url.AbsoluteUri, string.Format("{0}://{1}{2}/TM1Web/", context.Request.Url.Scheme, context.Request.Url.Host, context.Request.ApplicationPath), "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+			string validatedPath = System.Text.RegularExpressions.Regex.Replace(context.Request.Url.AbsoluteUri, string.Format("{0}://{1}{2}/TM1Web/", context.Request.Url.Scheme, context.Request.Url.Authority, context.Request.ApplicationPath.TrimEnd('/')), "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 			//Just get the camnamespace from the URI
 			Uri uri = new Uri(oESWeb.TM1ApiNetManager.CAM_Dispatch_Uri);

@@ -144,6 +144,8 @@ namespace EvviTix.ES.Managed
                 CertFile = text("CertFile"),
                 CertID = text("CertID"),
                 TM1InstallDirectory = text("TM1InstallDirectory"),
+                AuthScript = (string)entry["AuthScript"],
+                HeadlessBrowserPath = (string)entry["HeadlessBrowserPath"],
                 Proxy = (string)entry["Proxy"]
             };
             if (entry["EncryptionSettings"] is JObject encryption)
@@ -167,6 +169,10 @@ namespace EvviTix.ES.Managed
             entry["CertFile"] = connection.CertFile ?? "";
             entry["CertID"] = connection.CertID ?? "";
             entry["TM1InstallDirectory"] = connection.TM1InstallDirectory ?? "";
+            if (connection.AuthScript != null)
+                entry["AuthScript"] = connection.AuthScript;
+            if (connection.HeadlessBrowserPath != null)
+                entry["HeadlessBrowserPath"] = connection.HeadlessBrowserPath;
             if (connection.Proxy != null)
                 entry["Proxy"] = connection.Proxy;
             if (connection.EncryptionSettings != null)
