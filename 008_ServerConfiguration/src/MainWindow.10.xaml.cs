@@ -37,7 +37,7 @@ namespace ServerConfiguration
                     // The application type follows the Add button's label: only the text "NEW ES"
                     // in any letter case gives an ES application, and any other label gives a
                     // Connect application.
-                    ItemType appType = (ItemType)(lblAdd.Content.ToString().ToUpper() == "NEW ES" ? ItemType.TM1ESApplication : ItemType.TM1ConnectApplication);
+                    ItemType appType = (ItemType)(lblAdd.Content.ToString().ToUpper() == "NEW ES" ? ItemType.ES : ItemType.TM1Connect);
                     serverApplicationEditor = new ucServerApplicationEditor(ActiveObject, false, appType);
                     MainContentGrid.Children.Add(serverApplicationEditor);
                     SetControlVisibility(serverApplicationEditor);

@@ -61,10 +61,14 @@ namespace ServerConfiguration
             hasCBServer = config.TM1Connection != null && !String.IsNullOrEmpty(config.TM1Connection.CamUri);
         }
 
-        /// <summary>The product's web files (its Web folder) copied into the application's folder.</summary>
+        /// <summary>
+        /// The product's web files (its Web folder: the web service's site) copied into the
+        /// application's esweb folder, beside its ESWebData, where the configuration test finds
+        /// its Web.config.
+        /// </summary>
         public static bool CopyWebFilesFromSourceDirectory(string targetPath, string sourcePath, bool overwrite)
         {
-            return CopyFolder(Path.Combine(sourcePath, "Web"), targetPath, overwrite);
+            return CopyFolder(Path.Combine(sourcePath, "Web"), Path.Combine(targetPath, "esweb"), overwrite);
         }
 
         /// <summary>
@@ -108,7 +112,7 @@ namespace ServerConfiguration
                 return false;
             foreach (string file in Directory.GetFiles(sourceBin, "*.dll"))
             {
-                string installed = Path.Combine(BasePhysicalPath(physicalPath), "bin", Path.GetFileName(file));
+                string installed = Path.Combine(BasePhysicalPath(physicalPath), "esweb", "bin", Path.GetFileName(file));
                 if (File.Exists(installed) && !IsAssembly(file) && !File.ReadAllBytes(file).SequenceEqual(File.ReadAllBytes(installed)))
                     return true;
             }

@@ -65,7 +65,8 @@ namespace Backend.Tests.ServerConfiguration
             Microsoft.Web.Administration.Application application = IISMgr.GetExistingApplication("Default Web Site", "/Sales");
             Assert.Equal("SalesPool", application.ApplicationPoolName);
             Assert.NotNull(IISMgr.GetApplicationPools()["SalesPool"]);
-            Assert.True(File.Exists(Path.Combine(folder, "web.config")));
+            // The web service's files go where the configuration test looks: esweb, beside ESWebData.
+            Assert.True(File.Exists(Path.Combine(folder, "esweb", "web.config")));
             Assert.Equal(ItemType.ES, IIS.GetApplicationType(folder));
             using (var manager = new ServerManager())
                 Assert.Equal("true", manager.GetApplicationHostConfiguration()
@@ -79,6 +80,19 @@ namespace Backend.Tests.ServerConfiguration
             Assert.Null(IISMgr.GetExistingApplication("Default Web Site", "/Sales"));
             Assert.False(Directory.Exists(folder));
             Assert.Null(IISMgr.GetApplicationPools()["SalesPool"]);
+        }
+
+        [Fact]
+        public void AnUpgradeCopiesTheBuiltWebServiceFromTheToolsFolder()
+        {
+            string folder = Path.Combine(_iis.Folder, "Upgraded");
+
+            Assert.True(WebDirectory.CopyWebFilesFromSourceDirectory(folder, WebDirectory.AssemblyPath, true)
+                && WebDirectory.CopyWebDataFilesFromSourceDirectory(folder, WebDirectory.AssemblyPath));
+
+            Assert.True(File.Exists(Path.Combine(folder, "esweb", "ESWeb.svc")));
+            Assert.True(File.Exists(Path.Combine(folder, "esweb", "bin", "ESWebService.dll")));
+            Assert.True(File.Exists(Path.Combine(folder, "ESWebData", "WebMethods", "Views.xml")));
         }
 
         [Fact]

@@ -20,6 +20,12 @@ namespace Backend.Tests.ServerConfiguration
             Assert.Null(Globals.LastViewedApplication);
             // A folder that is itself the Web folder holds ESWebData directly.
             Assert.Equal(folder + "\\Web\\ESWebData\\tm1connect.config", new Settings(ItemType.TM1Connect, new ApplicationItem { PhysicalPath = folder + "\\Web\\" }).FileName);
+
+            // A new ES application reads the ES product's defaults beside the tool.
+            Globals.ProductSwitch = "es";
+            Globals.LastViewedApplication = new ApplicationItem { Name = "Kept" };
+            Assert.Equal("TM1OData", (string)new Settings(ItemType.ES).Config.Connections.Default.ConnectionType);
+            Assert.Equal("Kept", Globals.LastViewedApplication.Name);
         }
     }
 }
