@@ -52,12 +52,22 @@ namespace QvTM1FormsConnector
             Rectangle cell = hit.SubItem.Bounds;
             int buttonWidth = cell.Height + 4;
             if (OnLoadComboBox(combo, Row, EditColumn))
-            {
-                combo.Bounds = new Rectangle(cell.X, cell.Y, Math.Max(cell.Width - buttonWidth, 20), cell.Height);
-                combo.Visible = true;
-            }
-            button.Bounds = new Rectangle(cell.Right - buttonWidth, cell.Y, buttonWidth, cell.Height);
-            button.Visible = true;
+                ShowEditor(combo, new Rectangle(cell.X, cell.Y, Math.Max(cell.Width - buttonWidth, 20), cell.Height));
+            ShowEditor(button, new Rectangle(cell.Right - buttonWidth, cell.Y, buttonWidth, cell.Height));
+        }
+
+        /// <summary>
+        /// Shows an editor over the cell, in the list's parent: Mono's ListView draws its items
+        /// over its own child controls and takes their clicks.
+        /// </summary>
+        private void ShowEditor(Control editor, Rectangle cell)
+        {
+            Control host = Parent ?? this;
+            if (editor.Parent != host)
+                host.Controls.Add(editor);
+            editor.Bounds = host == this ? cell : host.RectangleToClient(RectangleToScreen(cell));
+            editor.Visible = true;
+            editor.BringToFront();
         }
 
         private void Combo_SelectionChangeCommitted(object sender, EventArgs e)

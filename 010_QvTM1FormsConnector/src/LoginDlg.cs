@@ -35,6 +35,9 @@ namespace QvTM1FormsConnector
             AddRow(layout, "Password:", _password);
             AddRow(layout, "CAM namespace:", _camNamespace);
             AddRow(layout, "CAM dispatch URI:", _camDispatchUri);
+            // The room left over goes to an empty last row, so that each label stays beside its box.
+            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            layout.RowCount++;
 
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36 };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
