@@ -71,11 +71,14 @@ namespace Backend.Tests.EvviTix
             logger.Initialize(new ConfigNet(esConfig));
 
             logger.Write(LogLevel.Info, AppSection.Views, "view read");
+            logger.Write(LogLevel.Warning, AppSection.Views, "view slow");
             logger.Write(LogLevel.Debug, AppSection.Views, "view detail");
             logger.Write(LogLevel.Error, AppSection.Cubes, "cube error");
 
             string log = File.ReadAllText(esConfig.LogFile);
             Assert.Contains("[INFORMATION] [Views] view read", log);
+            // A level that the language file doesn't name prints its own name.
+            Assert.Contains("[Warning] [Views] view slow", log);
             Assert.DoesNotContain("view detail", log);
             Assert.DoesNotContain("cube error", log);
             Assert.True(logger.IsEnabled(AppSection.View, LogLevel.Warn));

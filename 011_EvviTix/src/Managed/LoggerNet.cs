@@ -57,8 +57,10 @@ namespace EvviTix.ES.Managed
         {
             if (!IsEnabled(section, level))
                 return;
+            // A level that the language file doesn't name (GetString answers its key) prints its name.
+            string key = "LogLevel." + LevelName(level), text = _language?.GetString(key);
             string line = String.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] [{2}] {3}", DateTime.Now,
-                _language?.GetString("LogLevel." + LevelName(level)) ?? LevelName(level), SectionName(section), message);
+                text == null || text == key ? LevelName(level) : text, SectionName(section), message);
             lock (FileLock)
             {
                 string folder = Path.GetDirectoryName(Path.GetFullPath(LogFile));

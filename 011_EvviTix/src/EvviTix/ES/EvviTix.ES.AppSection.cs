@@ -3,8 +3,8 @@
 namespace EvviTix.ES
 {
     /// <summary>
-    /// Members take implicit values zero through twenty-one in declared order, so inserting or
-    /// reordering entries changes every later numeric value.
+    /// Members take implicit values in declared order, so inserting or reordering entries changes
+    /// every later numeric value.
     /// </summary>
     public enum AppSection
     {
@@ -31,12 +31,11 @@ namespace EvviTix.ES
         Extracts,
         StoredProcedures,
         // Other names for the members above, as callers use them.
-        GENERAL = Startup, API = Startup, Utility = Config, Process = Processes, Server = Connections, ENTERPRISE_VENDOR = Connections,
-        View = Views, tm1views_mgr = Views, Import = Views, DATA = Views, TM1API = Processes, Subset = Subsets, BusinessRule = Subsets,
-        Application = Applications, CLIENT_REQUESTS = ClientRequests, CORE_RUNTIME = Startup, CacheGlobal = Cache,
-        ESAMNGR_CONNECTION = Connections, ESManager = Views, ESProcesses = Processes, ESSubsets = Subsets, ESViews = Views,
-        ESWEBSERVICE = ClientRequests, ESWebService = ClientRequests, Global = Startup, Initialization = Startup,
-        Login = Connections, Methods = ClientRequests, ODBC = SQL, SYSTEM = Startup, SectionN = Startup,
-        ServiceResults = ClientResponses, Services = ClientRequests, TM1 = TM1Server, WS = ClientRequests
+        Process = Processes, ESProcesses = Processes, View = Views, ESViews = Views, Subset = Subsets, ESSubsets = Subsets,
+        Application = Applications, CLIENT_REQUESTS = ClientRequests, CacheGlobal = Cache, TM1 = TM1Server,
+        // Sections of their own that callers name; the configuration lists none of them.
+        GENERAL = StoredProcedures + 1, API, Utility, Server, ENTERPRISE_VENDOR, tm1views_mgr, Import, DATA, TM1API, BusinessRule, CORE_RUNTIME,
+        ESAMNGR_CONNECTION, ESManager, ESWEBSERVICE, ESWebService, Global, Initialization, Login, Methods, ODBC, SYSTEM,
+        SectionN, ServiceResults, Services, WS
     }
 }
