@@ -39,8 +39,14 @@ namespace HeadlessBrowser
         {
             var o = cookie.AsObject();
             Func<string, string> text = key => o.Get(key).IsUndefined() ? "" : o.Get(key).ToString();
-            _cookies.RemoveAll(c => c.Value.Name == text("name") && c.Key == text("domain").TrimStart('.'));
-            _cookies.Add(new KeyValuePair<string, Cookie>(text("domain").TrimStart('.'), new Cookie(text("name"), text("value"))));
+            AddCookie(text("domain"), text("name"), text("value"));
+        }
+
+        private void AddCookie(string domain, string name, string value)
+        {
+            domain = domain.TrimStart('.');
+            _cookies.RemoveAll(c => c.Value.Name == name && c.Key == domain);
+            _cookies.Add(new KeyValuePair<string, Cookie>(domain, new Cookie(name, value)));
         }
 
         public void exit(int code)
@@ -60,7 +66,7 @@ namespace HeadlessBrowser
             string pair = header.Split(';')[0];
             int eq = pair.IndexOf('=');
             if (eq > 0)
-                addCookie(Json(new Dictionary<string, string> { ["name"] = pair.Substring(0, eq).Trim(), ["value"] = pair.Substring(eq + 1).Trim(), ["domain"] = host }));
+                AddCookie(host, pair.Substring(0, eq).Trim(), pair.Substring(eq + 1).Trim());
         }
     }
 

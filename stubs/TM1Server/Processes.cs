@@ -18,7 +18,6 @@ namespace TM1Server
 {
     public partial class Server
     {
-        private static readonly string[] ProcedureNames = { "PrologProcedure", "MetadataProcedure", "DataProcedure", "EpilogProcedure" };
         private static readonly Regex Token = new Regex(@"\G\s*(?:('(?:[^']|'')*')|(\d+(?:\.\d+)?)|([A-Za-z_][\w.]*)|(@=|[()=,;|%]))");
 
         /// <summary>A run that failed, with the reason.</summary>
@@ -55,10 +54,9 @@ namespace TM1Server
             if (source != "None" && source != "TM1CubeView")
                 return false;
             var procedures = new List<List<TiStatement>>();
-            foreach (string name in ProcedureNames)
+            foreach (string procedure in new[] { process.PrologProcedure, process.MetadataProcedure, process.DataProcedure, process.EpilogProcedure })
             {
-                List<TiStatement> statements = Parse(name == "PrologProcedure" ? process.PrologProcedure
-                    : name == "MetadataProcedure" ? process.MetadataProcedure : name == "DataProcedure" ? process.DataProcedure : process.EpilogProcedure);
+                List<TiStatement> statements = Parse(procedure);
                 if (statements == null)
                     return false;
                 procedures.Add(statements);
