@@ -140,18 +140,28 @@ namespace RenneNia
                         if (oValue.GetType() == typeof(double))
                         {
                             dValue = (double)oValue > 0;
-                            return FormatBoolean(format, dValue);
                         }
                         else
                         {
                             if (oValue.GetType() == typeof(bool))
                             {
                                 bool bValue = (bool)oValue;
-                                return FormatBoolean(format, bValue);
+                                dValue = bValue;
                             }
                             else if (oValue.GetType() == typeof(string) && !string.IsNullOrEmpty(format) && format.Contains(oValue.ToString()) == false)
                             {
                                 return oValue.ToString();
+                            }
+                            else if (oValue.GetType() == typeof(string))
+                            {
+                                if (string.IsNullOrEmpty(format) || format.Split(',').Length != 2)
+                                {
+                                    dValue = StringToBooleanDefault(oValue.ToString());
+                                }
+                                else
+                                {
+                                    dValue = format.Split(',')[0] == oValue.ToString();
+                                }
                             }
                         }
                         // Only string targets get the formatted words; any other target gets 1 for
