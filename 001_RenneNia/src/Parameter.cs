@@ -5,7 +5,7 @@ namespace RenneNia
 {
     /// <summary>
     /// Serializable allows copies through Clone; the attributes map the properties to XML
-    /// attributes.
+    /// attributes and elements.
     /// </summary>
     [Serializable]
     public class Parameter
@@ -13,7 +13,7 @@ namespace RenneNia
         [XmlAttribute]
         public string ParamName { get; set; }
 
-        [XmlAttribute]
+        [XmlElement]
         public object ParamValue { get; set; }
 
         [XmlAttribute]
