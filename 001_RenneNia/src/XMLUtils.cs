@@ -90,6 +90,10 @@ namespace RenneNia
                 {
                     // DimName is matched in the option's namespace, not by case. The dimension
                     // names, though, are compared lower-cased and cleaned.
+                    if (rowOption.Attributes == null)
+                    {
+                        continue;
+                    }
                     XmlAttribute rowDimAttr = (XmlAttribute)rowOption.Attributes.GetNamedItem("DimName", rowOption.NamespaceURI);
                     if (rowDimAttr != null && TextUtils.CleanName(rowDimAttr.Value.ToLower())
                         == TextUtils.CleanName(dimName.ToLower()))
