@@ -716,26 +716,7 @@ namespace ESExportService
                                 {
                                     if (firstTime)
                                     {
-                                        foreach (var col in prevRow.Columns)
-                                        {
-                                            QvxFieldHeader head = new QvxFieldHeader();
-                                            head.BigEndian = false;
-                                            head.ByteWidth = 1;
-                                            head.CodePage = "65001";
-                                            head.Extent = QvxFieldHeader.QvxFieldExtent.QVX_ZERO_TERMINATED;
-                                            head.FixPointDecimals = 0;
-                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QVX_NULL_NEVER;
-                                            head.Type = QvxFieldHeader.QvxFieldType.QVX_TEXT;
-                                            if (col.Index >= retVal.ColumnCount())
-                                            {
-                                                head.FieldName = "-";
-                                            }
-                                            else
-                                            {
-                                                head.FieldName = retVal.ColumnNames().ElementAt(col.Index);
-                                            }
-                                            output.AddFieldHeader(head);
-                                        }
+                                        AddQvxFieldHeaders(output, retVal, prevRow);
                                         outStream = output.BeginWriteQvxFile(ExportPath);
                                         firstTime = false;
                                     }
@@ -744,11 +725,21 @@ namespace ESExportService
                                         output.WriteRow(outStream, new QvxRow(prevRow.Values));
                                         // Each written row is removed so the table never holds
                                         // more than the current and pending rows. The last row
-                                        // read is never written, because the loop ends before it
-                                        // becomes prevRow.
+                                        // read is written after the loop ends.
                                         retVal.RemoveRow(prevRow);
                                     }
                                 }
+                            }
+                            if (!ShouldStop && currRow != null)
+                            {
+                                if (firstTime)
+                                {
+                                    AddQvxFieldHeaders(output, retVal, currRow);
+                                    outStream = output.BeginWriteQvxFile(ExportPath);
+                                    firstTime = false;
+                                }
+                                output.WriteRow(outStream, new QvxRow(currRow.Values));
+                                retVal.RemoveRow(currRow);
                             }
                             // If no rows were written, outStream is still null when it is passed
                             // here.
@@ -756,9 +747,9 @@ namespace ESExportService
                             sr.Close();
 
                             #endregion
-                            // The file name sent back to the web service is overwritten with the
-                            // path reported by the QVX writer.
-                            ViewDefn.ConnectExtractFileName = output.QvxFilePath;
+                            // The file name sent back to the web service keeps its name relative
+                            // to the export folder, with the extension of the QVX writer's file.
+                            ViewDefn.ConnectExtractFileName = FileNameNoExt + Path.GetExtension(output.QvxFilePath);
                             ViewDefn.ConnectExtractFileSize = output.QvxFileLength;
                             ViewDefn.ConnectExtractStatus = "Complete";
                             ViewDefn.ConnectExtractLastRun = DateTime.UtcNow.ToString();
@@ -772,6 +763,33 @@ namespace ESExportService
                     ESTraceLog.AddItem(ex, "Error while importing the CSV file", EventLogEntryType.Error);
                 }
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Adds one QVX field header for each column of the given row
+        /// </summary>
+        private static void AddQvxFieldHeaders(QvxDocument output, ViewTable table, ViewRow row)
+        {
+            foreach (var col in row.Columns)
+            {
+                QvxFieldHeader head = new QvxFieldHeader();
+                head.BigEndian = false;
+                head.ByteWidth = 1;
+                head.CodePage = "65001";
+                head.Extent = QvxFieldHeader.QvxFieldExtent.QVX_ZERO_TERMINATED;
+                head.FixPointDecimals = 0;
+                head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QVX_NULL_NEVER;
+                head.Type = QvxFieldHeader.QvxFieldType.QVX_TEXT;
+                if (col.Index >= table.ColumnCount())
+                {
+                    head.FieldName = "-";
+                }
+                else
+                {
+                    head.FieldName = table.ColumnNames().ElementAt(col.Index);
+                }
+                output.AddFieldHeader(head);
             }
         }
 
@@ -877,7 +895,7 @@ namespace ESExportService
                 // ExportPath chooses the extension from ExtractType. When this method is reached
                 // through the default branch, the extension is ".qvx".
                 output.WriteQvxFile(ExportPath);
-                ViewDefn.ConnectExtractFileName = output.QvxFilePath;
+                ViewDefn.ConnectExtractFileName = FileNameNoExt + Path.GetExtension(output.QvxFilePath);
                 ViewDefn.ConnectExtractFileSize = output.QvxFileLength;
                 ViewDefn.ConnectExtractStatus = "Complete";
                 ViewDefn.ConnectExtractLastRun = DateTime.UtcNow.ToString();

@@ -60,7 +60,8 @@ namespace Backend.Tests.ESExportService
         [Fact]
         public void TheViewIsExportedAsQvxWithTheModelsCells()
         {
-            byte[] qvx = File.ReadAllBytes(Start("qvx").ExportPath);
+            ESExportItem export = Start("qvx");
+            byte[] qvx = File.ReadAllBytes(export.ExportPath);
 
             // A QVX file is its XML table header, a zero byte, then the zero-terminated fields; an
             // empty field (a tab) is a cell that the extract skipped as zero.
@@ -69,6 +70,11 @@ namespace Backend.Tests.ESExportService
             Assert.Equal(new[] { "Region", "Jan", "Feb", "Mar" }, header.Descendants("FieldName").Select(f => f.Value));
             Assert.Equal(new[] { "Norway", "10", "12", "0", "Sweden", "20", "0", "5", "Spain", "0", "30", "0" },
                 Encoding.UTF8.GetString(qvx, end + 1, qvx.Length - end - 1).Split('\0').Take(12).Select(f => f == "\t" ? "0" : f));
+
+            // The definition keeps the extract's name in the export folder, so the next poll
+            // exports it again.
+            export.Start();
+            Assert.Equal("Complete", export.ViewDefn.ConnectExtractStatus);
         }
 
         [Fact]
