@@ -153,7 +153,14 @@ namespace ESExportService
             ei.IsRunning = true;
 
             e.Result = ei;
-            ei.Start();
+            try
+            {
+                ei.Start();
+            }
+            catch (Exception ex)
+            {
+                ESTraceLog.AddItem(ex, "Error while exporting item", EventLogEntryType.Error);
+            }
         }
 
 
