@@ -29,7 +29,8 @@ namespace ESExportService
 
         private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e)
         {
-
+            // The service is registered now, so starting it can succeed
+            serviceProcessInstaller1_AfterInstall(sender, e);
         }
     }
 }
