@@ -198,8 +198,7 @@ namespace ESManager
 		}
 
 		/// <summary>
-		/// Assumes e is not null, and a non-string Data key or value throws on the cast, which is
-		/// caught and reported as false.
+		/// Assumes e is not null; Data keys and values of any type are written with ToString.
 		/// </summary>
 		public bool WriteToEmail(EmailInfo email, Exception e, bool bVerbose = true)
 		{
@@ -222,9 +221,9 @@ namespace ESManager
 						email_body += "Stack Trace: " + e.StackTrace + Environment.NewLine;
 						if ( e.Data != null )
 						{
-							foreach (string key in e.Data.Keys)
+							foreach (object key in e.Data.Keys)
 							{
-								email_body += key + ": " + (string) e.Data[key] + Environment.NewLine;
+								email_body += key + ": " + e.Data[key] + Environment.NewLine;
 							}
 						}
 					}
