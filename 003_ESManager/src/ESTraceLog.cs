@@ -190,14 +190,13 @@ namespace ESManager
 		}
 
 		/// <summary>
-		/// Items are always written unless a user filter is set and returns false; only then are
-		/// the Configuration.Level rules applied.
+		/// Items are always written when a user filter is set and returns true; otherwise the
+		/// Configuration.Level rules are applied.
 		/// </summary>
 		static public bool FilterItem(ESTraceItem traceItem )
 		{
-			if ( UserFilterLevel != null )
+			if ( UserFilterLevel == null || !UserFilterLevel( traceItem ) )
 			{
-				if (!UserFilterLevel( traceItem ))
 				{
 					// See if we want to write this item.
 					if ( Configuration.Level == TraceConfiguration.TraceLevel.None)
@@ -424,16 +423,17 @@ namespace ESManager
 				try
 				{
 					fs = _CreateLogFile( sPath);
-					// Throws on a null stream, which is caught here. The first item's WriteToFile
-					// closes the stream, so later writes throw and are swallowed.
+					// Throws on a null stream, which is caught here. Each item's WriteToFile
+					// closes the stream, so a new one is opened for every later item.
 					if ( fs.CanWrite )
 					{
 						foreach (ESTraceItem item in ErrorList)
 						{
-							item.WriteToFile( fs, Configuration.Verbose);
+							item.WriteToFile( fs ?? _CreateLogFile(), Configuration.Verbose);
+							fs = null;
 						}
-						byte[] byArr = System.Text.Encoding.Default.GetBytes ( "</Trace Entries>" + Environment.NewLine );
-						fs.Write( byArr, 0, byArr.Length);
+						if ( fs != null )
+							fs.Close();
 					}
 					else
 					{
