@@ -90,6 +90,7 @@ namespace ESObjects
 						ESApplicationConfig config = (ESApplicationConfig)serializer.Deserialize(doc.Root.CreateReader());
 						if (config.ApplicationDefns == null)
 							config.ApplicationDefns = new List<ESApplicationDefn>();
+						config.FullPath = fullPath;
 						return config;
 					}
 				}
