@@ -81,8 +81,7 @@ namespace ESObjects
         }
 
         /// <summary>
-        /// Unlike AddOrReplace, methodName is not cleaned here, so an uncleaned name may fail to
-        /// match the stored entry.
+        /// As in AddOrReplace, methodName is cleaned before it is matched against the stored entry.
         /// </summary>
         public void Delete(string cubeName, string methodName)
         {
@@ -94,7 +93,7 @@ namespace ESObjects
                 return;
             if (cube.Views == null)
                 return;
-            var view = cube.Views.FirstOrDefault(x => x.Name.ToLower() == methodName.ToLower());
+            var view = cube.Views.FirstOrDefault(x => x.Name.ToLower() == TextUtils.CleanName(methodName).ToLower());
             if (view != null)
                 cube.Views.Remove(view);
         }
