@@ -573,7 +573,7 @@ namespace ESObjects
                 if (!String.IsNullOrEmpty(item.MDX))
                     mdx.Append(item.MDX);
                 else if (!String.IsNullOrEmpty(item.Subset))
-                    mdx.Append(item.Subset);
+                    mdx.Append("[" + item.Name + "].[" + item.Subset + "]");
                 else if (item.Members != null)
                 {
                     if (item.Members.Count > 0)
@@ -630,7 +630,10 @@ namespace ESObjects
                     if (mdx.ToString().EndsWith(","))
                         mdx.Remove(mdx.Length - 1, 1);
 
-                    mdx.Append(")");
+                    if (mdx.ToString().EndsWith(" WHERE ("))
+                        mdx.Length -= " WHERE (".Length;
+                    else
+                        mdx.Append(")");
                 }
             }
 

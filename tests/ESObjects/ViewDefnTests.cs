@@ -24,6 +24,11 @@ namespace Backend.Tests.ESObjects
                 "select {{[Region].[North],[Region].[South]} * [Product].[All Products]} on rows, " +
                 "{{[Month].[Jan],[Month].[Feb]}} on columns from [Sales] WHERE ([Version].[Actual])",
                 SalesView().ToMDX());
+
+            // Titles without members slice nothing, so the query has no WHERE.
+            var unsliced = SalesView();
+            unsliced.TitleDims.RemoveAt(0);
+            Assert.EndsWith("on columns from [Sales]", unsliced.ToMDX());
         }
 
         [Fact]
