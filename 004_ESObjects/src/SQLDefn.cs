@@ -370,6 +370,11 @@ namespace ESObjects
                 default: // sqlserver
                     // For example, "select a from t" with a limit of 5 becomes "select top 5 a
                     // from t". Only the first "select " is changed.
+                    if (removeClauseOnOverwrite)
+                    {
+                        int existingIndex = query.IndexOf(limitClause);
+                        if (existingIndex > -1) query = query.Remove(existingIndex, limitClause.Length);
+                    }
                     int selectIndex = query.ToLower().IndexOf("select ");
                     if (selectIndex == -1) break; // no select statement - shouldn't ever happen here.
                     query = query.Insert(selectIndex + "select ".Length, "top " + limit.ToString() + " ");
