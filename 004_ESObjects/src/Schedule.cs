@@ -127,14 +127,14 @@ namespace ESObjects
         public Epoch ScheduleType { get; set; }
 
         /// <summary>
-        /// When this parses, ShouldRun uses it as the start moment, gates every run on its clock
-        /// time and takes the Daily run time from it.
+        /// When this parses, ShouldRun uses it as the start moment, gates every non-hourly run on
+        /// its clock time and takes the Daily run time from it.
         /// </summary>
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
         public string StartDateTime { get; set; }
 
         /// <summary>
-        /// ShouldRun reads zero as 1. Daily and Monthly schedules do not consult it.
+        /// ShouldRun reads zero as 1. Monthly schedules do not consult it.
         /// </summary>
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
         public uint Recur { get; set; }
@@ -179,11 +179,11 @@ namespace ESObjects
                 Start = checkStart.ToUniversalTime();
                 
                 // Today's clock time is placed on the start date, converted to UTC and compared by
-                // time of day with Start. This gate applies to every schedule type, hourly
-                // included.
+                // time of day with Start. This gate applies to every schedule type except
+                // hourly.
                 DateTime localTime = new DateTime(Start.Year, Start.Month, Start.Day, dtNow.Hour, dtNow.Minute, dtNow.Second);
                 localTime = localTime.ToUniversalTime();
-                bFirstRun = (localTime.TimeOfDay >= Start.TimeOfDay);
+                bFirstRun = ScheduleType == Epoch.Hourly || (localTime.TimeOfDay >= Start.TimeOfDay);
             }
             else
             {
@@ -215,11 +215,12 @@ namespace ESObjects
                             return dtNowUtc >= lastRun.AddHours(recur);
                         case Epoch.Daily:
                             // Uses today's date at the start's clock time, converted from local to
-                            // UTC. With a 06:00 run time and a last run yesterday at 06:05,
-                            // today's 06:00 is later, so the job is due. Recur is not used.
+                            // UTC. With a recur of 1, a 06:00 run time and a last run yesterday at
+                            // 06:05, today's 06:00 is later, so the job is due. Recur gives the
+                            // number of days between runs.
                             DateTime tomorrow = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, checkStart.Hour, checkStart.Minute, checkStart.Second);
                             tomorrow = tomorrow.ToUniversalTime();
-                            return lastRun < tomorrow; // note that if a day was missed because it took more than 24 hours to process, this will pick it up, so no "real" need to change to lastRun.AddDays(recur)
+                            return lastRun < tomorrow.AddDays(1 - (int)recur); // note that if a day was missed because it took more than 24 hours to process, this will pick it up, so no "real" need to change to lastRun.AddDays(recur)
                         case Epoch.Weekly:
                             // recur * 7 is computed as uint before AddDays, so a recur of 2 waits
                             // 14 days.
@@ -238,7 +239,7 @@ namespace ESObjects
                                 }
                             }
 
-                            return shouldRun;
+                            return false;
                         case Epoch.Monthly:
                             // Using 23 hours rather than 24 lets a run that starts a little
                             // earlier on the next day still count while blocking a second run on
@@ -358,7 +359,7 @@ namespace ESObjects
                 Months.Add(m);
             }
 
-            DaysOfMonth.Initialize();
+            Array.Clear(DaysOfMonth, 0, DaysOfMonth.Length);
 
             foreach (int i in days)
             {
@@ -380,7 +381,7 @@ namespace ESObjects
         {
             SetSchedule(Epoch.Monthly, start, 0);
             MonthEpoch = monthType;
-            DaysOfMonth.Initialize();
+            Array.Clear(DaysOfMonth, 0, DaysOfMonth.Length);
 
             Months.Clear();
             foreach (Month m in months)
@@ -407,9 +408,10 @@ namespace ESObjects
         private void SetSchedule(Epoch scheduleType, DateTime start, uint recur)
         {
             ScheduleType = scheduleType;
-            // Only Start is set, not StartDateTime, and ShouldRun prefers StartDateTime when it
+            // Start and StartDateTime are both set, and ShouldRun prefers StartDateTime when it
             // parses.
             Start = start;
+            StartDateTime = start.ToString("yyyy-MM-ddTHH:mm:ssK");
             Recur = recur;
         }
 

@@ -36,6 +36,11 @@ namespace Backend.Tests.ESObjects
             schedule.SetScheduleWeekly(DateTime.UtcNow.AddDays(-30), 1, new[] { today });
             Assert.True(schedule.ShouldRun(DateTime.UtcNow.AddDays(-8)));
             Assert.False(schedule.ShouldRun(DateTime.UtcNow.AddDays(-2)));
+
+            var tomorrow = (Schedule.DayOfWeek)Enum.Parse(typeof(Schedule.DayOfWeek), DateTime.UtcNow.AddDays(1).DayOfWeek.ToString());
+            var otherDay = new Schedule();
+            otherDay.SetScheduleWeekly(DateTime.UtcNow.AddDays(-30), 1, new[] { tomorrow });
+            Assert.False(otherDay.ShouldRun(DateTime.UtcNow.AddDays(-8)));
         }
 
         [Fact]
