@@ -78,13 +78,15 @@ namespace ESObjects
         public string ApplicationType { get; set; }
 
         /// <summary>
-        /// Enum.Parse needs ApplicationType to hold an exact, case-sensitive name of
-        /// ESApplicationType, or a numeric string.
+        /// ApplicationType is matched to a name of ESApplicationType ignoring case, or a numeric
+        /// string; when it is missing, empty or unmatched the enum is left as it is.
         /// </summary>
         [OnDeserialized]
         private void OnDeserialized(StreamingContext ctx)
         {
-            ApplicationTypeEnum = (ESApplicationType)Enum.Parse(typeof(ESApplicationType), ApplicationType);
+            ESApplicationType parsed;
+            if (Enum.TryParse(ApplicationType, true, out parsed))
+                ApplicationTypeEnum = parsed;
         }
 
         /// <summary>
