@@ -30,10 +30,10 @@ namespace ESObjects
         [DataMember(IsRequired = false, EmitDefaultValue = false, Order = 7)]
         public List<ESChoreProcess> Processes { get; set; }
         /// <summary>
-        /// IsRequired with EmitDefaultValue=false: a null Frequency is not written, yet
+        /// IsRequired with EmitDefaultValue=true: a null Frequency is still written, and
         /// deserializing input without it fails.
         /// </summary>
-        [DataMember(IsRequired = true, EmitDefaultValue = false, Order = 8)]
+        [DataMember(IsRequired = true, EmitDefaultValue = true, Order = 8)]
         public string Frequency { get; set; }
         [DataMember(IsRequired = false, EmitDefaultValue = false, Order = 9)]
         public string StartTime { get; set; }
