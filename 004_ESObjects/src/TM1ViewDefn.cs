@@ -103,9 +103,8 @@ namespace ESObjects
                                 int memberCount = 1;
                                 foreach (string tm in tr.Members)
                                 {
-                                    // Empty members are skipped but still counted, so a trailing
-                                    // empty entry leaves a dangling comma: members "a","" give
-                                    // "{[D].[a],}".
+                                    // Empty members are skipped; any comma left after the last
+                                    // written member is trimmed before the closing brace.
                                     if (string.IsNullOrEmpty(tm))
                                         continue;
                                     mdx += "[" + tr.Name + "].[" + tm + "]";
@@ -113,6 +112,8 @@ namespace ESObjects
                                         mdx += ",";
                                     memberCount++;
                                 }
+                                if (mdx.EndsWith(","))
+                                    mdx = mdx.Remove(mdx.Length - 1, 1);
                                 mdx += "}";
                             }
                         }
@@ -163,6 +164,8 @@ namespace ESObjects
                                         mdx += ",";
                                     memberCount++;
                                 }
+                                if (mdx.EndsWith(","))
+                                    mdx = mdx.Remove(mdx.Length - 1, 1);
                                 mdx += "}";
                             }
                         }
