@@ -223,7 +223,6 @@ namespace DrameVel
 			info.AddValue("ProcType", ProcType);
 			info.AddValue("PhysicalDirectory", PhysicalDirectory);
 			info.AddValue("VirtualDirectory", VirtualDirectory);
-			info.AddValue("ExportPath", ExportPath);
 			info.AddValue("PollingInterval", PollingIntervalSeconds);
 			info.AddValue("ConfigurationFilePath", ConfigurationFilePath);
 			info.AddValue("LastExecuted", LastExecuted);
