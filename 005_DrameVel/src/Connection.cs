@@ -101,8 +101,8 @@ namespace DrameVel
 		}
 
 		/// <summary>
-		/// Equals and == compare only this value. A property left out here is ignored by every
-		/// comparison, as the CAM properties are now.
+		/// == compares only this value, and Equals compares the same properties. A property left
+		/// out here is ignored by every comparison, as the CAM properties are now.
 		/// </summary>
 		public override int GetHashCode()
 		{
@@ -117,7 +117,18 @@ namespace DrameVel
 
 		public override bool Equals(object obj)
 		{
-			return (obj != null && GetHashCode() == obj.GetHashCode());
+			Connection other = obj as Connection;
+			return ((object)other != null &&
+				string.Equals(Admin, other.Admin) &&
+				string.Equals(UserName, other.UserName) &&
+				string.Equals(Password, other.Password) &&
+				string.Equals(AdminUserName, other.AdminUserName) &&
+				string.Equals(AdminPassword, other.AdminPassword) &&
+				Type == other.Type &&
+				string.Equals(Server, other.Server) &&
+				string.Equals(TM1InstallDirectory, other.TM1InstallDirectory) &&
+				string.Equals(SSLCertFile, other.SSLCertFile) &&
+				string.Equals(SSLCertID, other.SSLCertID));
 		}
 
 		/// <summary>
