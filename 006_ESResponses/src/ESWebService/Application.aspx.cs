@@ -42,7 +42,7 @@ namespace ESWebService
 
         string redirectUri = string.Format("{0}/UrlApi.jsp#{1}", _tm1WebUrl, requestParams);
         StringBuilder json = new StringBuilder("{\\\"CamUri\\\":\\\"");
-        json.Append(esManager.TM1ApiNetManager.CAM_Dispatch_Uri).Append("\\\",\\\"RedirectUri\\\":\\\"").Append(HttpUtility.UrlEncode(redirectUri)).Append("\\\",\\\"Username\\\":\\\"").Append(esManager.UserName).Append("\\\",\\\"ServerName\\\":\\\"").Append(esManager.TM1ApiNetManager.ServerName).Append("\\\",\\\"CamPassport\\\":\\\"").Append(esManager.CAMPassport).Append("\\\",\\\"CamUriDomain\\\":\\\"").Append("." + camUri.Host).Append("\\\",\\\"Password\\\":\\\"").Append(esManager.Password);
+        json.Append(esManager.TM1ApiNetManager.CAM_Dispatch_Uri).Append("\\\",\\\"RedirectUri\\\":\\\"").Append(HttpUtility.UrlEncode(redirectUri)).Append("\\\",\\\"Username\\\":\\\"").Append(JsonArgValue(esManager.UserName)).Append("\\\",\\\"ServerName\\\":\\\"").Append(esManager.TM1ApiNetManager.ServerName).Append("\\\",\\\"CamPassport\\\":\\\"").Append(esManager.CAMPassport).Append("\\\",\\\"CamUriDomain\\\":\\\"").Append("." + camUri.Host).Append("\\\",\\\"Password\\\":\\\"").Append(JsonArgValue(esManager.Password));
         if(esManager.CAMAuthData.Cookies != null)
         {
           if(esManager.CAMAuthData.Cookies.Keys.Count > 0)
@@ -172,6 +172,13 @@ namespace ESWebService
       return Encoding.Default.GetBytes(text);
     }
 
+
+    private static string JsonArgValue(string value)
+    {
+      if (value == null)
+        return "";
+      return value.Replace("\\", "\\u005c").Replace("\"", "\\u0022");
+    }
 
     private string FormatError(string error)
     {
