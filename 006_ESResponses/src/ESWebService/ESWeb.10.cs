@@ -150,11 +150,12 @@ namespace ESWebService
                         var loadIntoCache = false; // True if data will be loaded into the cache
                         var sessionCacheEnabled = _esConfig.IsSessionCacheEnabled();
                         var globalCacheEnabled = _esConfig.IsGlobalCacheEnabled();
+                        string tempTableName = null;
 
                         try
                         {
                             instanceId = esViewDefn.GetInstanceId();
-                            string tempTableName = "" + esViewDefn.GetMethodName() + "_" + DateTime.Now.Ticks;
+                            tempTableName = "" + esViewDefn.GetMethodName() + "_" + DateTime.Now.Ticks;
                             // Determine if view needs to be loaded into cache
 
                             // Check if view is already being loaded into SQLite cache
@@ -465,6 +466,24 @@ namespace ESWebService
                         }
                         catch (Exception ex)
                         {
+                            if (transaction != null)
+                            {
+                                // Drop temp table from loaded rows
+                                try
+                                {
+                                    SQLite.DropTable(tempTableName);
+                                }
+                                catch { }
+
+                                // Mark view as failed, allow system to retry it immediately
+                                try
+                                {
+                                    cacheView.Status = CachedObjectStatus.Failed;
+                                    _esCache.RemoveViewFromInProgress(cacheView);
+                                }
+                                catch { }
+                            }
+
                             // Errors after the header may already have been piped, so the error
                             // JSON is appended to whatever was written; with no writer, nothing
                             // reaches the client.
