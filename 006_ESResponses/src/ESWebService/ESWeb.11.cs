@@ -407,11 +407,14 @@ namespace ESWebService
                             }
 
 
-                            insertTransaction.Commit();
+                            if (_exception == null)
+                            {
+                                insertTransaction.Commit();
 
-                            WriteLog(LogLevel.Verbose, AppSection.ESWeb, "Insert transaction committed. Cache item name: " + sqliteTableName);
+                                WriteLog(LogLevel.Verbose, AppSection.ESWeb, "Insert transaction committed. Cache item name: " + sqliteTableName);
+                            }
 
-                            if (loadIntoCache)
+                            if (loadIntoCache && _exception == null)
                             {
                                 try
                                 {
@@ -522,7 +525,7 @@ namespace ESWebService
                         // The in-progress entry is always removed, whether the run succeeded or
                         // failed, and is flagged Error first on failure. Exceptions during cleanup
                         // are ignored so they cannot hide the main result.
-                        if (cacheView != null && !runThroughSQLite)
+                        if (cacheView != null)
                         {
                             if (hasError)
                             {
