@@ -25,6 +25,7 @@ namespace ESWebService
             List<ESDataColumnInfo>? viewColumns = null;
             Hashtable viewTitles = new Hashtable();
             bool loadIntoCache = false;
+            bool markedInProgress = false;
             bool isSessionCacheEnabled = _esConfig.IsSessionCacheEnabled();
             bool isGlobalCacheEnabled = _esConfig.IsGlobalCacheEnabled();
             try
@@ -192,6 +193,7 @@ namespace ESWebService
                 if (loadIntoCache)
                 {
                     _esCache.SetViewInProgress(cacheView!);
+                    markedInProgress = true;
                 }
                 var isGlobalCache = (cacheView is not null && cacheView.CacheScope == CacheScope.Global);
                 var esViewResp = TM1ViewByDefn(esViewDefn!, setParent, isGlobalCache, callback);
@@ -251,6 +253,18 @@ namespace ESWebService
             }
             catch (Exception ex)
             {
+                if (markedInProgress && cacheView is not null)
+                {
+                    try
+                    {
+                        cacheView.Status = CachedObjectStatus.Error;
+                        _esCache.RemoveViewFromInProgress(cacheView);
+                    }
+                    catch
+                    {
+                        // ignore errors
+                    }
+                }
                 if (writer is not null)
                 {
                     var response = new ESResponse();
