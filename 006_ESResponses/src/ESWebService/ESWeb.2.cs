@@ -253,6 +253,11 @@ namespace ESWebService
             ESResponses.ESApplicationFilePutResponse resp = new ESResponses.ESApplicationFilePutResponse();
             try
             {
+                if (_checkAdminRights && !IsAdmin())
+                {
+                    throw (new Exception("Only admin users are allowed to call this method. Method name [" +
+                                         MethodInfo.GetCurrentMethod().Name + "]."));
+                }
                 AppFileDefn.Seek(0, SeekOrigin.Begin);
                 ESApplicationFileDefn defn = new DataContractJsonSerializer(typeof(ESApplicationFileDefn)).ReadObject(AppFileDefn) as ESApplicationFileDefn;
                 ESManager.ESMgrWeb.ApplicationContentPut(defn);
