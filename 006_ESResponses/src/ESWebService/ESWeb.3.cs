@@ -850,6 +850,7 @@ namespace ESWebService
                     UserName = "";
                     Password = "";
                 }
+                _camPassport = "";
                 var msg = "ERROR: Unable to connect to server [" + serverName + "]" + " " + "  Error reason: " + ex.Message;
                 
                 // Only Log critical events (e.g. unable to connect to TM1.)
