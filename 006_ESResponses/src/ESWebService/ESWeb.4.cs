@@ -434,7 +434,8 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer serializer = new DataContractSerializer(typeof(SQLDefn), elementName, elementNS);
-                        retVal = serializer.ReadObject(ODBCDefn) as SQLDefn;
+                        reader.MoveToElement();
+                        retVal = serializer.ReadObject(reader) as SQLDefn;
                     }
                 }
             }
@@ -479,7 +480,8 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer serializer = new DataContractSerializer(typeof(SQLStoredProcedureDefn), elementName, elementNS);
-                        retVal = serializer.ReadObject(defn) as SQLStoredProcedureDefn;
+                        reader.MoveToElement();
+                        retVal = serializer.ReadObject(reader) as SQLStoredProcedureDefn;
                     }
                 }
             }
