@@ -198,12 +198,12 @@ namespace ESWebService
                idx = 0;
                if (currentSql.ToLower().Contains("distinct *"))
                {
-                  currentSql = currentSql.ToLower().Replace("distinct *", "*");
+                  currentSql = Regex.Replace(currentSql, @"distinct \*", "*", RegexOptions.IgnoreCase);
                }
                if (currentSql.ToLower().Contains(" distinct "))
                {
                   isDistinct = true;
-                  currentSql = currentSql.ToLower().Replace(" distinct ", " ");
+                  currentSql = Regex.Replace(currentSql, " distinct ", " ", RegexOptions.IgnoreCase);
                }
                //
                // Check for limit clause
@@ -589,7 +589,7 @@ namespace ESWebService
                      }
                      if (!foundInCache && (loadIntoCache | runThroughSQLite))
                      {
-                        sqliteTableName = tableNameSelectFrom + "_" + DateTime.Now.Ticks + "_" + Thread.CurrentThread.ManagedThreadId;
+                        sqliteTableName = loadIntoCache ? tableCacheName : tableNameSelectFrom + "_" + DateTime.Now.Ticks + "_" + Thread.CurrentThread.ManagedThreadId;
                      }
                      if (foundInCache)
                      {
@@ -795,6 +795,10 @@ namespace ESWebService
                      cacheView.Status = CachedObjectStatus.Error;
                   }
                   _exception = ex;
+                  if (writeStream != null)
+                  {
+                     WriteLog(LogLevel.ERROR, AppSection.ESWEBSERVICE, "Error occured while processing SQL.  Error reason: " + ex.Message.Replace(Environment.NewLine, " "), ex.InnerException != null ? ex.InnerException.Message : "");
+                  }
                }
             };
 
