@@ -38,7 +38,7 @@ namespace ESWebService {
                         return null;
                     }
                 }
-                usePipedResponse = !HttpContext.Current.Request.Url.AbsoluteUri.ToLower().Contains(".svc/soap");
+                if (HttpContext.Current != null && HttpContext.Current.Request != null && HttpContext.Current.Request.Url != null && HttpContext.Current.Request.Url.AbsoluteUri != null) usePipedResponse = !HttpContext.Current.Request.Url.AbsoluteUri.ToLower().Contains(".svc/soap");
                 UpdateLog();
                 if (HttpContext.Current != null && HttpContext.Current.Request != null && HttpContext.Current.Request.Url != null) {
                     WriteLog(LogLevel.Debug, AppSection.Services, "Method [" + methodName + "] - Invoked", HttpContext.Current.Request.Url.ToString());
@@ -186,7 +186,7 @@ namespace ESWebService {
                 if (parameters != null) {
                     foreach (var webParam in parameters) {
                         if (webParam.ParamValue != null && !String.IsNullOrEmpty(webParam.ParamName)) {
-                            var parts = webParam.ParamValue.ToString().Split(':');
+                            var parts = webParam.ParamValue.ToString().Split(new[] { ':' }, 2);
                             var condition = "";
                             var value = "";
                             if (parts.Length == 2) {
@@ -212,7 +212,7 @@ namespace ESWebService {
             if (!String.IsNullOrEmpty(odbcSQLDefnCopy.Query) && parameters != null) {
                 foreach (var webParam in parameters) {
                     if (webParam.ParamValue != null && !String.IsNullOrEmpty(webParam.ParamName)) {
-                        var parts = webParam.ParamValue.ToString().Split(':');
+                        var parts = webParam.ParamValue.ToString().Split(new[] { ':' }, 2);
                         var condition = "";
                         if (parts.Length == 2) {
                             condition = parts[1];
