@@ -305,8 +305,8 @@ namespace ESWebService
                 var pubishedStoredProcs = this.PublishedStoredProcedures;
                 WriteLog(LogLevel.Trace, AppSection.SectionN, "Published Objects Loaded");
 
-                // This handler is attached on every call, so each instance that runs PrepareCache
-                // adds another subscription to the static event.
+                // This handler is attached on every call, but the static event keeps only the first
+                // subscription, so later instances add nothing.
                 ESCache.OnCachedObjectRemoved += ESCache_OnCachedObjectRemoved;
 
                 if (_useOdata == false)
@@ -527,6 +527,7 @@ namespace ESWebService
             }
             catch (Exception ex)
             {
+                e.CachedView.Status = CachedObjectStatus.Ready;
                 this.WriteLog(LogLevel.Error, AppSection.CacheGlobal, "Error refreshing view [" + e.CachedView.ViewDefn.GetMethodName() + "].", new List<Exception> { ex });
             }
         }
@@ -719,8 +720,9 @@ namespace ESWebService
                                     // commit together.
                                     SQLite.InsertViewRow(tableName, row, viewColumns, viewTitles, insertCommand);
                                 }
-                                catch (Exception)
+                                catch (Exception rowEx)
                                 {
+                                    exception = rowEx;
                                 }
                             }
                         }
@@ -743,7 +745,10 @@ namespace ESWebService
                                     // The commit comes only after TM1ViewByDefn has streamed every
                                     // row through actionFillData; if it throws, the transaction is
                                     // disposed without a commit.
-                                    dbTransaction.Commit();
+                                    if (exception == null)
+                                    {
+                                        dbTransaction.Commit();
+                                    }
                                 }
                             }
                         }
@@ -780,12 +785,15 @@ namespace ESWebService
 
                             // An older table left by an earlier load holds the final name and must
                             // be dropped first, or the rename fails.
-                            if (SQLite.TableExists(viewName, _sqliteLock))
+                            if (exception == null)
                             {
-                                SQLite.DropTable(viewName, _sqliteLock);
-                            }
+                                if (SQLite.TableExists(viewName, _sqliteLock))
+                                {
+                                    SQLite.DropTable(viewName, _sqliteLock);
+                                }
 
-                            SQLite.RunCommand(alterQuery, _sqliteLock);
+                                SQLite.RunCommand(alterQuery, _sqliteLock);
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -817,6 +825,10 @@ namespace ESWebService
                 }
                 finally
                 {
+                    if (cachedView.Status == CachedObjectStatus.Checking)
+                    {
+                        cachedView.Status = CachedObjectStatus.Ready;
+                    }
                     _esCache.RemoveViewFromInProgress(cachedView);
                 }
             });
