@@ -154,11 +154,11 @@ namespace ESWebService
                         //     are any sub statements, send a call and replace
                         //     the sub statement with the value returned...but
                         //     if there's no subst statement, add a where 1 = 1
-                        SqlParser theParser = new SqlParser();
-                        theParser.Parse(tmpQuery);
-
                         // Remove crlns
                         tmpQuery = tmpQuery.Replace("\r\n", " ").Replace("\n", " ");
+
+                        SqlParser theParser = new SqlParser();
+                        theParser.Parse(tmpQuery);
 
                         List<string> whereClauses = theParser.WhereClauses;
                         if (whereClauses.Count > 0)
@@ -949,6 +949,7 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer theSerializer = new DataContractSerializer(typeof(ESObjects.ESViewDefn), theRoot, theNamesSpace);
+                        ViewDefn.Seek(0, SeekOrigin.Begin);
                         theDefn = (ESObjects.ESViewDefn)theSerializer.ReadObject(ViewDefn);
                     }
                 }
@@ -1010,6 +1011,7 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer theSerializer = new DataContractSerializer(typeof(ESObjects.ESSubsetDefn), theRoot, theNamesSpace);
+                        SubsetDefn.Seek(0, SeekOrigin.Begin);
                         theDefn = (ESObjects.ESSubsetDefn)theSerializer.ReadObject(SubsetDefn);
                     }
                 }
