@@ -674,10 +674,10 @@ namespace ESWebService
                 //see if this is a published process
                 ESBase pub = ESManager.ESMgrWeb.FindPublishedObject(ProcessName);
 
-                // This is an exact type comparison, so an object whose runtime type derives from
-                // ESProcessDefn is not treated as published. The process then runs by name with
-                // the positional parameters.
-                if (pub != null && pub.GetType() == typeof(ESProcessDefn))
+                // The type test also accepts types derived from ESProcessDefn. Any other object
+                // is not treated as published, and the process then runs by name with the
+                // positional parameters.
+                if (pub != null && pub is ESProcessDefn)
                 {
                     processDefn = (ESProcessDefn)pub;
                     // Background and SuccessNotify come from the published definition. This web
@@ -773,9 +773,11 @@ namespace ESWebService
                     // values and 3 server parameters, only Param1..Param3 are used.
                     for (int i = 0; i < Parameters.Count && i < processParams.Count; i++)
                     {
-                        // A null ParamValue would throw here. Its effect is only reported through
-                        // the caller's catch block, because this method has no try block of its
-                        // own.
+                        // A null ParamValue leaves the server default in place.
+                        if (Parameters[i].ParamValue == null)
+                        {
+                            continue;
+                        }
                         string paramValue = Parameters[i].ParamValue.ToString();
                         processParams[i].Default = paramValue;
                     }
@@ -877,7 +879,7 @@ namespace ESWebService
 
                 // Only the definition object is taken from the published entry. Its Background and
                 // SuccessNotify values are not used by this method.
-                if (pub != null && pub.GetType() == typeof(ESProcessDefn))
+                if (pub != null && pub is ESProcessDefn)
                 {
                     processDefn = (ESProcessDefn)pub;
                 }
