@@ -48,11 +48,11 @@ namespace ESWebService
 
                     if (haveWhereClause)
                     {
-                        originalQuery = originalQuery.Replace(mainParser.WhereClause, " ").ToLower();
+                        originalQuery = originalQuery.Replace(mainParser.WhereClause, " ");
 
                         if (whereClauseParams.Count > 0)
                         {
-                            idx = originalQuery.IndexOf("where ");
+                            idx = originalQuery.IndexOf("where ", StringComparison.OrdinalIgnoreCase);
 
                             if (idx > 0)
                             {
@@ -153,7 +153,7 @@ namespace ESWebService
                         }
                     }
 
-                    Regex yourOutOfLuckRegExp = new Regex(@"{d[\s]+([\'].*[\'])[\}]", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                    Regex yourOutOfLuckRegExp = new Regex(@"{d[\s]+([\'].*?[\'])[\}]", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
                     if (yourOutOfLuckRegExp.IsMatch(originalQuery))
                     {
@@ -260,7 +260,7 @@ namespace ESWebService
 
                                     ESDataColumn esRow = new ESDataColumn();
 
-                                    if (currentColumnType.DataType == "Date" && rawValue != null)
+                                    if (currentColumnType.DataType == "Date" && rawValue != null && !Convert.IsDBNull(rawValue))
                                     {
                                         esRow.Value = DateTime.Parse(rawValue.ToString());
                                     }
