@@ -77,7 +77,7 @@ namespace ESWebService
                 List<WhereClauseParam> whereParams = sqlParser.WhereClauseParse();
                 MemberSelectionMethod selection = default(MemberSelectionMethod);
 
-                for (int i = 0; i < whereParams.Count() && i < viewDef.CubeDimensions.Count; i++)
+                for (int i = 0; i < viewDef.CubeDimensions.Count; i++)
                 {
                     string name = viewDef.CubeDimensions[i].Name;
                     string value = "";
@@ -100,7 +100,8 @@ namespace ESWebService
                     {
                     }
                     // if none are found then just use whereParams  in requested order
-                    value = (dimValues.Count > 0) ? Convert.ToString(dimValues[0].Value) : whereParams[i].Value.ToString();
+                    value = (dimValues.Count > 0) ? Convert.ToString(dimValues[0].Value) :
+                        (i < whereParams.Count && !viewDef.CubeDimensions.Any(d => TextUtils.CleanName(d.Name).ToLower() == TextUtils.CleanName(whereParams[i].Name).ToLower())) ? whereParams[i].Value.ToString() : "";
 
                     if (!string.IsNullOrEmpty(value))
                     {
@@ -528,7 +529,7 @@ namespace ESWebService
 
                                         // For numeric columns, pass the comparison value as a number, or comparison will fail bc comparing numeric to a string
                                         // For non-numeric columns, pass the comparison value as a string
-                                        filterString += string.Format(" {0} {1}", notEqualsDelimiter, bindValue(isNumericCol ? (object)Convert.ToDouble(param.Value) : param.Value.ToString()));
+                                        filterString += string.Format(" {0} {1}", notEqualsDelimiter, bindValue(isNumericCol ? (object)Convert.ToDouble(param.Value) : param.Value.ToString().ToLower()));
                                     }
 
                                     break;
@@ -579,7 +580,7 @@ namespace ESWebService
                                         comparingStr = string.Format(nonNumericFormat, colIdx.ToString());
                                     }
 
-                                    filterString += string.Format(comparingStr + " {0} {1}", param.ComparisonOperator, bindValue(isNumericCol ? (object)Convert.ToDouble(param.Value) : param.Value.ToString()));
+                                    filterString += string.Format(comparingStr + " {0} {1}", param.ComparisonOperator, bindValue(isNumericCol ? (object)Convert.ToDouble(param.Value) : param.Value.ToString().ToLower()));
 
                                     break;
                             }
