@@ -14,9 +14,9 @@ namespace ESWebService
         {
             try
             {
-                foreach (string file in context.Request.Files)
+                for (int i = 0; i < context.Request.Files.Count; i++)
                 {
-                    HttpPostedFile hpf = context.Request.Files[file] as HttpPostedFile;
+                    HttpPostedFile hpf = context.Request.Files[i];
                     string fileExt = Path.GetExtension(hpf.FileName);
                     if (string.IsNullOrEmpty(fileExt))
                     {
