@@ -10,6 +10,7 @@ using ESObjects;
 using ESUtils = ESWebService.Utils;
 using RenneNia;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace ESWebService
 {
@@ -141,13 +142,14 @@ namespace ESWebService
 
         private string FormatError(string error)
         {
-            return "<label style='color:Red;font-size:14px;font-weight:Bold'>" + error + "</label>";
+            return "<label style='color:Red;font-size:14px;font-weight:Bold'>" + HttpUtility.HtmlEncode(error) + "</label>";
         }
 
         private void RenderFile(FileInfo fileInfo, ESObjects.ESConfig esConfig)
         {
             if (!string.IsNullOrEmpty(esConfig.AllowedUploadExtensions) && 
-                !esConfig.AllowedUploadExtensions.ToLower().Contains(fileInfo.Extension.ToLower()))
+                (string.IsNullOrEmpty(fileInfo.Extension) ||
+                 !Regex.IsMatch(esConfig.AllowedUploadExtensions.ToLower(), Regex.Escape(fileInfo.Extension.ToLower()) + @"(?![a-z0-9_])")))
             {
                 Response.Write(FormatError("Unable to render file. File extension is not allowed."));
                 return;
