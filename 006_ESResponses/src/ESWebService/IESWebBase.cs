@@ -386,7 +386,7 @@ namespace ESWebService
         /// reordering the signature does not affect clients, but renaming does.
         /// </summary>
         [OperationContract]
-        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ChoreExecuteBackground", Method = "POST", BodyStyle = WebMessageBodyStyle.Bare,
+        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ChoreExecuteBackground", Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest,
                    RequestFormat = WebMessageFormat.Json)]
         TM1ChoreExecuteBackgroundResponse TM1ChoreExecuteBackground(string Email, string ChoreName);
 
@@ -631,7 +631,7 @@ namespace ESWebService
         /// arguments cannot receive them through this signature.
         /// </summary>
         [OperationContract]
-        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ProcessExecute", Method = "POST", BodyStyle = WebMessageBodyStyle.Bare,
+        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ProcessExecute", Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest,
                    RequestFormat = WebMessageFormat.Json)]
         TM1ProcessExecuteResponse TM1ProcessExecute(string ProcessName, string Param1, string Param2, string Param3, string Param4, string Param5, string Param6, string Param7,
                                                     string Param8, string Param9, string Param10, string Param11,
@@ -641,7 +641,7 @@ namespace ESWebService
         /// This takes the same fifteen parameters as TM1ProcessExecute, preceded by Email.
         /// </summary>
         [OperationContract]
-        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ProcessExecuteBackground", Method = "POST", BodyStyle = WebMessageBodyStyle.Bare,
+        [WebInvoke(ResponseFormat = WebMessageFormat.Json, UriTemplate = "/TM1ProcessExecuteBackground", Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest,
                    RequestFormat = WebMessageFormat.Json)]
         TM1ProcessExecuteBackgroundResponse TM1ProcessExecuteBackground(string Email, string ProcessName, string Param1, string Param2, string Param3, string Param4, string Param5,
                                                                         string Param6, string Param7, string Param8, string Param9, string Param10,
