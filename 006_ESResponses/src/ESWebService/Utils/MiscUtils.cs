@@ -42,7 +42,7 @@ namespace ESWebService.Utils
             int idx = -1;
             if (writer != null)
             {
-                while ((idx = s.IndexOf("\r\n", 0)) > 0)
+                while ((idx = s.IndexOf("\r\n", 0)) >= 0)
                 {
                     writer.Write(s.Substring(0, idx));
                     writer.Write("\r");
