@@ -723,7 +723,7 @@ namespace ESWebService.Utils
             }
 
             double num = 0;
-            string[] compOps = new string[] { "=", "<", ">", "<=", ">=", "<>" };
+            string[] compOps = new string[] { "<=", ">=", "<>", "=", "<", ">" };
             bool isDisplayName = false;
             bool caseCondition = false;
             string computedColumn = "";
@@ -802,8 +802,8 @@ namespace ESWebService.Utils
                 }
                 else
                 {
-                    // Operators are tried in the list order and the first one found wins. "=" is
-                    // tested before "<=", ">=" and "<>".
+                    // Operators are tried in the list order and the first one found wins. "<=",
+                    // ">=" and "<>" are tested before "=", "<" and ">".
                     foreach (string compOp in compOps)
                     {
                         int index = -1;
@@ -811,8 +811,8 @@ namespace ESWebService.Utils
                         {
                             selCol.ComparisonOperator = compOp;
                             string whenCol = whenCond.Substring(0, index).Trim();
-                            // The value starts one character after the operator's index.
-                            string whenValue = whenCond.Substring(index + 1).Trim();
+                            // The value starts right after the operator.
+                            string whenValue = whenCond.Substring(index + compOp.Length).Trim();
                             selCol.ColumnOrExpression = whenCol;
                             selCol.WhenCondition = whenValue;
                             break;
@@ -1295,9 +1295,9 @@ namespace ESWebService.Utils
             object value = GetColumnValue(dataRow, string_exp);
             if (value != null)
             {
-                return value.ToString().Substring(0, count);
+                return value.ToString().Substring(0, Math.Min(count, value.ToString().Length));
             }
-            return string_exp.Substring(0, count);
+            return string_exp.Substring(0, Math.Min(count, string_exp.Length));
         }
 
         [ScalarFunction]
@@ -1427,8 +1427,7 @@ namespace ESWebService.Utils
             {
                 st = value.ToString();
             }
-            // count must not exceed the string length, otherwise Substring throws.
-            return st.Substring(st.Length - count);
+            return st.Substring(st.Length - Math.Min(count, st.Length));
         }
 
         [ScalarFunction]
@@ -2041,13 +2040,22 @@ namespace ESWebService.Utils
             }
 
             TimeSpan t1, t2;
+            DateTime d1, d2;
             if (!TimeSpan.TryParse(timestamp_exp1, out t1))
             {
-                throw new Exception("Unable to convert value [" + timestamp_exp1 + "] to a valid time");
+                if (!DateTime.TryParse(timestamp_exp1, out d1))
+                {
+                    throw new Exception("Unable to convert value [" + timestamp_exp1 + "] to a valid time");
+                }
+                t1 = new TimeSpan(d1.Ticks);
             }
             if (!TimeSpan.TryParse(timestamp_exp2, out t2))
             {
-                throw new Exception("Unable to convert value [" + timestamp_exp2 + "] to a valid time");
+                if (!DateTime.TryParse(timestamp_exp2, out d2))
+                {
+                    throw new Exception("Unable to convert value [" + timestamp_exp2 + "] to a valid time");
+                }
+                t2 = new TimeSpan(d2.Ticks);
             }
 
             // Both values are TimeSpans, and the difference is the second value minus the first.
@@ -2152,7 +2160,8 @@ namespace ESWebService.Utils
         [ScalarFunction]
         public static string IFNULL(string exp = "", string value = "", [DataRow] object dataRow = null)
         {
-            object val = GetColumnValue(dataRow, exp);
+            bool propertyFound = false;
+            object val = GetColumnValue(dataRow, exp, null, "", "", ref propertyFound);
             if (val != null)
             {
                 return val.ToString();
@@ -2160,7 +2169,7 @@ namespace ESWebService.Utils
             else
             {
                 // Lowest case, an expression will return an empty string, a column will return the same column name
-                if (!String.IsNullOrEmpty(exp))
+                if (!String.IsNullOrEmpty(exp) && !propertyFound)
                 {
                     return exp;
                 }
