@@ -225,12 +225,12 @@ namespace ESWebService.Utils
 
         public static void DropTable(string tableName, object mutex = null)
         {
-            runCmd("DROP TABLE IF EXISTS " + QuoteIdentifier(tableName));
+            RunCommand("DROP TABLE IF EXISTS " + QuoteIdentifier(tableName), mutex);
         }
 
         public static void CreateTable(string command, string tableName, object mutex = null)
         {
-            runCmd(command);
+            RunCommand(command, mutex);
         }
 
         public static void RenameTable(string oldName, string newName, object mutex = null)
