@@ -116,7 +116,7 @@ namespace ESWebService.Utils
             if (!IsViewFlattened(results))
             {
                 JavaScriptSerializer ser = new JavaScriptSerializer();
-                return ser.Deserialize<ESView>(jsonString);
+                return ser.ConvertToType<ESView>(results);
             }
             else
             {
@@ -530,7 +530,7 @@ namespace ESWebService.Utils
             // Check if we have a flattened row definition, if so pull it out
             object[] rows = null;
 
-            if (rowSetData.ContainsKey("Rows"))
+            if (rowSetData.ContainsKey("Rows") && rowSetData["Rows"] != null)
             {
                 var rowsDef = rowSetData["Rows"];
                 // Bulk data view XYZ element
@@ -543,7 +543,7 @@ namespace ESWebService.Utils
                     // See if its an array object wrapped with a random name (not all services have a consistent name)
                     IDictionary<string, object> extraWrappers = (IDictionary<string, object>)rowsDef;
 
-                    var rowsDefInternal = extraWrappers[extraWrappers.Keys.First()];
+                    var rowsDefInternal = extraWrappers.Count > 0 ? extraWrappers[extraWrappers.Keys.First()] : new object[0];
 
                     if (rowsDefInternal.GetType() == typeof(object[]))
                     {
@@ -788,6 +788,7 @@ namespace ESWebService.Utils
 
             foreach (Match match in matches)
             {
+                data = null;
                 string colName = match.Result("$1");
 
                 // Trim column name expression to just the column name so we can look it up in the destination collection
