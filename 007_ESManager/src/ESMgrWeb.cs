@@ -288,7 +288,7 @@ namespace ESManager
             {
                 if (!string.IsNullOrEmpty(result.ESPath))
                 {
-                    if (PathsEqual(appDefn.ESPath, result.ESPath))
+                    if (PathsEqual(appDefn.ESPath, chkPath))
                     {
                         result.Children.Add(appDefn);
                     }
@@ -426,7 +426,7 @@ namespace ESManager
                 {
                     List<string> TM1ObjectsNotFound = new List<string>();
 
-                    if (tm1Connection.VersionMajor <= 10 && tm1Connection.VersionMinor < 2)
+                    if (tm1Connection.VersionMajor < 10 || (tm1Connection.VersionMajor == 10 && tm1Connection.VersionMinor < 2))
                     {
                         if (string.IsNullOrEmpty(tm1WebUrl))
                         {
@@ -460,7 +460,7 @@ namespace ESManager
                                     }
                                     if (string.IsNullOrEmpty(appDefn.ESPath))
                                     {
-                                        tree.Add(appDefn);
+                                        result.Children.Add(appDefn);
                                     }
                                     else
                                     {
@@ -472,7 +472,7 @@ namespace ESManager
                                         {
                                             if (PathsEqual(appDefn.ESPath, path))
                                             {
-                                                tree.Add(appDefn);
+                                                result.Children.Add(appDefn);
                                             }
                                         }
                                     }
@@ -778,7 +778,7 @@ namespace ESManager
                 string fullAppPath = string.Format("{0}/{1}", appDefn.TM1Path, appDefn.Name).Trim(new char[] { '/' });
 
                 // See what version of TM1 we are using; If it is below 10.2 use the HTTP API, if higher use the CL
-                if (tm1Connection.VersionMajor <= 10 && tm1Connection.VersionMinor < 2)
+                if (tm1Connection.VersionMajor < 10 || (tm1Connection.VersionMajor == 10 && tm1Connection.VersionMinor < 2))
                 {
                     XElement navRoot = GetNavTreeRoot(tm1Connection, tm1WebUrl);
                     if (navRoot != null)
@@ -859,6 +859,11 @@ namespace ESManager
                 if (!string.IsNullOrEmpty(appDefn.Name))
                 {
                     strPath = Path.Combine(webDataPath, appDefn.Name);
+                }
+
+                if (!IsPathUnderFolder(Path.Combine(ESWebDataPath, "Forms"), Path.Combine(webDataPath, name)))
+                {
+                    throw new Exception("Unable to rename application [" + appDefn.Name + "]. Path is outside the forms directory.");
                 }
 
                 if (!Path.HasExtension(strPath) && Directory.Exists(strPath))
@@ -963,6 +968,11 @@ namespace ESManager
                     strFilePath2 = Path.Combine(strFilePath2, appDefn.Name);
                 }
 
+                if (!IsPathUnderFolder(Path.Combine(ESWebDataPath, "Forms"), strFilePath2))
+                {
+                    throw new Exception("Unable to delete application [" + appDefn.Name + "]. Path is outside the forms directory.");
+                }
+
                 if (!Path.HasExtension(strFilePath2) && Directory.Exists(strFilePath2))
                 {
                     Directory.Delete(strFilePath2, true);
@@ -987,7 +997,7 @@ namespace ESManager
                     string fullAppPath = "";
                     if (!string.IsNullOrEmpty(appDefn.TM1Path))
                     {
-                        fullAppPath += appDefn.TM1Path.TrimEnd(new char[] { '/' });
+                        fullAppPath += appDefn.TM1Path.TrimEnd(new char[] { '/' }) + "/";
                     }
                     fullAppPath += appDefn.Name;
 
@@ -1011,7 +1021,14 @@ namespace ESManager
                 throw new Exception("Unable to create directory [" + folderName + "]. Path to ES web data directory is unknown.");
             }
 
-            Directory.CreateDirectory(Path.Combine(Path.Combine(ESWebDataPath, "Forms"), folderName));
+            string formsDir = Path.Combine(ESWebDataPath, "Forms");
+            string newDir = Path.Combine(formsDir, folderName);
+            if (!IsPathUnderFolder(formsDir, newDir))
+            {
+                throw new Exception("Unable to create directory [" + folderName + "]. Path is outside the forms directory.");
+            }
+
+            Directory.CreateDirectory(newDir);
         }
 
         public static string TM1WebLoginHandlerUrlGet(RenneNia.TM1Connection tm1Connection, string tm1WebUrl)
@@ -1212,7 +1229,7 @@ namespace ESManager
 
         public static string ResolveAppUri(RenneNia.TM1Connection tm1Connection, List<ESObjects.ESApplication> serverApps, string tm1WebUrl, string fullAppPath)
         {
-            if (tm1Connection.VersionMajor <= 10 && tm1Connection.VersionMinor < 2)
+            if (tm1Connection.VersionMajor < 10 || (tm1Connection.VersionMajor == 10 && tm1Connection.VersionMinor < 2))
             {
                 XElement navRoot = GetNavTreeRoot(tm1Connection, tm1WebUrl);
                 if (navRoot != null)
@@ -1384,11 +1401,12 @@ namespace ESManager
                 using (fileStream = new FileStream(strFile2, FileMode.Open, FileAccess.Read))
                 {
                     length = (int)fileStream.Length;
-                    char[] chArr = new char[length];
-                    using (StreamReader streamReader = new StreamReader(fileStream))
+                    bArr = new byte[length];
+                    int offset = 0;
+                    int count;
+                    while (offset < length && (count = fileStream.Read(bArr, offset, length - offset)) > 0)
                     {
-                        streamReader.Read(chArr, 0, length);
-                        bArr = Encoding.Default.GetBytes(chArr);
+                        offset += count;
                     }
                 }
                 return bArr;
@@ -1439,11 +1457,12 @@ namespace ESManager
                             using (fileStream = new FileStream(strFile2, FileMode.Open, FileAccess.Read))
                             {
                                 length = (int)fileStream.Length;
-                                char[] chArr = new char[length];
-                                using (StreamReader streamReader = new StreamReader(fileStream))
+                                bArr = new byte[length];
+                                int offset = 0;
+                                int count;
+                                while (offset < length && (count = fileStream.Read(bArr, offset, length - offset)) > 0)
                                 {
-                                    streamReader.Read(chArr, 0, length);
-                                    bArr = Encoding.Default.GetBytes(chArr);
+                                    offset += count;
                                 }
                             }
                             return bArr;
@@ -2156,7 +2175,11 @@ namespace ESManager
                     try
                     {
                         if (Path.GetExtension(cube).ToLower() == ".xml")
-                            publishedViews.Add(Xml2ESPublishedView(name, cube));
+                        {
+                            ESPublishedView xmlView = Xml2ESPublishedView(name, cube);
+                            if (xmlView != null)
+                                publishedViews.Add(xmlView);
+                        }
                         else
                             publishedViews.Add(ESPublishedView.Load(cube));
                     }

@@ -203,6 +203,10 @@ namespace Backend.Tests.ESWebService
 
                 Assert.True((bool)put["ErrorInfo"]["Success"]);
                 Assert.Equal(new[] { 104, 105, 33 }, get["Results"].Select(b => (int)b));
+
+                // A binary file comes back byte for byte.
+                Post("ESApplicationFilePut", "{\"Filename\":\"" + name + "\",\"Path\":\"\",\"Content\":[0,200,255,128]}", "application/json");
+                Assert.Equal(new[] { 0, 200, 255, 128 }, Get("ESApplicationFileGet?Path=" + name)["Results"].Select(b => (int)b));
             }
             finally
             {
