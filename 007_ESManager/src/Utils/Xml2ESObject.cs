@@ -127,8 +127,7 @@ namespace ESManager.Utils
             StringReader input = new StringReader(xmlNode.OuterXml);
             // The root name is taken from the node itself, so one serializer can read dimension
             // nodes under any element name.
-            XmlRootAttribute root = new XmlRootAttribute(xmlNode.LocalName);
-            XmlSerializer xmlSerializer = new XmlSerializer(typeof (ESDimensionDefn), root);
+            XmlSerializer xmlSerializer = ESPublishedView.GetSerializer(typeof (ESDimensionDefn), xmlNode.LocalName, null);
             XmlTextReader xmlReader = new XmlTextReader(input);
             objectInstance = (ESDimensionDefn)xmlSerializer.Deserialize(xmlReader);
             // Attributes are rebuilt here, so after deserialization they come only from the
@@ -244,8 +243,7 @@ namespace ESManager.Utils
         public static ESObjects.ESSubsetDefn XmlToSubsetDefn(System.Xml.XmlNode xmlNode)
         {
             StringReader input = new StringReader(xmlNode.OuterXml);
-            XmlRootAttribute root = new XmlRootAttribute(xmlNode.LocalName);
-            XmlSerializer xmlSerializer = new XmlSerializer(typeof (ESSubsetDefn), root);
+            XmlSerializer xmlSerializer = ESPublishedView.GetSerializer(typeof (ESSubsetDefn), xmlNode.LocalName, null);
             XmlTextReader xmlReader = new XmlTextReader(input);
             return (ESObjects.ESSubsetDefn)xmlSerializer.Deserialize(xmlReader);
         }
