@@ -64,7 +64,8 @@ namespace ServerConfiguration
                     }
                     else
                     {
-                        Globals.ProductSwitch = "tm1connect";
+                        if (string.IsNullOrEmpty(Globals.ProductSwitch))
+                            Globals.ProductSwitch = "tm1connect";
 
                         // Accents must be registered under these names before GetAccent looks them
                         // up below.
