@@ -468,7 +468,7 @@ namespace ServerConfiguration
         {
             try
             {
-                int count = manager.ApplicationPools.ToList().SelectMany(pool => manager.Sites, (pool, site) => new { pool, site }).SelectMany(@t => @t.site.Applications, (@t, app) => app)
+                int count = manager.Sites.ToList().SelectMany(site => site.Applications)
                     .Count(app => app.ApplicationPoolName == poolName);
                 RecycleManager();
                 return count;
