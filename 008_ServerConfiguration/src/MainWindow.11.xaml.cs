@@ -54,7 +54,7 @@ namespace ServerConfiguration
                 else
                 {
                     aNode.Children.Add(newNode);
-                     key = Globals.WebSitesPath + aNode.SiteName + "/" + aNode.VirtualPath + "/Add New";
+                     key = Globals.WebSitesPath + aNode.SiteName + aNode.VirtualPath + "/Add New";
 
                 }
                 // The key must match the path of the node just added, using "/" as separator, so
