@@ -24,6 +24,11 @@ namespace ServerConfiguration
         /// </summary>
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
+            if (ActiveObject == null)
+            {
+                return;
+            }
+
             switch ((ItemType)ActiveObject.ItemType)
             {
                 case ItemType.TM1ConnectServer:
