@@ -199,6 +199,7 @@ namespace ServerConfiguration
                             {
                                 lblEdit.Content = "EDIT " + ActiveObject.Key.ToUpper().Replace("_", "__");
                                 btnEdit.Visibility = Visibility.Visible;
+                                btnUpgrade.Visibility = Visibility.Collapsed;
                             }
                         }
                         else
