@@ -99,9 +99,6 @@ namespace ServerConfiguration
                         //Normal
 
                         Globals.AddingNew = false;
-                        // The tree path is the web sites root joined with the application's full
-                        // path, and "/" is the separator used to walk the nodes.
-                        IISTreeView.SelectItemByPath(Globals.WebSitesPath + ActiveObject.IISFullPath, "/");
                         BasicIISPath.Text = ActiveObject.IISFullPath.ToUpper();
                     }
                 }
@@ -120,9 +117,16 @@ namespace ServerConfiguration
                     DataAgent.InstallService();
                 }
 
-                // The tree is bound only after the selection above has been attempted on it.
+                // The tree is bound first, so the last viewed application can then be selected in it.
                 serverItems = IIS.GetFullTree();
                 IISTreeView.ItemsSource = serverItems;
+
+                if (ActiveObject != null)
+                {
+                    // The tree path is the web sites root joined with the application's full
+                    // path, and "/" is the separator used to walk the nodes.
+                    IISTreeView.SelectItemByPath(Globals.WebSitesPath + ActiveObject.IISFullPath, "/");
+                }
 
                 if (Globals.ViewMode == "basic")
                 {
