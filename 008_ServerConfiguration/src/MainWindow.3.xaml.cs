@@ -145,8 +145,12 @@ namespace ServerConfiguration
                     }
                     else
                     {
-                        // Thrown inside the using, so the pool restart below is skipped and a pool
-                        // stopped above stays stopped.
+                        // Thrown inside the using, so the pool restart below is skipped; a pool
+                        // stopped above is started here first.
+                        if (ap != null && ap.State == Microsoft.Web.Administration.ObjectState.Stopped)
+                        {
+                            ap.Start();
+                        }
                         throw new Exception("Error During Application Upgrade");
                     }
 
