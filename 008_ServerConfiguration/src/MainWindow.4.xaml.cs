@@ -114,7 +114,7 @@ namespace ServerConfiguration
                             continue;
                         // The entry name is matched to Globals.Host ignoring case, and the first
                         // match wins.
-                        if (c.Attributes != null && string.Equals(c.Attributes["name"].Value, Globals.Host, StringComparison.CurrentCultureIgnoreCase))
+                        if (c.Attributes != null && c.Attributes["name"] != null && string.Equals(c.Attributes["name"].Value, Globals.Host, StringComparison.CurrentCultureIgnoreCase))
                         {
                             addElement = (XmlElement)c;
                             break;
