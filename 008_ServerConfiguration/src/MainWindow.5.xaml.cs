@@ -86,7 +86,7 @@ namespace ServerConfiguration
 
                 SetControlVisibility(serverApplicationList);
             }
-            else if (ActiveObject == null || ActiveObject.GetType() != typeof(ApplicationItem) || ActiveObject.GetType() != typeof(SiteItem))
+            else if (ActiveObject == null || (ActiveObject.GetType() != typeof(ApplicationItem) && ActiveObject.GetType() != typeof(SiteItem)))
             {
                 // Falls back to the default site, wrapped as a SiteItem whose Key equals its Name,
                 // and makes it the active object.
