@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Dynamic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Windows.Data;
 using System.Windows;
@@ -40,6 +41,14 @@ namespace ServerConfiguration
             // Member names are lowercased before lookup, so settings.Port and settings.port both
             // read the key "port". Keys stored with capitals in the file are not found this way.
             var name = binder.Name.ToLower();
+            var jsonConfig = Config as JObject;
+            if (jsonConfig != null)
+            {
+                JToken token;
+                var found = jsonConfig.TryGetValue(name, out token);
+                result = token;
+                return found;
+            }
             return Config.TryGetValue(name, out result);
         }
 
@@ -125,8 +134,9 @@ namespace ServerConfiguration
                     Config = JsonConvert.DeserializeObject(File.ReadAllText(FileName));
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Lgr.LogError("Settings: failed to read " + FileName + ": " + e.Message, e);
                     // Falls back to the default file next to the program. This read is outside any
                     // try, so a missing or unreadable default file throws out of the constructor.
                     Config = JsonConvert.DeserializeObject(File.ReadAllText(WebDirectory.AssemblyPath + "\\" +ProductSwitch + ".config"));
