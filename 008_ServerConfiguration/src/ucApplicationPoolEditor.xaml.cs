@@ -51,11 +51,10 @@ namespace ServerConfiguration
             try
             {
                 // SelectedValue is null when the version was typed in rather than picked; the
-                // resulting exception is logged by the outer catch and nothing is saved.
-                string poolVersion = this.cbRuntimeVersion.SelectedValue.ToString();
+                // typed text is used in that case.
+                string poolVersion = (this.cbRuntimeVersion.SelectedValue ?? this.cbRuntimeVersion.Text).ToString();
                 // The first combo entry is a display label, not a runtime version; it is mapped to
-                // "v4.0" before being written. The edit path passes the raw selection instead, so
-                // this mapping only reaches new pools.
+                // "v4.0" before being written, for both new and edited pools.
                 if (poolVersion == ".NET CLR Version v4.0.30319")
                 {
                     poolVersion = "v4.0";
@@ -68,7 +67,7 @@ namespace ServerConfiguration
                     IISMgr.UpdateApplicationPool(MainWindow.ActiveObject.Name,
                         this.txtPoolName.Text.Trim(),
                         ddlPipelineMode.SelectedValue.ToString().Trim(),
-                        this.cbRuntimeVersion.SelectedValue.ToString());
+                        poolVersion);
                     MainWindow.poolList.RefreshPools();
                     Lgr.LogInfo("Edit Pool Successful.");
                 }
