@@ -234,9 +234,14 @@ namespace ServerConfiguration
         }
         private void btnSaveSettings_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // This runs outside the try, so a blank or non-numeric interval throws out of the
-            // click handler before anything is saved.
-            this.dataAgent.PollingIntervalSeconds = Convert.ToInt32(this.txtDataAgentPollingFrequency.Text);
+            // A blank or non-numeric interval is reported and nothing is saved.
+            int pollingInterval;
+            if (!int.TryParse(this.txtDataAgentPollingFrequency.Text, out pollingInterval))
+            {
+                System.Windows.MessageBox.Show("Invalid polling frequency entered");
+                return;
+            }
+            this.dataAgent.PollingIntervalSeconds = pollingInterval;
             // With an empty log path nothing is saved, including the polling interval set above
             // and both check boxes.
             if (!string.IsNullOrEmpty(this.txtDataAgentLogFilename.Text))
