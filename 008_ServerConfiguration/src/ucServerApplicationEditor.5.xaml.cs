@@ -30,11 +30,12 @@ namespace ServerConfiguration
                 //Do the IIS Settings
                 using (ServerManager srvmgr = new ServerManager())
                 {
+                    ApplicationPool ap = null;
                     try
                     {
                         dynamic item = this.sourceItem;
 
-                        Microsoft.Web.Administration.Site site = IISMgr.GetDefaultSite();
+                        Microsoft.Web.Administration.Site site = srvmgr.Sites[IISMgr.GetDefaultSite().Name];
                         // With no source item, the default site's root application is used as the
                         // target. Its physical path comes from the root application's first
                         // virtual directory.
@@ -64,7 +65,7 @@ namespace ServerConfiguration
                         // The pool is stopped while the settings change, and only if it was
                         // running. The loop waits at most about 5 seconds, checking every 100 ms,
                         // and then carries on even if the pool has not reached Stopped.
-                        ApplicationPool ap = srvmgr.ApplicationPools[app.ApplicationPoolName];
+                        ap = srvmgr.ApplicationPools[app.ApplicationPoolName];
                         if ((ap != null) && (ap.State == ObjectState.Started))
                         {
                             ap.Stop();
@@ -96,8 +97,9 @@ namespace ServerConfiguration
                         string pname = item.Name;
 
                         // The location path has the form "site/name", for example "Default Web
-                        // Site/MyApp". It is built from the item's Name, not its virtual path.
-                        var OuterLocation = string.Format("{0}/{1}", site.Name, pname);
+                        // Site/MyApp". It is built from the item's Name, not its virtual path. When
+                        // the Name is the site name, the site name alone is used.
+                        var OuterLocation = pname == site.Name ? site.Name : string.Format("{0}/{1}", site.Name, pname);
                         WebDirectory.SetIISAuthenticationType(srvmgr, OuterLocation, IISIntegrated.IsChecked == true ? WebDirectory.AuthenticationType.Windows : WebDirectory.AuthenticationType.Anonymous);
 
                         // A missing or unreadable web.config is skipped, so it never stops the IIS
@@ -223,6 +225,8 @@ namespace ServerConfiguration
                     catch (Exception e)
                     {
                         Lgr.LogError("Error Updating App Pool and/or Auth for Application: " + e.Message, e);
+                        if ((ap != null) && (ap.State == ObjectState.Stopped))
+                            ap.Start();
                     }
                 }
 
