@@ -743,7 +743,7 @@ namespace ServerConfiguration
                     }
                 }
 
-                reg = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine,Globals.Host).OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\v4\\Full");
+                reg = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine,Globals.Host).OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full");
                 if (reg != null)
                 {
                     ver = reg.GetValue("Version").ToString();
