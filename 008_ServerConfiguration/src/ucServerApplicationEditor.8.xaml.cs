@@ -34,8 +34,8 @@ namespace ServerConfiguration
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
 
-                // IsEditing was cleared above, so this block runs on every cancel.
-                if (!IsEditing)
+                // IsEditing was cleared above, so this block runs on every cancel with a source item.
+                if (!IsEditing && sourceItem != null)
                 {
                     // The placeholder "Add New" node sits under the source item's full path in the
                     // server tree. The tree is rebuilt only when that node is found.
@@ -67,7 +67,7 @@ namespace ServerConfiguration
         {
             if (TabIISConfiguration.IsSelected)
             {
-                btnBack.IsEnabled = false;
+                btnBack.IsEnabled = true;
                 TabTM1Connection.IsSelected = true;
 
                 return;
