@@ -88,6 +88,8 @@ namespace ServerConfiguration
                     // Title and description stay empty for types other than ES and TM1Connect,
                     // giving a shortcut named " Manager (name)".
                     CreateWebShortcuts(title + " Manager (" + this.txtIISVirtualDirectory.Text + ")", CreateUrl(fullAppPath), descr);
+                    // The new item stays active unless its tree node is found below.
+                    MainWindow.ActiveObject = newitem;
 
                     MainWindow mw = (MainWindow)Window.GetWindow(this);
                     if (mw != null)
@@ -118,8 +120,9 @@ namespace ServerConfiguration
                 }
                 catch (Exception ex)
                 {
-                    // Errors are only logged, so the settings save below still runs.
+                    // Errors are logged and the settings save below is skipped.
                     Lgr.LogError(ex.Message, ex);
+                    return;
                 }
             }
             // Save the current app settings
