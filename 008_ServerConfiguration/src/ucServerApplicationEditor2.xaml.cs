@@ -123,8 +123,8 @@ namespace ServerConfiguration
                 finally
                 {
                     // Runs even when the constructor threw, in which case tm1 is still null and
-                    // this line throws out of the finally block.
-                    tm1.Disconnect();
+                    // this line is skipped.
+                    if (tm1 != null) tm1.Disconnect();
                 }
             }
             // Non-TM1 connections are not tested and yield an empty message.
@@ -158,7 +158,7 @@ namespace ServerConfiguration
                 finally
                 {
                     // Same as above: a failing constructor leaves tm1 null here.
-                    tm1.Disconnect();
+                    if (tm1 != null) tm1.Disconnect();
                 }
             }
             return RC;
