@@ -63,6 +63,7 @@ namespace TM1APINet
                     // The pool is released here because this path returns from inside the try
                     // block.
                     TM1ValPoolDestroy(hVal);
+                    hVal = IntPtr.Zero;
 
                     if (errorInfo != null)
                     {
@@ -292,6 +293,9 @@ namespace TM1APINet
 
                         IntPtr hViewName = TM1ObjectPropertyGet(hVal, hProcess, TM1ProcessDataSourceCubeView());
                         processDefn.Datasource.View = TM1ValStringGet(hViewName);
+
+                        viewCubeName = processDefn.Datasource.Cube;
+                        viewSourceName = processDefn.Datasource.View;
 
                         break;
 
@@ -727,7 +731,10 @@ namespace TM1APINet
             finally
             {
                 // This runs on every path, including the early return above.
-                TM1ValPoolDestroy(hVal);
+                if (hVal != IntPtr.Zero)
+                {
+                    TM1ValPoolDestroy(hVal);
+                }
             }
 
             return processDefn;
