@@ -651,16 +651,22 @@ namespace TM1APINet
         /// <returns></returns>
         public ESView TM1SandboxView(string CubeName, string ViewName, bool UseLabels, string SandboxName)
         {
-            // The previous active sandbox is read here, but it is never restored. After this call
-            // the session's active sandbox stays on SandboxName.
+            // The previous active sandbox is read here and restored once the view has been read.
             string currentSandboxName = TM1SandboxGetActive();
             TM1SandboxSetActive(SandboxName);
-            ESViewDefn defn = new ESViewDefn();
-            defn.CubeName = CubeName;
-            defn.ViewName = ViewName;
-            defn.UseLabels = UseLabels;
-            defn.SandboxName = SandboxName;
-            return TM1ViewByDefn(defn,false);
+            try
+            {
+                ESViewDefn defn = new ESViewDefn();
+                defn.CubeName = CubeName;
+                defn.ViewName = ViewName;
+                defn.UseLabels = UseLabels;
+                defn.SandboxName = SandboxName;
+                return TM1ViewByDefn(defn,false);
+            }
+            finally
+            {
+                TM1SandboxSetActive(currentSandboxName);
+            }
         }
 
         /// <summary>
@@ -1096,7 +1102,9 @@ namespace TM1APINet
                     // handle is fetched by server name instead.
                     if (TM1ValErrorCode(hServer) != TM1ErrorSystemServerClientAlreadyConnected())
                     {
-                        throw new Exception(TM1ValErrorString(hServer));
+                        string tm1error = TM1ValErrorString(hServer);
+                        hServer = IntPtr.Zero;
+                        throw new Exception(tm1error);
                     }
                     else
                     {
@@ -1189,7 +1197,9 @@ namespace TM1APINet
                 {
                     if (TM1ValErrorCode(hServer) != TM1ErrorSystemServerClientAlreadyConnected())
                     {
-                        throw new Exception(TM1ValErrorString(hServer));
+                        string tm1error = TM1ValErrorString(hServer);
+                        hServer = IntPtr.Zero;
+                        throw new Exception(tm1error);
                     }
                     else
                     {
