@@ -222,12 +222,26 @@ namespace TM1APINet
                     {
                         // For requested attributes, the full server list is reread so each
                         // requested name can be mapped to its 1-based position by exact,
-                        // case-sensitive comparison. The indexing by t assumes the pool held one
-                        // handle per requested attribute.
+                        // case-sensitive comparison. The lists are rebuilt with one entry per
+                        // requested attribute, taking names and types from the pool by name.
                         attributeHandles = TM1GetObjectListHandles(hObjList, TM1ObjectAttributes());
                         var attrNames = TM1GetStringProperty(attributeHandles, TM1ObjectName());
+                        var poolNames = options.AttributeNameList;
+                        var poolTypes = options.AttributeTypeList;
+                        options.AttributeNameList = new string[subsetDefn.Attributes.Count()];
+                        options.AttributeTypeList = new ESAttributeType[subsetDefn.Attributes.Count()];
+                        options.AttributeIndexList = new int[subsetDefn.Attributes.Count()];
                         for (int t = 0; t < subsetDefn.Attributes.Count(); t++)
                         {
+                            for (int j = 0; j < poolNames.Length; j++)
+                            {
+                                if (string.Equals(poolNames[j], subsetDefn.Attributes[t].Name, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    options.AttributeNameList[t] = poolNames[j];
+                                    options.AttributeTypeList[t] = poolTypes[j];
+                                    break;
+                                }
+                            }
                             for (int i = 0; i < attrNames.Length; i++)
                             {
                                 if (subsetDefn.Attributes[t].Name == attrNames[i])
@@ -384,7 +398,7 @@ namespace TM1APINet
                     if (options.aryAccessList[indexAry++] == true)
                     {
                         IntPtr hTempMemberHandle = TM1ValPoolGet(hSubsetMemberPool, t);
-                        int iMemberIndex = TM1ValIndexGet(TM1ValPoolGet(hPool, iPoolCount));
+                        int iMemberIndex = TM1ValIndexGet(TM1ValPoolGet(hPool, t - options.SubsetIndex));
                         options.MemberIndexes[iPoolCount++] = iMemberIndex;
                         // A member already pooled, for example as a parent of an earlier member,
                         // is not replaced. It keeps its resolved parents.
