@@ -450,8 +450,8 @@ namespace TM1APINet
                                     if (j == options.CaptionAttributeIndex)
                                     {
                                         // Value may be null here when the server reported an
-                                        // error, and ToString would then throw.
-                                        if (string.IsNullOrEmpty(esAttr.Value.ToString()))
+                                        // error, and the ID is then used as the name.
+                                        if (string.IsNullOrEmpty(esAttr.Value?.ToString()))
                                         {
                                             member.Name = member.ID;
                                         }
@@ -641,13 +641,13 @@ namespace TM1APINet
                     {
                         refIdx = options.PoolMembers[memberIdx].referenceIndex;
                     }
+                    // ptr advances for every accessible position, matching the pool, which holds
+                    // one entry for each, even when the reference slot is null.
+                    IntPtr hLevel = TM1ValPoolGet(hSubsetElemLevelPool, ptr++);
                     if (options.ReferenceMembers[refIdx] != null)
                     {
                         member = options.ReferenceMembers[refIdx].Clone();
-                        // ptr advances only for members that are added, while the pool holds one
-                        // entry for every accessible position; a null reference slot would shift
-                        // the later levels.
-                        subsetLevel = this.TM1SubsetElementDisplayLevel(TM1ValPoolGet(hSubsetElemLevelPool, ptr++));
+                        subsetLevel = this.TM1SubsetElementDisplayLevel(hLevel);
                         member.Depth = subsetLevel;
                         // A level exactly one deeper than the previous member makes it a child of
                         // the member just added. The head is pushed so it can be found again after
