@@ -1238,7 +1238,7 @@ namespace TM1APINet
                     unsafe
                     {
                         void* hTM1ValPtr = hTM1Val.ToPointer();
-                        sRtn = Marshal.PtrToStringAnsi(_dllTM1ValStringGetW(hConnectUser.ToPointer(), hTM1ValPtr));
+                        sRtn = Marshal.PtrToStringUni(_dllTM1ValStringGetW(hConnectUser.ToPointer(), hTM1ValPtr));
                     }
                 }
             }
