@@ -785,9 +785,8 @@ namespace TM1APINet
 
                 hRowDims = new IntPtr[typicalRow.RowDimensions.Count];
                 hColumnDims = new IntPtr[allColumnDimensions.Count];
-                // TitleDimensions is dereferenced here before the null check further down, so that
-                // check never prevents a null failure.
-                hViewDimSubsets = new IntPtr[esView.TitleDimensions.Count];
+                // A missing TitleDimensions list gives an empty title subset array.
+                hViewDimSubsets = new IntPtr[esView.TitleDimensions == null ? 0 : esView.TitleDimensions.Count];
                 hRowDimSubsets = new IntPtr[typicalRow.RowDimensions.Count];
                 hColumnDimSubsets = new IntPtr[allColumnDimensions.Count];
                 aSubsetPos = new int[typicalRow.RowDimensions.Count];
