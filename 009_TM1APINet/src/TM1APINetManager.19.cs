@@ -129,6 +129,8 @@ namespace TM1APINet
             hTitleElemPool = TM1ValPoolCreate();
             hTitleDimElemIDPool = TM1ValPoolCreate();
             hTitleDimElemNamePool = TM1ValPoolCreate();
+            try
+            {
             // Only the title subsets are checked for a zero or error handle before use. The row
             // and column subset properties are read without that check.
             SafeHandle hViewTitleSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
@@ -157,6 +159,17 @@ namespace TM1APINet
             List<ESColumnDefn> colDimDefns = GetColDefnsByViewHandle(hWorkPool, hView, hColDimNamePool, null);
             esViewDefn.ColumnDims.AddRange(colDimDefns.AsEnumerable());
             return esViewDefn;
+            }
+            finally
+            {
+                foreach (SafeHandle hPool in new[] { hTitleDimNamePool, hTitleElemPool, hTitleDimElemIDPool, hTitleDimElemNamePool, hRowDimNamePool, hColDimNamePool })
+                {
+                    if (hPool != IntPtr.Zero)
+                    {
+                        TM1ValPoolDestroy(hPool);
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -582,7 +595,7 @@ namespace TM1APINet
                     return false;
                 }
                 hView = TM1ObjectListHandleByNameGet(hPool, hCubes, TM1CubeViews(), viewName);
-                if (hView != IntPtr.Zero)
+                if (hView != IntPtr.Zero && !TM1IsError(hView))
                 {
                     return true;
                 }
