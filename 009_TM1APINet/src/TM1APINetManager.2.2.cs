@@ -457,7 +457,7 @@ namespace TM1APINet
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
@@ -701,6 +701,7 @@ namespace TM1APINet
                 if (options.RemoveCaptionAttribute && subsetDefn.Attributes != null && options.CaptionAttributeIndex.HasValue && options.CaptionAttributeIndex.Value < subsetDefn.Attributes.Count)
                     subsetDefn.Attributes.RemoveAt(options.CaptionAttributeIndex.Value);
 
+                TM1ValPoolDestroy(hPool);
             }
 
         }
