@@ -787,6 +787,8 @@ namespace TM1APINet
             {
                 if (errorInfo != null)
                     errorInfo = new RenneNia.Error("W-ESAPI-DIM-0001", e.Message, e);
+                else
+                    throw;
             }
             finally
             {
@@ -1082,6 +1084,8 @@ namespace TM1APINet
             IntPtr hBlob = IntPtr.Zero;
             byte[] buffer = new byte[bufferSize];
             byte[] content = null;
+            try
+            {
             hBlob = TM1ObjectListHandleByNameGet(hPool, hServer, TM1ServerBlobs(), blobName);
             // Content stays null if the blob is not found or cannot be opened. Callers must handle
             // a null result.
@@ -1109,6 +1113,11 @@ namespace TM1APINet
                     offset += bytesRead;
                 }
                 TM1BlobClose(hPool, hBlob);
+            }
+            }
+            finally
+            {
+                TM1ValPoolDestroy(hPool);
             }
             return content;
         }
