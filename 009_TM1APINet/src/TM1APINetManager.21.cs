@@ -130,11 +130,16 @@ namespace TM1APINet
                 if (viewDefn.TriggerBeforeReadBackground)
                 {
                     // A background run returns at once; failures inside the process are not caught
-                    // here, and the temporary view is deleted in finally regardless of whether the
-                    // thread has finished.
-                    Thread thread = new Thread(new ThreadStart(() => TM1ProcessExecute(viewDefn.TriggerBeforeRead, parameters, emailInfo)));
+                    // here, and the thread deletes the temporary view once the process has finished.
+                    string bgViewName = viewName;
+                    Thread thread = new Thread(new ThreadStart(() =>
+                    {
+                        try { TM1ProcessExecute(viewDefn.TriggerBeforeRead, parameters, emailInfo); }
+                        finally { TM1ViewDelete(viewDefn.CubeName, bgViewName, false); }
+                    }));
                     thread.IsBackground = true;
                     thread.Start();
+                    viewName = null;
                 }
                 else
                     TM1ProcessExecute(viewDefn.TriggerBeforeRead, parameters, emailInfo);
@@ -152,8 +157,8 @@ namespace TM1APINet
                 TM1ValPoolDestroy(hWorkPool);
 
                 // The temporary view is deleted only once a name was assigned, so a failure before
-                // registration leaves nothing to remove. In background mode this runs as soon as
-                // the thread starts, so the process may find the view already gone.
+                // registration leaves nothing to remove. In background mode the thread removes it
+                // instead.
                 if (!string.IsNullOrEmpty(viewName))
                     TM1ViewDelete(viewDefn.CubeName, viewName, false);
             }
@@ -190,9 +195,15 @@ namespace TM1APINet
 
                 if (viewDefn.TriggerAfterReadBackground)
                 {
-                    Thread thread = new Thread(new ThreadStart(() => TM1ProcessExecute(viewDefn.TriggerAfterRead, parameters, emailInfo)));
+                    string bgViewName = viewName;
+                    Thread thread = new Thread(new ThreadStart(() =>
+                    {
+                        try { TM1ProcessExecute(viewDefn.TriggerAfterRead, parameters, emailInfo); }
+                        finally { TM1ViewDelete(viewDefn.CubeName, bgViewName, false); }
+                    }));
                     thread.IsBackground = true;
                     thread.Start();
+                    viewName = null;
                 }
                 else
                     TM1ProcessExecute(viewDefn.TriggerAfterRead, parameters, emailInfo);
