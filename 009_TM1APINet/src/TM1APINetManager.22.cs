@@ -153,9 +153,9 @@ namespace TM1APINet
                             throw new Exception("Unable to create subset for dynamic view. Dimension name: " + dimName);
 
 
-                        nNumElements = TM1ObjectListCountGet(hWorkPool, hSubset, TM1SubsetElements());
+                        var rowSubsetLength = TM1ObjectListCountGet(hWorkPool, hSubset, TM1SubsetElements());
                         int dimIndex = viewDefn.RowDims.FindIndex(x => ((TM1DimensionDefn)x).Name.ToLower() == dimName.ToLower());
-                        subsetLengths[dimIndex] = nNumElements;
+                        subsetLengths[dimIndex] = rowSubsetLength;
                         
                         rowDefn._hSubset = aRowSubs[dimIndex] = hSubset;
 
