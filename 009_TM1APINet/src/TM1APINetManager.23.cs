@@ -104,11 +104,11 @@ namespace TM1APINet
                 //The first rows hold the column dimensions
                 int viewDataStartRow = options.StartRow + options.NumColumnDims;
                 int viewDataEndRow = options.EndRow == 0 ? options.NumRows : options.EndRow;
-                // The limit counts from StartRow. For example, StartRow 0 with RowLimit 50 gives
-                // an end row of 50. Note that the header offset in viewDataStartRow is not added
-                // here.
-                if (options.RowLimit > 0 && options.RowLimit < viewDataEndRow)
-                    viewDataEndRow = options.StartRow + options.RowLimit;
+                // The limit counts from viewDataStartRow. For example, StartRow 0 with one column
+                // dimension and RowLimit 50 gives an end row of 51. The end row never passes the
+                // view's own end.
+                if (options.RowLimit > 0 && viewDataStartRow + options.RowLimit < viewDataEndRow)
+                    viewDataEndRow = viewDataStartRow + options.RowLimit;
 
                 //Get View row member size
                 WriteLog(LogLevel.Debug, AppSection.View, "View [" + options.CubeName + "." + options.ViewName + "] - Building rows. Batch size [" + options.ChunkSize + "]. Total rows to process [" + (viewDataEndRow - viewDataStartRow) + "].");
