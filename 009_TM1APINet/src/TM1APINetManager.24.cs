@@ -51,7 +51,7 @@ namespace TM1APINet
             bool bIsFirstColElem = true;
 
             List<System.Collections.DictionaryEntry> Dims = null;
-            List<int> FoundTuples = new List<int>();
+            List<string> FoundTuples = new List<string>();
             IntPtr[] Columns = null;
 
             DictionaryEntry pair;
@@ -65,9 +65,6 @@ namespace TM1APINet
             if (hExtractView == IntPtr.Zero)
                 return null;
 
-            if (viewDefn == null)
-                viewDefn = TM1ViewDefnGet(sCubeName, sParentElemName, bPrivateView);
-
             try
             {
                 hPool1 = TM1ValPoolCreate();
@@ -77,6 +74,9 @@ namespace TM1APINet
                 if (string.IsNullOrEmpty(sParentElemName))
                     sParentElemName = "DynamicView";
                 sCubeName = TM1ObjectNameGet(hPool1, hCube);
+
+                if (viewDefn == null)
+                    viewDefn = TM1ViewDefnGet(sCubeName, sParentElemName, bPrivateView);
 
                 esView = new ESView();
                 esView.ViewName = sParentElemName;
@@ -151,6 +151,7 @@ namespace TM1APINet
                         Values.Add(obj);
                     }
                     TM1ValPoolDestroy(hViewExtractPool);
+                    hViewExtractPool = IntPtr.Zero;
                 }
 
                 int iDimCount = TM1ObjectListCountGet(hPool1, hCube, TM1CubeDimensions());
@@ -167,7 +168,7 @@ namespace TM1APINet
                         if (sElemID.ToLower() == viewOpts.extractViewColumnDim.ToLower())
                         {
                             iExtractColIndex = i;
-                            hWorkSubset = TM1SubsetHandleByDefn(hPool3, (ESDimensionDefn)viewDefn.ColumnDims[iExtractColIndex]);
+                            hWorkSubset = TM1SubsetHandleByDefn(hPool3, (ESDimensionDefn)viewDefn.GetColumnDimensionByName(sElemID));
                         }
                     }
                     // Dims keeps one entry per cube dimension in cube order. The key is the
@@ -273,6 +274,7 @@ namespace TM1APINet
                             // the same tuple are either dropped or added as extra columns; that
                             // happens only when the column dimension is the last cube dimension.
                             iIndex = 0;
+                            esRow = null;
                             if (iExtractColIndex == -1)
                             {
                                 esRow = new ESRow();
@@ -310,17 +312,13 @@ namespace TM1APINet
                                     sParentElemName = pair.Value.ToString();
                                     if (viewOpts.extractViewColumnDim.ToLower() != sElemID.ToLower())
                                     {
-                                        sFullRow += sParentElemName;
+                                        sFullRow += sParentElemName.Length + ":" + sParentElemName;
                                     }
                                 }
-                                // Rows are de-duplicated on the string hash of the joined row
-                                // element names. The names are joined with no separator, so for
-                                // example "AB"+"C" and "A"+"BC" give the same key. Different
-                                // tuples can also share a hash, in which case the later tuple is
-                                // skipped.
-                                int iHashCode = sFullRow.GetHashCode();
-
-                                if (FoundTuples.IndexOf(iHashCode) == -1)
+                                // Rows are de-duplicated on the joined row element names. Each
+                                // name is prefixed with its length, so different tuples never
+                                // give the same key.
+                                if (FoundTuples.IndexOf(sFullRow) == -1)
                                 {
                                     esRow = new ESRow();
                                     esRow.IsUpdated = !viewOpts.bWriteUpdatesOnly;
@@ -387,16 +385,17 @@ namespace TM1APINet
                                     }
                                     // bIsFirstColElem goes false so that only the first cell adds
                                     // a column on the last-dimension path.
-                                    FoundTuples.Add(iHashCode);       // Mark tuple as found so we skip the rest of the cells in it
+                                    FoundTuples.Add(sFullRow);       // Mark tuple as found so we skip the rest of the cells in it
                                     bIsFirstColElem = false;
                                 }
                             }
                         }
                         else if (iExtractColIndex == (iDimCount - 1))
                         {
-                            // Later cells of a tuple whose column dimension is last. Because esRow
-                            // is set to null after each cell, this branch only adds columns when
-                            // esRow is not null.
+                            // Later cells of a tuple whose column dimension is last. esRow stays
+                            // set until the next tuple starts, so this branch only adds columns
+                            // when the tuple built a row.
+                            sParentElemName = sElem_Name = Dims[iExtractColIndex].Value.ToString();
                             if (esRow != null && !string.IsNullOrEmpty(sParentElemName))
                             {
                                 esRow.Columns.Add(GetColumnForViewExtract(sParentElemName, sElem_Name,
@@ -407,26 +406,27 @@ namespace TM1APINet
                         }
                         bFirstTuple = false;
                         // A row is added to RowSet once, on the cell that created it. esRow is
-                        // then cleared so the same row is never added twice.
+                        // kept for the later cells of its tuple, and a row that is already last
+                        // in RowSet is not added again.
                         if (esView.RowSet.Rows == null)
                             esView.RowSet.Rows = new List<ESRow>();
 
-                        if (esRow != null)
+                        if (esRow != null && (esView.RowSet.Rows.Count == 0 ||
+                            esView.RowSet.Rows[esView.RowSet.Rows.Count - 1] != esRow))
                         {
                             esView.RowSet.Rows.Add(esRow);
                             esView.RowSet.RowCount++;
                         }
-
-                        esRow = null;
                     }
                 }
             }
             finally
             {
-                // hViewExtractPool holds the pool from the last pass, which the loop has already
-                // destroyed. It is still passed to TM1ValPoolDestroy here.
+                // hViewExtractPool is zero once the loop has destroyed the pool of a pass, so it
+                // is only destroyed here when a pass ended early.
                 TM1ValPoolDestroy(hPool1);
-                TM1ValPoolDestroy(hViewExtractPool);
+                if (hViewExtractPool != IntPtr.Zero)
+                    TM1ValPoolDestroy(hViewExtractPool);
                 TM1ValPoolDestroy(hPool2);
                 TM1ValPoolDestroy(hPool3);
             }
@@ -657,7 +657,7 @@ namespace TM1APINet
 
                 hParentElements = TM1ObjectPropertyGet(hWorkPool, hView, TM1ObjectParent());
 
-                hViewClone = TM1ViewCreate(hWorkPool, hParentElements, hRow_SubsetArray, hRowSubsetArray, hCol_SubsetArray);
+                hViewClone = TM1ViewCreate(hConnectPool, hParentElements, hRow_SubsetArray, hRowSubsetArray, hCol_SubsetArray);
             }
             finally
             {
