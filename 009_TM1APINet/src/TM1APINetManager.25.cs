@@ -81,6 +81,7 @@ namespace TM1APINet
                     string colName = "";
                     string nameSeparator = "";
                     string idSeparator = "";
+                    format = null;
 
                     for (int d = 1; d <= colDimCount; d++)
                     {
@@ -246,6 +247,7 @@ namespace TM1APINet
             IntPtr[] hListToUpdateSubset = null;
             string[] hDimToProcessList = null;
             string[] bogusSubNameList = null;
+            bool[] subsetHasElements = null;
             try
             {
                 hWorkPool = TM1ValPoolCreate();
@@ -267,6 +269,7 @@ namespace TM1APINet
                         hListToUpdateSubset = new IntPtr[row.RowDimensions.Count];
                         hDimToProcessList = new string[row.RowDimensions.Count];
                         bogusSubNameList = new string[row.RowDimensions.Count];
+                        subsetHasElements = new bool[row.RowDimensions.Count];
                         int i = 0;
                         foreach (ESRowDimension rDim in row.RowDimensions)
                         {
@@ -287,8 +290,7 @@ namespace TM1APINet
                 {
                     // A failure here only logs the error. processElementsSubset stays false, so
                     // new elements are still inserted but no trigger subset is collected. The
-                    // arrays may stay partly filled, and they are still walked in the trigger loop
-                    // below.
+                    // arrays may stay partly filled, and the trigger loop below is skipped.
                     string logString = "Error occurred in the trigger [" + viewDefn.TriggerOnElementAdd + "] of method [" + viewDefn.GetMethodName() + "]. " + ex.Message;
                     WriteLog(LogLevel.Error, AppSection.TM1API, logString);
                 }
@@ -371,6 +373,7 @@ namespace TM1APINet
                                     // taken from the first row, which is why all rows must share
                                     // that order.
                                     TM1SubsetElementInsert(hWorkPool, hValueSubset, hWork, 0);
+                                    subsetHasElements[j] = true;
                                 }
                             }
                         }
@@ -384,10 +387,14 @@ namespace TM1APINet
                 }
 
                 ///if a trigger to process on element add was specified and there was a new element, process the trigger
-                if (hElementsSubsetList != null)
+                if (processElementsSubset)
                 {
                     for (int i = 0; i < hElementsSubsetList.Length; i++)
                     {
+                        if (!subsetHasElements[i])
+                        {
+                            continue;
+                        }
 
                         IntPtr hValueSubset = hElementsSubsetList[i];
                         hDimension = hListToUpdateSubset[i];
@@ -425,10 +432,10 @@ namespace TM1APINet
                             }
                             if (viewDefn.TriggerOnElementAddBackground)
                             {
-                                // The background thread runs while the loop below deletes the
-                                // subset. A background trigger may therefore find its subset
-                                // already gone.
-                                Thread thread = new Thread(delegate() { TM1ProcessExecute(viewDefn.TriggerOnElementAdd, parameters, emailInfo); });
+                                // The background thread deletes its own subset once the
+                                // trigger has finished, so the loop below skips it.
+                                bogusSubNameList[i] = null;
+                                Thread thread = new Thread(delegate() { try { TM1ProcessExecute(viewDefn.TriggerOnElementAdd, parameters, emailInfo); } finally { try { TM1SubsetDelete(dimName, subsetName); } catch (Exception) { } } });
                                 thread.IsBackground = true;
                                 thread.Start();
 
@@ -441,12 +448,16 @@ namespace TM1APINet
                     }
 
                     int counter = 0;
-                    // Every registered subset name is deleted after the triggers, including ones
-                    // whose registration failed. counter matches bogusSubNameList with
-                    // hDimToProcessList by position.
+                    // Every subset name registered here and not handed to a background trigger is
+                    // deleted after the triggers, including ones whose registration failed. counter
+                    // matches bogusSubNameList with hDimToProcessList by position.
                     foreach (string subName in bogusSubNameList)
                     {
-                        TM1SubsetDelete(hDimToProcessList[counter++], subName);
+                        string subDimName = hDimToProcessList[counter++];
+                        if (subName != null)
+                        {
+                            TM1SubsetDelete(subDimName, subName);
+                        }
                     }
                 }
             }
@@ -521,6 +532,7 @@ namespace TM1APINet
                 IntPtr hElementsPool = TM1ValPoolCreate();
                 IntPtr hLocalElementsPool = TM1ValPoolCreate();
                 IntPtr hUniqueElementNamePool = TM1ValPoolCreate();
+                List<Thread> triggerThreads = new List<Thread>();
 
                 try
                 {
@@ -589,11 +601,12 @@ namespace TM1APINet
                                 parameters.Add(new Parameter { ParamValue = viewName });
                                 if (triggerProcessInBackground)
                                 {
-                                    // A background trigger is not waited on. It may still be
-                                    // running when the finally block deletes the temporary view.
+                                    // A background trigger is not waited on here. The temporary
+                                    // view is deleted only after it has finished.
                                     Thread thread = new Thread(delegate() { TM1ProcessExecute(process, parameters, emailInfo); });
                                     thread.IsBackground = true;
                                     thread.Start();
+                                    triggerThreads.Add(thread);
                                 }
                                 else
                                 {
@@ -704,6 +717,7 @@ namespace TM1APINet
                                 Thread thread = new Thread(delegate() { TM1ProcessExecute(esPublishedView.ViewDefn.TriggerAfterWrite, parameters, emailInfo); });
                                 thread.IsBackground = true;
                                 thread.Start();
+                                triggerThreads.Add(thread);
                             }
                             else
                             {
@@ -731,11 +745,22 @@ namespace TM1APINet
                     TM1ValPoolDestroy(hLocalElementsPool);
                     TM1ValPoolDestroy(hUniqueElementNamePool);
 
-                    // The temporary view is deleted only when one was created. The call is made
-                    // regardless of any background trigger that may still be using it.
+                    // The temporary view is deleted only when one was created. When background
+                    // triggers were started, the delete waits for them on a separate thread.
                     if (!string.IsNullOrEmpty(viewName))
                     {
-                        TM1ViewDelete(view.CubeName, viewName, false);
+                        if (triggerThreads.Count > 0)
+                        {
+                            string cubeToClean = view.CubeName;
+                            string viewToDelete = viewName;
+                            Thread cleanup = new Thread(delegate() { foreach (Thread t in triggerThreads) { t.Join(); } try { TM1ViewDelete(cubeToClean, viewToDelete, false); } catch (Exception) { } });
+                            cleanup.IsBackground = true;
+                            cleanup.Start();
+                        }
+                        else
+                        {
+                            TM1ViewDelete(view.CubeName, viewName, false);
+                        }
                     }
                 }
             }
