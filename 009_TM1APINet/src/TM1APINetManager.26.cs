@@ -147,7 +147,7 @@ namespace TM1APINet
                 {
                     // The returned handle is not kept. The element lookup fills the title pool so
                     // the elements can later be read back by position.
-                    hDim = TM1ObjectListHandleByNameGet(hValPool, hServer, TM1ServerDimensions(), esDim.Name);
+                    hDim = TM1ObjectListHandleByNameGet(hValPool, hServer, TM1ServerDimensions(), esDim.DimName);
                     if (hDim != IntPtr.Zero)
                         TM1ObjectListHandleByNameGet(hTitleDimElemPool, hDim, TM1DimensionElements(), esDim.ID);
                 }
@@ -199,12 +199,18 @@ namespace TM1APINet
                     elementTypes[rowIndex] = new int[esRow.Columns.Count];
                     for (int colIndex = 0; colIndex < esRow.Columns.Count; colIndex++)
                     {
-                        // The pool is read as one flat list, row by row: with 4 columns, row 2
-                        // column 1 is entry 2*4+1 = 9. This assumes every row has the same column
-                        // count and every column loaded exactly one element, so skipped rows or
-                        // columns shift all later entries.
-                        IntPtr hElem = TM1ValPoolGet(hColumnElementPool, rowIndex * esRow.Columns.Count + colIndex);
-                        int elemType = this.TM1ElementType(hWorkPool, hElem);
+                        // The element handles are read from colElems for this row and column, one
+                        // per column dimension. A string element in any column dimension makes the
+                        // column a string column; slots left at zero are not read.
+                        int elemType = 0;
+                        for (int iDim = 0; iDim < colElems[rowIndex].Length; iDim++)
+                        {
+                            IntPtr hElem = colElems[rowIndex][iDim][colIndex];
+                            if (hElem == IntPtr.Zero)
+                                continue;
+                            if (elemType != 21)
+                                elemType = this.TM1ElementType(hWorkPool, hElem);
+                        }
                         elementTypes[rowIndex][colIndex] = elemType;
 
                         // Only element type 21 makes a column a string column. Every other type,
