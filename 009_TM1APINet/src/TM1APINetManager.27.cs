@@ -130,7 +130,7 @@ namespace TM1APINet
 
                     // Batch mode stays on only while no cell of the row is known to be
                     // consolidated. The first row that needs a cell-by-cell write switches
-                    // batchWrite off for every later row, and the batch is then never sent.
+                    // batchWrite off for every later row, after the cells queued so far are sent.
                     if (batchWrite && !wroteValue)
                     {
                         ValidateTupleOrThrow(hWorkPool, aElemTuple, i);
@@ -146,8 +146,17 @@ namespace TM1APINet
                     else
                     {
                         // Once cleared, batchWrite stays false for the rest of the call, so the
-                        // tuples already gathered are dropped and the final TM1CubeCellsValueSet
+                        // tuples already gathered are sent here and the final TM1CubeCellsValueSet
                         // is skipped.
+                        if (batchWrite && tuples.Count > 0)
+                        {
+                            IntPtr hBatchStatus = TM1CubeCellsValueSet(hWorkPool, hCube,
+                                tuples.ToArray(), tupleValues.ToArray());
+                            if (TM1IsError(hBatchStatus))
+                            {
+                                throw new Exception(TM1ValErrorString(hBatchStatus));
+                            }
+                        }
                         batchWrite = false; // force to write with one strike writes
                         // A consolidated column element marks the tuple, and every later column of
                         // the same row then reaches CubeWrite with wroteValue set.
@@ -223,7 +232,7 @@ namespace TM1APINet
                 }
 
                 // On OData the delete goes through the OData service and no pool is created.
-                // privateView is not used when the view is looked up.
+                // privateView selects the private view list when the view is looked up.
                 hWorkPool = TM1ValPoolCreate();
 
                 IntPtr hCube = TM1ObjectListHandleByNameGet(hWorkPool, hServer, TM1ServerCubes(), sCubeName);
@@ -231,7 +240,14 @@ namespace TM1APINet
                 {
                     // Only a view that exists is deleted. A missing cube or view is ignored.
                     IntPtr hView = IntPtr.Zero; ;
-                    hView = TM1ObjectListHandleByNameGet(hWorkPool, hCube, TM1CubeViews(), sViewName);
+                    if (privateView)
+                    {
+                        hView = TM1ObjectPrivateListHandleByNameGet(hWorkPool, hCube, TM1CubeViews(), sViewName);
+                    }
+                    else
+                    {
+                        hView = TM1ObjectListHandleByNameGet(hWorkPool, hCube, TM1CubeViews(), sViewName);
+                    }
                     if (hView != IntPtr.Zero)
                     {
                         TM1ObjectDelete(hWorkPool, hView);
