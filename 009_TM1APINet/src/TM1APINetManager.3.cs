@@ -123,6 +123,8 @@ namespace TM1APINet
             int iCount;
 
             hPool = TM1ValPoolCreate();
+            try
+            {
             // The local hServer hides the field and holds the process handle. this.hServer is the
             // server handle.
             hServer = TM1ObjectListHandleByNameGet(hPool, this.hServer, TM1ServerProcesses(), processName);
@@ -140,7 +142,7 @@ namespace TM1APINet
             for (int iObj = 0; iObj < iCount; iObj++)
             {
                 // Object list indexes in the API are 1-based, hence iObj + 1.
-                hChore = TM1ObjectListHandleByIndexGet(hPool, this.hServer, TM1ServerChores(), iObj + 1);
+                hChore = TM1ObjectListHandleByIndexGet(hPool, hServer, TM1ServerChores(), iObj + 1);
                 if (hChore == IntPtr.Zero || TM1IsError(hChore))
                 {
                     // sMetaName still holds the previous chore's name here, or is empty on the
@@ -159,6 +161,11 @@ namespace TM1APINet
             }
 
             return ChoreProcessesList;
+            }
+            finally
+            {
+                TM1ValPoolDestroy(hPool);
+            }
         }
 
 
@@ -505,9 +512,9 @@ namespace TM1APINet
                 }
                 else
                 {
-                    // The default start time uses the local culture format, not the 14-digit
-                    // server stamp.
-                    sStartTime = System.DateTime.Now.ToString();
+                    // The default start time uses the current time in the 14-digit server
+                    // stamp format.
+                    sStartTime = System.DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 TM1ObjectPropertySet(hWorkPool, hChore, TM1ChoreStartTime(), TM1ValString(sStartTime));
@@ -1030,8 +1037,8 @@ namespace TM1APINet
             else // for number, currency and time
             {
                 sValue = "0";
-                // For DateTime, fltVal was already set during inference and sValue stays "0". The
-                // value written is the OADate, while the returned string is "0".
+                // For DateTime, fltVal was already set during inference. The value written is the
+                // OADate, and the returned string is that OADate in round-trip form.
                 if (sSourceDataType != ESDataType.DateTime)
                 {
                     if (Convert.ToString(value) != string.Empty)
@@ -1074,6 +1081,10 @@ namespace TM1APINet
                             return sValue;
                         }
                     }
+                }
+                else
+                {
+                    sValue = fltVal.ToString("R");
                 }
 
                 // These checks run after sValue has been set on every path above, so they only
@@ -1241,6 +1252,10 @@ namespace TM1APINet
                 {
                     hRet = TM1CubeCellValueSet(hWriteStatusPool, hCube, aTuple, hVal);
                 }
+            }
+            if (hRet != IntPtr.Zero && TM1IsError(hRet))
+            {
+                throw new Exception("Unable to perform writeback on row " + rowNumber + ". " + TM1ValErrorString(hRet));
             }
             return sReturn;
         }
