@@ -410,8 +410,8 @@ namespace TM1APINet
                 foreach (var listItem in list.Items)
                 {
                     // Any subset naming the dimension, published or not, marks it as having
-                    // children; a subset with a null DimName would throw here.
-                    if (PublishedSubsets != null && PublishedSubsets.Exists(x => x.DimName.ToLower() == listItem.Name.ToLower()))
+                    // children; subsets with no DimName are ignored.
+                    if (PublishedSubsets != null && PublishedSubsets.Exists(x => !string.IsNullOrEmpty(x.DimName) && x.DimName.ToLower() == listItem.Name.ToLower()))
                     {
                         listItem.HasChildren = true;
                     }
@@ -441,7 +441,7 @@ namespace TM1APINet
                                     bool hasChildren = false;
                                     // A known subset short-circuits the public and private subset
                                     // counts against the server.
-                                    if (PublishedSubsets != null && PublishedSubsets.Exists(x => x.DimName.ToLower() == dimName.ToLower()))
+                                    if (PublishedSubsets != null && PublishedSubsets.Exists(x => !string.IsNullOrEmpty(x.DimName) && x.DimName.ToLower() == dimName.ToLower()))
                                     {
                                         hasChildren = true;
                                     }
