@@ -536,7 +536,7 @@ namespace TM1APINet
 				hWorkPool = TM1ValPoolCreate();
 
 				//add the referenced folder if it doesn't already exist
-				IntPtr hParentFolder = TM1FolderAdd(sFolderPath);
+				IntPtr hParentFolder = TM1FolderAdd(hWorkPool, sFolderPath);
 
 				//add the new url
 				IntPtr hName = TM1ValString(hWorkPool, sURLName, 0);
@@ -632,7 +632,7 @@ namespace TM1APINet
 				IntPtr hFolder = TM1ObjectPropertyGet(hWorkPool, hServer, TM1ServerFolder());
 
 				//add the referenced folder if it doesn't already exist
-				IntPtr hParentFolder = TM1FolderAdd(FolderPath);
+				IntPtr hParentFolder = TM1FolderAdd(hWorkPool, FolderPath);
 
 				//add the new folder entry referencing the new folder
 				IntPtr hName = TM1ValString(hWorkPool, FileName, 0);
@@ -783,6 +783,7 @@ namespace TM1APINet
 				foreach(string Folder in sFolderPath.Split(new char[] { '/' }))
 				{
 					IntPtr hEntry = IntPtr.Zero;
+					bool bFound = false;
 					int iFolderCount = TM1ObjectListCountGet(hWorkPool, hFolder, TM1FolderEntries());
 					for(int i=1;i <= iFolderCount; i++)
 					{
@@ -791,14 +792,20 @@ namespace TM1APINet
 						if(TM1ObjectNameGet(hWorkPool, hEntry).ToLower() == Folder.ToLower())
 						{
 							hFolder = hEntry;
+							bFound = true;
 							break;
 						}
+					}
+					if(!bFound)
+					{
+						hFolder = IntPtr.Zero;
+						break;
 					}
 				}
 
 				//provide a mechanism to create the folder if it's not there
 				if(hFolder == IntPtr.Zero || TM1IsError(hFolder))
-					hFolder = TM1FolderAdd(sFolderPath);
+					hFolder = TM1FolderAdd(hWorkPool, sFolderPath);
 
 				//delete the file if it's there...we technically don't need this
 				//if we don't have to worry about overwriting IBM BI application paths, but it's a safety
@@ -947,7 +954,10 @@ namespace TM1APINet
 				//loop over the path and get to the folder object
 				foreach(string Folder in folderList)
 				{
+					if(string.IsNullOrEmpty(Folder))
+						continue;
 					IntPtr hEntry = IntPtr.Zero;
+					bool bFound = false;
 					int iFolderCount = TM1ObjectListCountGet(hWorkPool, hFolder, TM1FolderEntries());
 					for(int i=1;i <= iFolderCount; i++)
 					{
@@ -956,9 +966,13 @@ namespace TM1APINet
 						if(TM1ObjectNameGet(hWorkPool, hEntry).ToLower() == Folder.ToLower())
 						{
 							hFolder = hEntry;
+							bFound = true;
 							break;
 						}
 					}
+					//a path segment that isn't there means there is nothing to delete
+					if(!bFound)
+						return;
 				}
 
 
@@ -1039,7 +1053,7 @@ namespace TM1APINet
 				hWorkPool = TM1ValPoolCreate();
 
 				//add the referenced folder if it doesn't already exist
-				IntPtr hParentFolder = TM1FolderAdd(sFolderPath);
+				IntPtr hParentFolder = TM1FolderAdd(hWorkPool, sFolderPath);
 
 				//get the folder of folder objects corresponding to the dump of the TM1
 				IntPtr hFolder = TM1ObjectPropertyGet(hWorkPool, hServer, TM1ServerFolder());
@@ -1062,7 +1076,7 @@ namespace TM1APINet
 
 				//provide a mechanism to create the folder if it's not there
 				if(hFolder == IntPtr.Zero || TM1IsError(hFolder))
-					hFolder = TM1FolderAdd(sFolderPath);
+					hFolder = TM1FolderAdd(hWorkPool, sFolderPath);
 
 				//create the folder name and reference
 				IntPtr hName = TM1ValString(hWorkPool, sReferenceName, 0);
@@ -1103,12 +1117,24 @@ namespace TM1APINet
 				return IntPtr.Zero;
 			}
 
+			IntPtr hWorkPool = TM1ValPoolCreate();
+			try
+			{
+				return TM1FolderAdd(hWorkPool, sFolderPath);
+			}
+			finally
+			{
+				TM1ValPoolDestroy(hWorkPool);
+			}
+		}
+
+		//create the folder path within the caller's pool, so the returned handle lives as long as that pool
+		private IntPtr TM1FolderAdd(IntPtr hWorkPool, string sFolderPath)
+		{
 			string[] fldList = sFolderPath.Split(new char[] { '/' });
 			bool bFolderExists = false;
 			IntPtr hTM1Folder = IntPtr.Zero;
 
-			IntPtr hWorkPool = TM1ValPoolCreate();
-			try
 			{
 				IntPtr hFolder = TM1ObjectPropertyGet(hWorkPool, hServer, TM1ServerFolder());
 				//loop over the directory, stepping in if it's found,
@@ -1157,12 +1183,6 @@ namespace TM1APINet
 				//or the structure was fully created, we'll return the handle
 				if(hTM1Folder == IntPtr.Zero || TM1IsError(hTM1Folder))
 					hTM1Folder = hFolder;
-			}
-			finally
-			{
-				// The returned handle comes from this pool, which is destroyed here before the
-				// caller receives it.
-				TM1ValPoolDestroy(hWorkPool);
 			}
 			return hTM1Folder;
 		}
