@@ -95,11 +95,10 @@ namespace TM1APINet
                         TM1ObjectPropertyGet(Titles.hElemIDPool, hElem, TM1ObjectName());
                         TM1ObjectPropertyGet(Titles.hDimNamePool, TM1ObjectPropertyGet(hTempPool, hElem, TM1ObjectParent()), TM1ObjectName());
 
-                        // Once bHasNames is true it stays true for the later title dimensions,
-                        // even where their attribute lookup fails.
+                        // bHasNames is decided afresh for each title dimension from its own
+                        // attribute lookup.
                         hAttribute = TM1ObjectListHandleByNameGet(hTempPool, hElem, TM1ObjectAttributes(), titleAttrNames[i - 1]);
-                        if (hAttribute != IntPtr.Zero && !TM1IsError(hAttribute))
-                            bHasNames = true;
+                        bHasNames = hAttribute != IntPtr.Zero && !TM1IsError(hAttribute);
 
                         if (bHasNames)
                         {
@@ -458,9 +457,8 @@ namespace TM1APINet
 
                 rowLimit = nCount;
                 totalRowCount = nCount - nSubCount;
-                // This dereferences esViewDefn without a null check, although the lines above
-                // allow it to be null.
-                if (Rows.esViewDefn.RowLimit > 0 && Rows.esViewDefn.RowLimit < Rows.nElemCount)
+                // esViewDefn may be null, as the lines above allow.
+                if (Rows.esViewDefn != null && Rows.esViewDefn.RowLimit > 0 && Rows.esViewDefn.RowLimit < Rows.nElemCount)
                     totalRowCount = totalRowCount + nSubsetSize;
 
                 hRowSubsets = TM1ObjectPropertyGet(hValPool, hView, TM1ViewRowSubsets());
@@ -534,6 +532,8 @@ namespace TM1APINet
                         // outlive this method.
                         memberListPoolCache[n - 1, i - 1] = TM1ObjectListHandleByIndexGetFast(Rows.hElemPool,
                             curElemID[i - 1], TM1SubsetElements(), arrayIndexCache[n - 1, i - 1]);
+                        if (!TM1ValObjectCanRead(memberListPoolCache[n - 1, i - 1]))
+                            memberListPoolCache[n - 1, i - 1] = IntPtr.Zero;
                     }
                 }
 
