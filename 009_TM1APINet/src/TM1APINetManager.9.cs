@@ -198,19 +198,22 @@ namespace TM1APINet
             IntPtr hParamValues = IntPtr.Zero;
             IntPtr hPromptStrings = IntPtr.Zero;
 
-            // The throws below leave this method without destroying the pool, because nothing here
-            // wraps it in try/finally.
+            // The not-found throws below destroy the pool first; the throw in the parameter loop
+            // leaves it, because nothing here wraps it in try/finally.
             hPool = TM1ValPoolCreate();
 
             hProc = TM1ObjectListHandleByNameGet(hPool, hServer, TM1ServerProcesses(), ProcessName);
 
             if (hProc == IntPtr.Zero)
             {
+                TM1ValPoolDestroy(hPool);
                 throw (new Exception("Process [" + ProcessName + "] was not found or could not be accessed."));
             }
             else if (TM1IsError(hProc))
             {
-                throw (new Exception("Error occured while trying to access process [" + ProcessName + "]. Error received: " + TM1ValErrorString(hProc)));
+                string sProcError = TM1ValErrorString(hProc);
+                TM1ValPoolDestroy(hPool);
+                throw (new Exception("Error occured while trying to access process [" + ProcessName + "]. Error received: " + sProcError));
             }
 
             hParams = TM1ObjectPropertyGet(hPool, hProc, TM1ProcessParametersNames());
