@@ -961,12 +961,12 @@ namespace TM1APINet
         private static extern unsafe void* _dllTM1ValString(void* hPool, String szString, UInt32 uiMaxSize);
 
         /// <summary>
-        /// With CharSet.Ansi on the declaration, szString is passed as an ANSI buffer.
+        /// With CharSet.Unicode on the declaration, szString is passed as a UTF-16 buffer.
         /// </summary>
-        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringW", CharSet = CharSet.Ansi)]
+        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringW", CharSet = CharSet.Unicode)]
         private static extern unsafe void* _dllTM1ValStringW(void* hPool, String szString, uint uiMaxSize);
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringEncryptW", CharSet = CharSet.Ansi)]
+        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringEncryptW", CharSet = CharSet.Unicode)]
         private static extern unsafe void* _dllTM1ValStringEncryptW(void* hPool, String szString, uint uiMaxSize);
 
         /// <summary>
