@@ -107,10 +107,10 @@ namespace QvTM1FormsConnector
                 {
                     throw new Exception("Unable to connect.");
                 }
-                // Newlines are removed and tabs become spaces before the query is sent, so a
-                // multi-line statement arrives as one line; removed newlines are not replaced with
-                // spaces, so words split across lines are joined.
-                esTable = new ESViewTable(_es, query.Replace(System.Environment.NewLine, "").Replace("\t", " "));
+                // Newlines and tabs become spaces before the query is sent, so a
+                // multi-line statement arrives as one line and words on adjacent lines
+                // stay separated.
+                esTable = new ESViewTable(_es, query.Replace(System.Environment.NewLine, " ").Replace("\t", " "));
                 // Every extraction appends a table; the list is only emptied again by Init.
                 MTables.Add(esTable.GetTable());
             }
