@@ -44,12 +44,12 @@ namespace QvTM1FormsConnector
             _es = esWeb;
             _sql = query;
             ESManager.ESTraceLog.AddItem("Parsing Query", System.Diagnostics.EventLogEntryType.Information);
-            // A null definition is only logged here; CreateTable then dereferences _defn and
-            // throws a NullReferenceException outside its own try block.
+            // A null definition is logged and reported as an error before any table is built.
             _defn = _es.ViewDefnBySqlGet(_sql);
             if (_defn == null)
             {
                 ESManager.ESTraceLog.AddItem("View defn is null", System.Diagnostics.EventLogEntryType.Information);
+                throw new Exception("No view definition was found for the query.");
             }
             else
             {
