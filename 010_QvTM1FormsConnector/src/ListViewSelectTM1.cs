@@ -178,8 +178,9 @@ namespace QvTM1FormsConnector
                 lvwColumnSorter.SortColumn  = e.Column;
                 lvwColumnSorter.Order       = SortOrder.Ascending;
             }
-            // lvwColumnSorter is never assigned to ListViewItemSorter here, so the order Sort()
-            // uses depends on what the base class has set.
+            // lvwColumnSorter is assigned to ListViewItemSorter so Sort() uses the chosen column
+            // and direction.
+            ListViewItemSorter = lvwColumnSorter;
             Sort();
         }
         private ListViewColumnSorter lvwColumnSorter = new ListViewColumnSorter();
