@@ -51,6 +51,7 @@ namespace EvviTix.ES.Managed
             {
                 bxPtr = this._connection_name;
                 Module1.giw(bxPtr, (uint) 1);
+                this._connection_name = null;
             }
             // The cache is shut down with lrf first, then destroyed and its 440-byte block freed
             // with flag 1.
@@ -59,6 +60,7 @@ namespace EvviTix.ES.Managed
                 Module1.lrf((DataCache*) this._cache);
                 cachePtr = this._cache;
                 Module1.DestroyDataCache(cachePtr, (uint) 1);
+                this._cache = null;
             }
             GC.KeepAlive(this);
         }
