@@ -20,7 +20,7 @@ namespace EvviTix.ES.Managed
         }
 
         /// <summary>
-        /// Each native string is freed only when its field is non-null. The fields are not cleared
+        /// Each native string is freed only when its field is non-null. The fields are cleared
         /// afterwards.
         /// </summary>
         private unsafe void Release()
@@ -33,16 +33,19 @@ namespace EvviTix.ES.Managed
             {
                 bxPtr3 = this._filename;
                 Module1.giw(bxPtr3, (uint) 1);
+                this._filename = null;
             }
             if ((this._prefix != null) && (((long) this._prefix) != 0L))
             {
                 bxPtr2 = this._prefix;
                 Module1.giw(bxPtr2, (uint) 1);
+                this._prefix = null;
             }
             if ((this._region != null) && (((long) this._region) != 0L))
             {
                 bxPtr = this._region;
                 Module1.giw(bxPtr, (uint) 1);
+                this._region = null;
             }
             if ((this._language != null) && (((long) this._language) != 0L))
             {
@@ -50,6 +53,7 @@ namespace EvviTix.ES.Managed
                 Module1.gfz((JsonDictionary*) this._language);
                 languagePtr = this._language;
                 Module1.giz(languagePtr, (uint) 1);
+                this._language = null;
             }
             GC.KeepAlive(this);
         }
