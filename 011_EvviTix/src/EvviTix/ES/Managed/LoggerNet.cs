@@ -27,7 +27,7 @@ namespace EvviTix.ES.Managed
         }
 
         /// <summary>
-        /// gge runs on the logger before gjb frees it with flag 1. The field is left unchanged.
+        /// gge runs on the logger before gjb frees it with flag 1. The field is then cleared.
         /// </summary>
         private unsafe void Release()
         {
@@ -37,6 +37,7 @@ namespace EvviTix.ES.Managed
                 Module1.gge((TraceLog*) this._logger);
                 logPtr = this._logger;
                 Module1.gjb(logPtr, (uint) 1);
+                this._logger = null;
             }
             GC.KeepAlive(this);
         }
