@@ -209,7 +209,7 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static NativeString* TrimTrailingChars(NativeString* s, sbyte* trim_chars)
 	{
-		gon(s, hvv(s, trim_chars, ulong.MaxValue) + 1ul, 1ul);
+		gon(s, hvv(s, trim_chars, ulong.MaxValue) + 1ul, ulong.MaxValue);
 		return s;
 	}
 
