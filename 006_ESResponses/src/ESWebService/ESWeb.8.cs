@@ -541,7 +541,7 @@ namespace ESWebService
 
                 if (e.Data != null)
                 {
-                    foreach (string key in e.Data.Keys)
+                    foreach (object key in e.Data.Keys)
                     {
                         if (e.Data[key] != null)
                         {
