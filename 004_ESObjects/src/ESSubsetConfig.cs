@@ -80,8 +80,7 @@ namespace ESObjects
                             rootName = reader.Name;
                         // Uses whatever root element name the file has, so files with a
                         // differently named root still load.
-                        XmlRootAttribute xRoot = new XmlRootAttribute(rootName);
-                        XmlSerializer xs = new XmlSerializer(typeof(ESSubsetConfig), xRoot);
+                        XmlSerializer xs = ESPublishedView.GetSerializer(typeof(ESSubsetConfig), rootName, null);
                         subsetConfig = (ESSubsetConfig)xs.Deserialize(reader);
                         subsetConfig.FullPath = fullPath;
                         return subsetConfig;

@@ -120,8 +120,7 @@ namespace ESObjects
                     string rootName = "";
                     if (reader.MoveToContent() == XmlNodeType.Element)
                         rootName = reader.Name;
-                    XmlRootAttribute xRoot = new XmlRootAttribute(rootName);
-                    XmlSerializer xs = new XmlSerializer(typeof(ESViewConfig), xRoot);
+                    XmlSerializer xs = ESPublishedView.GetSerializer(typeof(ESViewConfig), rootName, null);
                     ESViewConfig rc = (ESViewConfig)xs.Deserialize(reader);
                     rc.FullPath = fullPath;
                     return rc;

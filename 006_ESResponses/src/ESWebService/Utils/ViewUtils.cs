@@ -46,7 +46,7 @@ namespace ESWebService.Utils
             if (!IsViewFlattened(rootNode))
             {
                 // Create instance of XML serializer set for automatically populating the ESView
-                XmlSerializer ser = new XmlSerializer(typeof(ESView), new XmlRootAttribute { ElementName = "Results" });
+                XmlSerializer ser = ESPublishedView.GetSerializer(typeof(ESView), "Results", null);
 
                 using (StringReader sReader = new StringReader(rootNode.OuterXml))
                 {
@@ -174,7 +174,7 @@ namespace ESWebService.Utils
             }
             else
             {
-                XmlSerializer ser = new XmlSerializer(typeof(ESRow), new XmlRootAttribute { ElementName = "Results" });
+                XmlSerializer ser = ESPublishedView.GetSerializer(typeof(ESRow), "Results", null);
 
                 using (StringReader sReader = new StringReader(data))
                 {
