@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SafeHandle = System.IntPtr;
 using ESObjects;
 
 namespace TM1APINet
@@ -17,10 +16,10 @@ namespace TM1APINet
 			/// always returned whatever PrivateView says. A cube or view that is missing or returns
 			/// an error raises an exception, so callers never get a zero handle.
 			/// </summary>
-			private SafeHandle ViewHandleGet( SafeHandle hWorkPool, string cubeName, string viewName, bool PrivateView = false)
+			private IntPtr ViewHandleGet( IntPtr hWorkPool, string cubeName, string viewName, bool PrivateView = false)
         {
-            SafeHandle hView = IntPtr.Zero;
-            SafeHandle hCubes = TM1ObjectListHandleByNameGet(hWorkPool, hServer, TM1ServerCubes(), cubeName);
+            IntPtr hView = IntPtr.Zero;
+            IntPtr hCubes = TM1ObjectListHandleByNameGet(hWorkPool, hServer, TM1ServerCubes(), cubeName);
             if (hCubes == IntPtr.Zero)
             {
                 throw new Exception("Cube [" + cubeName + "] was not found or could not be accessed.");
@@ -66,7 +65,7 @@ namespace TM1APINet
             {
                 return TM1CubeDefnGet(CubeName);
             }
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 if (!_use_OData)
@@ -84,14 +83,14 @@ namespace TM1APINet
             }
         }
 
-        protected ESViewDefn TM1ViewDefnGet( SafeHandle hWorkPool, string CubeName, string ViewName, bool PrivateView = false)
+        protected ESViewDefn TM1ViewDefnGet( IntPtr hWorkPool, string CubeName, string ViewName, bool PrivateView = false)
         {
             return TM1ViewDefnGet(hWorkPool, CubeName, ViewName, 0, PrivateView);
         }
 
-        protected ESViewDefn TM1ViewDefnGet( SafeHandle hWorkPool, string CubeName, string ViewName, int largeSubsetThreshold, bool PrivateView = false)
+        protected ESViewDefn TM1ViewDefnGet( IntPtr hWorkPool, string CubeName, string ViewName, int largeSubsetThreshold, bool PrivateView = false)
         {
-            SafeHandle hView = IntPtr.Zero;
+            IntPtr hView = IntPtr.Zero;
             if (!_use_OData)
             {
                 hView = ViewHandleGet(hWorkPool, CubeName, ViewName, PrivateView);
@@ -104,7 +103,7 @@ namespace TM1APINet
 				/// Under OData the whole definition comes from the OData client, and the handles
 				/// are ignored. On the native path the definition is always flagged UseLabels.
 				/// </summary>
-				private ESViewDefn TM1ViewDefnGet(SafeHandle hWorkPool, SafeHandle hView, string CubeName, int largeSubsetThreshold, string ViewName = "", bool PrivateView = false) {
+				private ESViewDefn TM1ViewDefnGet(IntPtr hWorkPool, IntPtr hView, string CubeName, int largeSubsetThreshold, string ViewName = "", bool PrivateView = false) {
             ESViewDefn esViewDefn = null;
 
             if (_use_OData) {
@@ -113,12 +112,12 @@ namespace TM1APINet
             }
 
             esViewDefn = new ESViewDefn();
-            SafeHandle hRowDimNamePool = IntPtr.Zero;
-            SafeHandle hColDimNamePool = IntPtr.Zero;
-            SafeHandle hTitleDimNamePool = IntPtr.Zero;
-            SafeHandle hTitleElemPool = IntPtr.Zero;
-            SafeHandle hTitleDimElemIDPool = IntPtr.Zero;
-            SafeHandle hTitleDimElemNamePool = IntPtr.Zero;
+            IntPtr hRowDimNamePool = IntPtr.Zero;
+            IntPtr hColDimNamePool = IntPtr.Zero;
+            IntPtr hTitleDimNamePool = IntPtr.Zero;
+            IntPtr hTitleElemPool = IntPtr.Zero;
+            IntPtr hTitleDimElemIDPool = IntPtr.Zero;
+            IntPtr hTitleDimElemNamePool = IntPtr.Zero;
             int nTitleDimCount = 0;
             int nColDimCount = 0;
             int nRowDimCount = 0;
@@ -133,7 +132,7 @@ namespace TM1APINet
             {
             // Only the title subsets are checked for a zero or error handle before use. The row
             // and column subset properties are read without that check.
-            SafeHandle hViewTitleSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
+            IntPtr hViewTitleSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
             if (hViewTitleSubsets == IntPtr.Zero) {
                 throw new Exception("Error occurred while getting title dimensions for view [" + ViewName + "]");
             }
@@ -143,18 +142,18 @@ namespace TM1APINet
             nTitleDimCount = TM1ValArrayMaxSize(hViewTitleSubsets);
             List<ESTitleDefn> titleDimDefns = GetTitleDefnsByViewHandle(hWorkPool, hView, hTitleDimNamePool, hTitleDimElemIDPool, CubeName, ViewName, null);
             esViewDefn.TitleDims.AddRange(titleDimDefns.AsEnumerable());
-            SafeHandle hViewRowSuppressZeroes = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSuppressZeroes());
+            IntPtr hViewRowSuppressZeroes = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSuppressZeroes());
             esViewDefn.SuppressZerosOnRows = TM1ValBoolGet(hViewRowSuppressZeroes);
             hRowDimNamePool = TM1ValPoolCreate();
-            SafeHandle hViewRowSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSubsets());
+            IntPtr hViewRowSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSubsets());
             nRowDimCount = TM1ValArrayMaxSize(hViewRowSubsets);
             List<ESRowDefn> rowDimDefns = GetRowDefnsByViewHandle(hWorkPool, hView, hRowDimNamePool, largeSubsetThreshold, null);
             esViewDefn.RowDims.AddRange(rowDimDefns.AsEnumerable());
-            SafeHandle hViewColSuppressZeroes = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSuppressZeroes());
+            IntPtr hViewColSuppressZeroes = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSuppressZeroes());
             esViewDefn.SuppressZerosOnColumns = TM1ValBoolGet(hViewColSuppressZeroes);
             esViewDefn.UseLabels = true;
             hColDimNamePool = TM1ValPoolCreate();
-            SafeHandle hViewColSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSubsets());
+            IntPtr hViewColSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSubsets());
             nColDimCount = TM1ValArrayMaxSize(hViewColSubsets);
             List<ESColumnDefn> colDimDefns = GetColDefnsByViewHandle(hWorkPool, hView, hColDimNamePool, null);
             esViewDefn.ColumnDims.AddRange(colDimDefns.AsEnumerable());
@@ -162,7 +161,7 @@ namespace TM1APINet
             }
             finally
             {
-                foreach (SafeHandle hPool in new[] { hTitleDimNamePool, hTitleElemPool, hTitleDimElemIDPool, hTitleDimElemNamePool, hRowDimNamePool, hColDimNamePool })
+                foreach (IntPtr hPool in new[] { hTitleDimNamePool, hTitleElemPool, hTitleDimElemIDPool, hTitleDimElemNamePool, hRowDimNamePool, hColDimNamePool })
                 {
                     if (hPool != IntPtr.Zero)
                     {
@@ -184,7 +183,7 @@ namespace TM1APINet
             {
                 return listDims;
             }
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 if (!_use_OData)
@@ -193,7 +192,7 @@ namespace TM1APINet
                 }
                 if (!string.IsNullOrEmpty(viewName))
                 {
-                    SafeHandle safeHandle;
+                    IntPtr safeHandle;
                     if (!_use_OData)
                     {
                         safeHandle = ViewHandleGet(hWorkPool, cubeName, viewName);
@@ -263,11 +262,11 @@ namespace TM1APINet
         /// </summary>
         public List<ESColumnDefn> GetColDefnsByView(string cubeName, string viewName, params string[] dimNameFilters)
         {
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 hWorkPool = TM1ValPoolCreate();
-                SafeHandle hView = ViewHandleGet(hWorkPool, cubeName, viewName);
+                IntPtr hView = ViewHandleGet(hWorkPool, cubeName, viewName);
                 return GetColDefnsByViewHandle(hWorkPool, hView, hWorkPool, dimNameFilters);
             }
             finally
@@ -278,11 +277,11 @@ namespace TM1APINet
 
         public List<ESRowDefn> GetRowDefnsByView(string cubeName, string viewName, params string[] dimNameFilters)
         {
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 hWorkPool = TM1ValPoolCreate();
-                SafeHandle hView = ViewHandleGet(hWorkPool, cubeName, viewName);
+                IntPtr hView = ViewHandleGet(hWorkPool, cubeName, viewName);
                 return GetRowDefnsByViewHandle(hWorkPool, hView, hWorkPool, 0, dimNameFilters);
             }
             finally
@@ -293,11 +292,11 @@ namespace TM1APINet
 
         public List<ESTitleDefn> GetTitleDefnsByView(string cubeName, string viewName, params string[] dimNameFilters)
         {
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 hWorkPool = TM1ValPoolCreate();
-                SafeHandle hView = ViewHandleGet(hWorkPool, cubeName, viewName);
+                IntPtr hView = ViewHandleGet(hWorkPool, cubeName, viewName);
                 return GetTitleDefnsByViewHandle(hWorkPool, hView, hWorkPool, hWorkPool, cubeName, viewName, dimNameFilters);
             }
             finally
@@ -314,17 +313,17 @@ namespace TM1APINet
 				/// name or an explicit member list. Entries whose dimension name is empty or not in
 				/// the filters are skipped, so the result can be shorter than the axis.
 				/// </summary>
-				private List<ESRowDefn> GetRowDefnsByViewHandle(SafeHandle hWorkPool, SafeHandle hView, SafeHandle hDimNamePool, int largeSubsetThreshold, params string[] dimNameFilters)
+				private List<ESRowDefn> GetRowDefnsByViewHandle(IntPtr hWorkPool, IntPtr hView, IntPtr hDimNamePool, int largeSubsetThreshold, params string[] dimNameFilters)
         {
             List<ESRowDefn> rowDims = new List<ESRowDefn>();
-            SafeHandle hRowDim = IntPtr.Zero;
-            SafeHandle hRowElement = IntPtr.Zero;
+            IntPtr hRowDim = IntPtr.Zero;
+            IntPtr hRowElement = IntPtr.Zero;
             string strRowDim = "";
-            SafeHandle hViewRowSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSubsets());
+            IntPtr hViewRowSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewRowSubsets());
             int nRowDims = TM1ValArrayMaxSize(hViewRowSubsets);
             for (int r = 1; r <= nRowDims; r++)
             {
-                SafeHandle safeHandle = TM1ValArrayGet(hViewRowSubsets, r);
+                IntPtr safeHandle = TM1ValArrayGet(hViewRowSubsets, r);
                 if (TM1ObjectType(hWorkPool, safeHandle) == TM1TypeDimension())
                 {
                     hRowDim = safeHandle;
@@ -353,9 +352,9 @@ namespace TM1APINet
                 }
                 else if (strRowDim == "Subset")
                 {
-                    SafeHandle hRowSubsetNamePool = TM1ObjectPropertyGet(hDimNamePool, safeHandle, TM1ObjectName());
+                    IntPtr hRowSubsetNamePool = TM1ObjectPropertyGet(hDimNamePool, safeHandle, TM1ObjectName());
                     string strRowSubsetName = TM1ValStringGet(hRowSubsetNamePool);
-                    SafeHandle safeHandle2 = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1SubsetAlias());
+                    IntPtr safeHandle2 = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1SubsetAlias());
                     if (safeHandle2 != IntPtr.Zero && !TM1IsError(safeHandle2))
                     {
                         string strRowAlias = TM1ValStringGet(safeHandle2);
@@ -371,7 +370,7 @@ namespace TM1APINet
                         rDefn.MDX = strExpr;
                     }
                     bool bUseBackupMethod = false;
-                    SafeHandle hSubsetRegistration = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1ObjectRegistration());
+                    IntPtr hSubsetRegistration = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1ObjectRegistration());
                     // A private subset is never kept by name, even when it has one. It is kept as
                     // its expression if it has one, and otherwise as its listed members.
                     if (TM1ValIndexGet(hSubsetRegistration) == TM1ObjectPrivate())
@@ -428,17 +427,17 @@ namespace TM1APINet
         /// from the title-elements array at the same index as the title subset, so the two arrays
         /// must stay paired by position.
         /// </summary>
-        private List<ESTitleDefn> GetTitleDefnsByViewHandle(SafeHandle hWorkPool, SafeHandle hView, SafeHandle hDimNamePool, SafeHandle hElemIdPool, string cubeName, string viewName, params string[] dimNameFilters)
+        private List<ESTitleDefn> GetTitleDefnsByViewHandle(IntPtr hWorkPool, IntPtr hView, IntPtr hDimNamePool, IntPtr hElemIdPool, string cubeName, string viewName, params string[] dimNameFilters)
         {
             List<ESTitleDefn> titleDims = new List<ESTitleDefn>();
-            SafeHandle hViewTitleSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
-            SafeHandle hViewTitleElements = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleElements());
-            SafeHandle hTitleDim = IntPtr.Zero;
-            SafeHandle hTitleElem = IntPtr.Zero;
+            IntPtr hViewTitleSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
+            IntPtr hViewTitleElements = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleElements());
+            IntPtr hTitleDim = IntPtr.Zero;
+            IntPtr hTitleElem = IntPtr.Zero;
             int nTitleDimCount = TM1ValArrayMaxSize(hViewTitleSubsets);
             for (int t = 1; t <= nTitleDimCount; t++)
             {
-                SafeHandle hDimOrSubset = TM1ValArrayGet(hViewTitleSubsets, t);
+                IntPtr hDimOrSubset = TM1ValArrayGet(hViewTitleSubsets, t);
                 // The stored position indexes into the dimension's element list when the title is
                 // a whole dimension, and into the subset's element list when it is a subset.
                 int nElemPos = TM1ValIndexGet(TM1ValArrayGet(hViewTitleElements, t));
@@ -473,7 +472,7 @@ namespace TM1APINet
                         ESTitleDefn tDefn = new ESTitleDefn();
                         tDefn.Name = sTitleDimName;
                         tDefn.Members = new ESDimensionMemberList();
-                        SafeHandle hElementNamePool = TM1ObjectPropertyGet(hElemIdPool, hTitleElem, TM1ObjectName());
+                        IntPtr hElementNamePool = TM1ObjectPropertyGet(hElemIdPool, hTitleElem, TM1ObjectName());
                         string sElement = TM1ValStringGet(hElementNamePool);
                         if (!string.IsNullOrEmpty(sElement))
                         {
@@ -492,17 +491,17 @@ namespace TM1APINet
         /// only an unnamed subset without an expression is listed member by member with empty names
         /// dropped. Columns take no threshold, so every member is listed.
         /// </summary>
-        private List<ESColumnDefn> GetColDefnsByViewHandle(SafeHandle hWorkPool, SafeHandle hView, SafeHandle hDimNamePool, params string[] dimNameFilters)
+        private List<ESColumnDefn> GetColDefnsByViewHandle(IntPtr hWorkPool, IntPtr hView, IntPtr hDimNamePool, params string[] dimNameFilters)
         {
             List<ESColumnDefn> colDims = new List<ESColumnDefn>();
-            SafeHandle hViewColSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSubsets());
-            SafeHandle hColElement = IntPtr.Zero;
+            IntPtr hViewColSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewColumnSubsets());
+            IntPtr hColElement = IntPtr.Zero;
             int nColDimCount = TM1ValArrayMaxSize(hViewColSubsets);
             string strColDim = "";
             for (int c = 1; c <= nColDimCount; c++)
             {
-                SafeHandle safeHandle = TM1ValArrayGet(hViewColSubsets, c);
-                SafeHandle hColDim;
+                IntPtr safeHandle = TM1ValArrayGet(hViewColSubsets, c);
+                IntPtr hColDim;
                 if (TM1ObjectType(hWorkPool, safeHandle) == TM1TypeDimension())
                 {
                     hColDim = safeHandle;
@@ -534,9 +533,9 @@ namespace TM1APINet
                     {
                         continue;
                     }
-                    SafeHandle hColSubsetNamePool = TM1ObjectPropertyGet(hDimNamePool, safeHandle, TM1ObjectName());
+                    IntPtr hColSubsetNamePool = TM1ObjectPropertyGet(hDimNamePool, safeHandle, TM1ObjectName());
                     string strColSubsetName = TM1ValStringGet(hColSubsetNamePool);
-                    SafeHandle safeHandle2 = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1SubsetAlias());
+                    IntPtr safeHandle2 = TM1ObjectPropertyGet(hWorkPool, safeHandle, TM1SubsetAlias());
                     if (safeHandle2 != IntPtr.Zero && !TM1IsError(safeHandle2))
                     {
                         string strColAlias = TM1ValStringGet(safeHandle2);
@@ -579,9 +578,9 @@ namespace TM1APINet
         /// </summary>
         protected bool TM1ViewNameExists(string cubeName, string viewName)
         {
-            SafeHandle hView = IntPtr.Zero;
-            SafeHandle hCubes = IntPtr.Zero;
-            SafeHandle hPool = IntPtr.Zero;
+            IntPtr hView = IntPtr.Zero;
+            IntPtr hCubes = IntPtr.Zero;
+            IntPtr hPool = IntPtr.Zero;
             hPool = TM1ValPoolCreate();
             try
             {
@@ -617,7 +616,7 @@ namespace TM1APINet
         /// </summary>
         public ESList TM1CubeViews(string CubeName, bool IncludePrivateViews, bool DisplayPublishedViewsOnly, List<ESPublishedView> publishedViews)
         {
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 if (!_use_OData)
@@ -642,7 +641,7 @@ namespace TM1APINet
 				/// ignoring case, so an earlier source always shadows a later one. For example, a
 				/// private view "Budget" hides a public "budget".
 				/// </summary>
-				protected ESList TM1CubeViews(SafeHandle hWorkPool, string CubeName, bool IncludePrivateViews, bool DisplayPublishedViewsOnly, List<ESPublishedView> publishedViews) {
+				protected ESList TM1CubeViews(IntPtr hWorkPool, string CubeName, bool IncludePrivateViews, bool DisplayPublishedViewsOnly, List<ESPublishedView> publishedViews) {
 						ESList esViewList = new ESList();
 						esViewList.Items = new List<ESListItem>();
 						esViewList.Type = ESListType.View;
@@ -685,7 +684,7 @@ namespace TM1APINet
 								}
 								return esViewList;
 						}
-						SafeHandle hCubes = TM1ObjectListHandleByNameGet(hWorkPool, hServer, TM1ServerCubes(), CubeName);
+						IntPtr hCubes = TM1ObjectListHandleByNameGet(hWorkPool, hServer, TM1ServerCubes(), CubeName);
 						if (hCubes == IntPtr.Zero) {
 								throw new Exception("Cube [" + CubeName + "] was not found or could not be accessed.");
 						}
@@ -698,7 +697,7 @@ namespace TM1APINet
 								// plus one. Entries that return an error are skipped rather than
 								// stopping the listing.
 								for (int privViewIndex = 0; privViewIndex < nPrivateViews; privViewIndex++) {
-										SafeHandle hView = TM1ObjectPrivateListHandleByIndexGet(hWorkPool, hCubes, TM1CubeViews(), privViewIndex + 1);
+										IntPtr hView = TM1ObjectPrivateListHandleByIndexGet(hWorkPool, hCubes, TM1CubeViews(), privViewIndex + 1);
 										if (TM1IsError(hView)) {
 												continue;
 										}
@@ -714,7 +713,7 @@ namespace TM1APINet
 						}
 						int nViews = TM1ObjectListCountGet(hWorkPool, hCubes, TM1CubeViews());
 						for (int viewIndex = 0; viewIndex < nViews; viewIndex++) {
-								SafeHandle hView2 = TM1ObjectListHandleByIndexGet(hWorkPool, hCubes, TM1CubeViews(), viewIndex + 1);
+								IntPtr hView2 = TM1ObjectListHandleByIndexGet(hWorkPool, hCubes, TM1CubeViews(), viewIndex + 1);
 								if (TM1IsError(hView2)) {
 										continue;
 								}
@@ -751,7 +750,7 @@ namespace TM1APINet
                     return esCubeDims;
                 }
             }
-            SafeHandle hWorkPool = IntPtr.Zero;
+            IntPtr hWorkPool = IntPtr.Zero;
             try
             {
                 if (!_use_OData)
