@@ -536,7 +536,7 @@ namespace ESExportService
                                 using (StreamReader sr = new StreamReader(WorkingPath))
                                 {
                                     string row = null;
-                                    bool rondundant = false;
+                                    bool isNewRow = false;
                                     int linesProcessed = 0;
                                     // CHAR(3) is the record terminator appended by the generated
                                     // TM1 script.
@@ -567,7 +567,7 @@ namespace ESExportService
                                         row = row.Replace(lineDelineator, "");
 
                                         //Add row to view table
-                                        ViewRow workingRow = retVal.AddRow(row, ref rondundant);
+                                        ViewRow workingRow = retVal.AddRow(row, ref isNewRow);
                                         if (workingRow == null)
                                         {
                                             ESTraceLog.AddItem("Unable to add row to the table. Lines processed: " + (linesProcessed - 1).ToString() + ". View name: [" + ViewDefn.GetMethodName() + "].", EventLogEntryType.Information);
@@ -678,7 +678,7 @@ namespace ESExportService
                             FileStream outStream = null;
                             StreamReader sr = new StreamReader(WorkingPath);
                             bool firstTime = true;
-                            bool rondundant = false;
+                            bool isNewRow = false;
                             ViewRow currRow = null;
                             ViewRow prevRow = null;
                             string lineDelineator = Char.ConvertFromUtf32(0x3).ToString();
@@ -700,7 +700,7 @@ namespace ESExportService
                                 line = line.Replace("\r\n", "\n");
                                 line = line.Replace(lineDelineator, "");
                                 //Add row to view table
-                                ViewRow workingRow = retVal.AddRow(line, ref rondundant);
+                                ViewRow workingRow = retVal.AddRow(line, ref isNewRow);
                                 // Rows are emitted one behind. A row is written only after a
                                 // different row has been returned, because AddRow can return the
                                 // same row again when a later line belongs to it.
