@@ -211,7 +211,6 @@ namespace ESManager
         public static ESObjects.ESApplicationDefn PublishedApplicationsGet(string path, RenneNia.TM1Connection tm1Connection, TM1APINet.TM1APINetManager tm1ApiManager, string tm1WebUrl, ref string error, bool followLinks, bool recurse)
         {
             ESObjects.ESApplicationDefn result = new ESObjects.ESApplicationDefn();
-            List<ESObjects.ESApplicationDefn> tree = new List<ESObjects.ESApplicationDefn>();
             Hashtable folderByPathLookup = new Hashtable();
 
             string path2 = "";

@@ -677,7 +677,7 @@ namespace ESWebService
                 // The type test also accepts types derived from ESProcessDefn. Any other object
                 // is not treated as published, and the process then runs by name with the
                 // positional parameters.
-                if (pub != null && pub is ESProcessDefn)
+                if (pub is ESProcessDefn)
                 {
                     processDefn = (ESProcessDefn)pub;
                     // Background and SuccessNotify come from the published definition. This web
@@ -879,7 +879,7 @@ namespace ESWebService
 
                 // Only the definition object is taken from the published entry. Its Background and
                 // SuccessNotify values are not used by this method.
-                if (pub != null && pub is ESProcessDefn)
+                if (pub is ESProcessDefn)
                 {
                     processDefn = (ESProcessDefn)pub;
                 }
