@@ -845,26 +845,7 @@ namespace ESExportService
                                 {
                                     if (first)
                                     {
-                                        foreach (var col in row.Columns)
-                                        {
-                                            QvxFieldHeader head = new QvxFieldHeader();
-                                            head.BigEndian = false;
-                                            head.ByteWidth = 1;
-                                            head.CodePage = "65001";
-                                            head.Extent = QvxFieldHeader.QvxFieldExtent.QVX_ZERO_TERMINATED;
-                                            head.FixPointDecimals = 0;
-                                            head.NullRepresentation = QvxFieldHeader.QvxNullRepresentation.QVX_NULL_NEVER;
-                                            head.Type = QvxFieldHeader.QvxFieldType.QVX_TEXT;
-                                            if (col.Index >= rows.ColumnCount())
-                                            {
-                                                head.FieldName = "-";
-                                            }
-                                            else
-                                            {
-                                                head.FieldName = rows.ColumnNames().ElementAt(col.Index);
-                                            }
-                                            output.AddFieldHeader(head);
-                                        }
+                                        AddQvxFieldHeaders(output, rows, row);
                                         first = false;
                                     }
                                     output.AddDataRow(new QvxRow(row.Values));
