@@ -26,8 +26,7 @@ namespace RenneNia
 
         public static object Deserialize(XmlReader reader, Type type, string rootElementName)
         {
-            var root = new XmlRootAttribute(rootElementName) { Namespace = "" };
-            return new XmlSerializer(type, root).Deserialize(reader);
+            return XmlSerializerCache.Get(type, rootElementName, "").Deserialize(reader);
         }
     }
 }

@@ -86,7 +86,7 @@ namespace ESObjects
 						if (rootNamespace != null && !string.IsNullOrEmpty(rootNamespace.NamespaceName))
 							defaultNamespace = rootNamespace.NamespaceName;
 
-						XmlSerializer serializer = new XmlSerializer(typeof(ESApplicationConfig), null, null, null, defaultNamespace);
+						XmlSerializer serializer = RenneNia.XmlSerializerCache.Get(typeof(ESApplicationConfig), null, null, defaultNamespace);
 						ESApplicationConfig config = (ESApplicationConfig)serializer.Deserialize(doc.Root.CreateReader());
 						if (config.ApplicationDefns == null)
 							config.ApplicationDefns = new List<ESApplicationDefn>();

@@ -27,28 +27,6 @@ namespace ESObjects
 
         public Type ResponseType { get; set; }
 
-        private static readonly Dictionary<string, XmlSerializer> serializerCache = new Dictionary<string, XmlSerializer>();
-        private static readonly object serializerCacheLock = new object();
-
-        /// <summary>
-        /// A serializer built with a root attribute is not cached by the framework, and each one
-        /// loads a new assembly that is never unloaded, so one is kept per type, root and namespace.
-        /// </summary>
-        public static XmlSerializer GetSerializer(Type type, string rootName, string ns)
-        {
-            string key = type.FullName + "|" + rootName + "|" + ns;
-            lock (serializerCacheLock)
-            {
-                XmlSerializer ser;
-                if (!serializerCache.TryGetValue(key, out ser))
-                {
-                    ser = new XmlSerializer(type, null, null, new XmlRootAttribute(rootName), ns);
-                    serializerCache[key] = ser;
-                }
-                return ser;
-            }
-        }
-
         /// <summary>
         /// The name a SQL query gives the view as its table: its method name.
         /// </summary>
@@ -189,7 +167,6 @@ namespace ESObjects
 
                     if (xmlDocument.Root != null)
                     {
-                        XmlRootAttribute xRoot = null;
                         XmlSerializer Xser = null;
                         XmlNamespaceManager xmlnsManager = null;
                         string nodePath = "";
@@ -216,10 +193,9 @@ namespace ESObjects
                             // Steps down a second time: the file nests ESView content inside
                             // Results (ESResponse) inside another Results element.
                             xResults = xResults.XPathSelectElement(nodePath, xmlnsManager);
-                            xRoot = new XmlRootAttribute("Results");
                             // The namespace is passed as the default so the serializer accepts
                             // elements in the file's namespace rather than only unqualified ones.
-                            Xser = GetSerializer(typeof(ESView), xRoot.ElementName, ns);
+                            Xser = RenneNia.XmlSerializerCache.Get(typeof(ESView), "Results", null, ns);
                             publishedView.Results.Results = (ESView)Xser.Deserialize(xResults.CreateReader());
                         }
 
@@ -232,8 +208,7 @@ namespace ESObjects
 
                         if (xViewDefn != null)
                         {
-                            xRoot = new XmlRootAttribute("ViewDefn");
-                            Xser = GetSerializer(typeof(ESViewDefn), xRoot.ElementName, ns);
+                            Xser = RenneNia.XmlSerializerCache.Get(typeof(ESViewDefn), "ViewDefn", null, ns);
                             publishedView.ViewDefn = (ESViewDefn)Xser.Deserialize(xViewDefn.CreateReader());
                         }
                     }

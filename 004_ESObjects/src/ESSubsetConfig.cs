@@ -80,7 +80,7 @@ namespace ESObjects
                             rootName = reader.Name;
                         // Uses whatever root element name the file has, so files with a
                         // differently named root still load.
-                        XmlSerializer xs = ESPublishedView.GetSerializer(typeof(ESSubsetConfig), rootName, null);
+                        XmlSerializer xs = RenneNia.XmlSerializerCache.Get(typeof(ESSubsetConfig), rootName);
                         subsetConfig = (ESSubsetConfig)xs.Deserialize(reader);
                         subsetConfig.FullPath = fullPath;
                         return subsetConfig;

@@ -120,7 +120,7 @@ namespace ESObjects
                     string rootName = "";
                     if (reader.MoveToContent() == XmlNodeType.Element)
                         rootName = reader.Name;
-                    XmlSerializer xs = ESPublishedView.GetSerializer(typeof(ESViewConfig), rootName, null);
+                    XmlSerializer xs = XmlSerializerCache.Get(typeof(ESViewConfig), rootName);
                     ESViewConfig rc = (ESViewConfig)xs.Deserialize(reader);
                     rc.FullPath = fullPath;
                     return rc;

@@ -127,7 +127,7 @@ namespace ESManager.Utils
             StringReader input = new StringReader(xmlNode.OuterXml);
             // The root name is taken from the node itself, so one serializer can read dimension
             // nodes under any element name.
-            XmlSerializer xmlSerializer = ESPublishedView.GetSerializer(typeof (ESDimensionDefn), xmlNode.LocalName, null);
+            XmlSerializer xmlSerializer = XmlSerializerCache.Get(typeof (ESDimensionDefn), xmlNode.LocalName);
             XmlTextReader xmlReader = new XmlTextReader(input);
             objectInstance = (ESDimensionDefn)xmlSerializer.Deserialize(xmlReader);
             // Attributes are rebuilt here, so after deserialization they come only from the
@@ -243,7 +243,7 @@ namespace ESManager.Utils
         public static ESObjects.ESSubsetDefn XmlToSubsetDefn(System.Xml.XmlNode xmlNode)
         {
             StringReader input = new StringReader(xmlNode.OuterXml);
-            XmlSerializer xmlSerializer = ESPublishedView.GetSerializer(typeof (ESSubsetDefn), xmlNode.LocalName, null);
+            XmlSerializer xmlSerializer = XmlSerializerCache.Get(typeof (ESSubsetDefn), xmlNode.LocalName);
             XmlTextReader xmlReader = new XmlTextReader(input);
             return (ESObjects.ESSubsetDefn)xmlSerializer.Deserialize(xmlReader);
         }

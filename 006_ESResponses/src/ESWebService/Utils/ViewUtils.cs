@@ -46,7 +46,7 @@ namespace ESWebService.Utils
             if (!IsViewFlattened(rootNode))
             {
                 // Create instance of XML serializer set for automatically populating the ESView
-                XmlSerializer ser = ESPublishedView.GetSerializer(typeof(ESView), "Results", null);
+                XmlSerializer ser = XmlSerializerCache.Get(typeof(ESView), "Results");
 
                 using (StringReader sReader = new StringReader(rootNode.OuterXml))
                 {
@@ -174,7 +174,7 @@ namespace ESWebService.Utils
             }
             else
             {
-                XmlSerializer ser = ESPublishedView.GetSerializer(typeof(ESRow), "Results", null);
+                XmlSerializer ser = XmlSerializerCache.Get(typeof(ESRow), "Results");
 
                 using (StringReader sReader = new StringReader(data))
                 {
