@@ -37,8 +37,8 @@ namespace ESWebService {
                         HttpContext.Current.Response.Redirect(url);
                         return null;
                     }
+                    usePipedResponse = !HttpContext.Current.Request.Url.AbsoluteUri.ToLower().Contains(".svc/soap");
                 }
-                if (HttpContext.Current != null && HttpContext.Current.Request != null && HttpContext.Current.Request.Url != null && HttpContext.Current.Request.Url.AbsoluteUri != null) usePipedResponse = !HttpContext.Current.Request.Url.AbsoluteUri.ToLower().Contains(".svc/soap");
                 UpdateLog();
                 if (HttpContext.Current != null && HttpContext.Current.Request != null && HttpContext.Current.Request.Url != null) {
                     WriteLog(LogLevel.Debug, AppSection.Services, "Method [" + methodName + "] - Invoked", HttpContext.Current.Request.Url.ToString());
