@@ -152,6 +152,30 @@ namespace ESWebService
                         var globalCacheEnabled = _esConfig.IsGlobalCacheEnabled();
                         string tempTableName = null;
 
+                        // A non-null transaction means a cache load was started; on an error the
+                        // temp table is dropped and the view is taken off the in-progress list as
+                        // Failed, so a later request can try again.
+                        Action abandonCacheLoad = () =>
+                        {
+                            if (transaction != null)
+                            {
+                                // Drop temp table from loaded rows
+                                try
+                                {
+                                    SQLite.DropTable(tempTableName);
+                                }
+                                catch { }
+
+                                // Mark view as failed, allow system to retry it immediately
+                                try
+                                {
+                                    cacheView.Status = CachedObjectStatus.Failed;
+                                    _esCache.RemoveViewFromInProgress(cacheView);
+                                }
+                                catch { }
+                            }
+                        };
+
                         try
                         {
                             instanceId = esViewDefn.GetInstanceId();
@@ -402,26 +426,7 @@ namespace ESWebService
                                 esResponse.ErrorInfo = viewResponse.ErrorInfo;
                                 writer.PipeWriteLine(esResponse.GetJson());
 
-                                // A non-null transaction means a cache load was started; on a TM1
-                                // error the temp table is dropped and the view is taken off the
-                                // in-progress list as Failed, so a later request can try again.
-                                if (transaction != null)
-                                {
-                                    // Drop temp table from loaded rows
-                                    try
-                                    {
-                                        SQLite.DropTable(tempTableName);
-                                    }
-                                    catch { }
-
-                                    // Mark view as failed, allow system to retry it immediately
-                                    try
-                                    {
-                                        cacheView.Status = CachedObjectStatus.Failed;
-                                        _esCache.RemoveViewFromInProgress(cacheView);
-                                    }
-                                    catch { }
-                                }
+                                abandonCacheLoad();
                             }
                             else
                             {
@@ -466,23 +471,7 @@ namespace ESWebService
                         }
                         catch (Exception ex)
                         {
-                            if (transaction != null)
-                            {
-                                // Drop temp table from loaded rows
-                                try
-                                {
-                                    SQLite.DropTable(tempTableName);
-                                }
-                                catch { }
-
-                                // Mark view as failed, allow system to retry it immediately
-                                try
-                                {
-                                    cacheView.Status = CachedObjectStatus.Failed;
-                                    _esCache.RemoveViewFromInProgress(cacheView);
-                                }
-                                catch { }
-                            }
+                            abandonCacheLoad();
 
                             // Errors after the header may already have been piped, so the error
                             // JSON is appended to whatever was written; with no writer, nothing
