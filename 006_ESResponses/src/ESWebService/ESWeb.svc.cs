@@ -949,8 +949,8 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer theSerializer = new DataContractSerializer(typeof(ESObjects.ESViewDefn), theRoot, theNamesSpace);
-                        ViewDefn.Seek(0, SeekOrigin.Begin);
-                        theDefn = (ESObjects.ESViewDefn)theSerializer.ReadObject(ViewDefn);
+                        reader.MoveToElement();
+                        theDefn = (ESObjects.ESViewDefn)theSerializer.ReadObject(reader);
                     }
                 }
             }
@@ -1011,8 +1011,8 @@ namespace ESWebService
                     else
                     {
                         DataContractSerializer theSerializer = new DataContractSerializer(typeof(ESObjects.ESSubsetDefn), theRoot, theNamesSpace);
-                        SubsetDefn.Seek(0, SeekOrigin.Begin);
-                        theDefn = (ESObjects.ESSubsetDefn)theSerializer.ReadObject(SubsetDefn);
+                        reader.MoveToElement();
+                        theDefn = (ESObjects.ESSubsetDefn)theSerializer.ReadObject(reader);
                     }
                 }
             }
