@@ -1372,7 +1372,6 @@ namespace ESManager
         {
             FileStream fileStream = null;
             byte[] bArr = null;
-            int length = 0;
 
             ESObjects.ESApplicationConfig appConfig = AppConfig;
             string webMethodPath = "";
@@ -1397,17 +1396,7 @@ namespace ESManager
             }
             else if (File.Exists(strFile2))
             {
-                using (fileStream = new FileStream(strFile2, FileMode.Open, FileAccess.Read))
-                {
-                    length = (int)fileStream.Length;
-                    bArr = new byte[length];
-                    int offset = 0;
-                    int count;
-                    while (offset < length && (count = fileStream.Read(bArr, offset, length - offset)) > 0)
-                    {
-                        offset += count;
-                    }
-                }
+                bArr = File.ReadAllBytes(strFile2);
                 return bArr;
             }
 
@@ -1453,17 +1442,7 @@ namespace ESManager
                         }
                         else if (File.Exists(strFile2))
                         {
-                            using (fileStream = new FileStream(strFile2, FileMode.Open, FileAccess.Read))
-                            {
-                                length = (int)fileStream.Length;
-                                bArr = new byte[length];
-                                int offset = 0;
-                                int count;
-                                while (offset < length && (count = fileStream.Read(bArr, offset, length - offset)) > 0)
-                                {
-                                    offset += count;
-                                }
-                            }
+                            bArr = File.ReadAllBytes(strFile2);
                             return bArr;
                         }
                     }
