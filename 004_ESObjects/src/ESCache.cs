@@ -117,14 +117,14 @@ namespace ESObjects
             cachedDimension.Dimension = esDim;
             cachedDimension.TTL = ttl;
             cachedDimension.CacheScope = CacheScope.User;
+            cachedDimension.SubsetProcessingOptions = new SubsetProcOptions { DimName = esDim.DimName };
             DimensionAdd(cachedDimension, _cachedDimensions, _MUTEX_DIMENSIONS);
         }
 
         private static void DimensionAdd(CachedDimension pCachedDim, Hashtable pLookupTable, object pMutex)
         {
             // The key comes from SubsetProcessingOptions.DimName. An entry without options is
-            // silently not cached, including any built by the public DimensionAdd(ESSubset, int)
-            // overload.
+            // silently not cached.
             if (pCachedDim == null || pCachedDim.SubsetProcessingOptions == null) return;
             string key = pCachedDim.SubsetProcessingOptions.DimName.ToLower();
             lock (pMutex)
@@ -133,9 +133,10 @@ namespace ESObjects
                 if (pLookupTable.ContainsKey(key))
                 {
                     existingCachedDim = (CachedDimension)pLookupTable[key];
-                    // The old entry's TTL timer is stopped so it cannot later remove the
-                    // replacement, which uses the same key.
+                    // The old entry's timers are stopped so its TTL cannot later remove the
+                    // replacement, which uses the same key, and its refreshes don't go on.
                     if (existingCachedDim.TimerTTL != null) existingCachedDim.TimerTTL.Stop();
+                    if (existingCachedDim.TimerRefresh != null) existingCachedDim.TimerRefresh.Stop();
                     pLookupTable.Remove(key);
                 }
 
@@ -260,6 +261,7 @@ namespace ESObjects
                 if (!pLookupTable.ContainsKey(key)) return;
                 CachedDimension cachedDimension = (CachedDimension)pLookupTable[key];
                 if (cachedDimension.TimerTTL != null) cachedDimension.TimerTTL.Stop();
+                if (cachedDimension.TimerRefresh != null) cachedDimension.TimerRefresh.Stop();
                 pLookupTable.Remove(key);
 
                 //Raise Cache Remove Event

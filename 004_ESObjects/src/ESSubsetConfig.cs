@@ -54,9 +54,8 @@ namespace ESObjects
         }
 
         /// <summary>
-        /// A missing file is created empty and saved. A file that cannot be deserialized is also
-        /// replaced by an empty config and saved over, so its old content is lost. Only I/O errors
-        /// surface as exceptions.
+        /// A missing file is created empty and saved. A file that cannot be read or deserialized
+        /// throws and is left as it is.
         /// </summary>
         public static ESSubsetConfig Load(string fullPath)
         {
@@ -74,24 +73,15 @@ namespace ESObjects
                 using (XmlReader reader = XmlReader.Create(fullPath))
                 {
                     string rootName = "";
-                    try
-                    {
-                        if (reader.MoveToContent() == XmlNodeType.Element)
-                            rootName = reader.Name;
-                        // Uses whatever root element name the file has, so files with a
-                        // differently named root still load.
-                        XmlSerializer xs = RenneNia.XmlSerializerCache.Get(typeof(ESSubsetConfig), rootName);
-                        subsetConfig = (ESSubsetConfig)xs.Deserialize(reader);
-                        subsetConfig.FullPath = fullPath;
-                        return subsetConfig;
-                    }
-                    catch { }
+                    if (reader.MoveToContent() == XmlNodeType.Element)
+                        rootName = reader.Name;
+                    // Uses whatever root element name the file has, so files with a
+                    // differently named root still load.
+                    XmlSerializer xs = RenneNia.XmlSerializerCache.Get(typeof(ESSubsetConfig), rootName);
+                    subsetConfig = (ESSubsetConfig)xs.Deserialize(reader);
+                    subsetConfig.FullPath = fullPath;
+                    return subsetConfig;
                 }
-
-                subsetConfig = new ESSubsetConfig();
-                subsetConfig.FullPath = fullPath;
-                subsetConfig.Save();
-                return subsetConfig;
             }
             catch (Exception ex)
             {

@@ -100,7 +100,7 @@ namespace ESObjects
 
         /// <summary>
         /// An empty path gives an unsaved config with no FullPath. A missing file is created empty.
-        /// Unlike ESSubsetConfig, malformed XML throws instead of being replaced.
+        /// Malformed XML throws instead of being replaced.
         /// </summary>
         public static ESViewConfig Load(string fullPath)
         {

@@ -8,8 +8,8 @@ using System.Collections.Generic;
 namespace ESObjects
 {
 	/// <summary>
-	/// FullPath is ignored by the serializer, so it is never written to the file and is null after
-	/// Load reads a file. Save() then throws until FullPath is set again.
+	/// FullPath is ignored by the serializer, so it is never written to the file; Load sets it to
+	/// the path it read.
 	/// </summary>
 	[DataContract]
 	public class SQLStoredProcConfig
@@ -90,6 +90,7 @@ namespace ESObjects
 					// replaced here.
 					if (config.PublishedStoredProcs == null)
 						config.PublishedStoredProcs = new List<ESPublishedStoredProc>();
+					config.FullPath = fullPath;
 					return config;
 				}
 			}

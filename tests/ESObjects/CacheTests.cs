@@ -64,6 +64,31 @@ namespace Backend.Tests.ESObjects
         }
 
         [Fact]
+        public void SessionDimensionIsKeptByItsName()
+        {
+            var cache = new ESCache();
+            var subset = new ESSubset { DimName = "Region" };
+            cache.DimensionAdd(subset, 0);
+
+            Assert.Same(subset, cache.DimensionGet("REGION"));
+        }
+
+        [Fact]
+        public void ADimensionsRefreshStopsWhenItIsReplacedOrRemoved()
+        {
+            CachedDimension Refreshing() => new CachedDimension { CacheRefresh = CacheRefresh.Duration, RefreshFrequency = 60, SubsetProcessingOptions = new SubsetProcOptions { DimName = "Refreshed" } };
+            var first = Refreshing();
+            var second = Refreshing();
+            ESCache.DimensionGlobalAdd(first);
+            ESCache.DimensionGlobalAdd(second);
+
+            Assert.False(first.TimerRefresh.Enabled);
+            Assert.True(second.TimerRefresh.Enabled);
+            ESCache.DimensionGlobalRemove("refreshed");
+            Assert.False(second.TimerRefresh.Enabled);
+        }
+
+        [Fact]
         public void GlobalDimensionIsKeptByNameAndExpires()
         {
             var subset = new ESSubset { DimName = "Region" };

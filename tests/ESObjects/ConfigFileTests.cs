@@ -46,6 +46,11 @@ namespace Backend.Tests.ESObjects
             Assert.Equal("{[Region].Members}", loaded.SubsetDefns[0].MDX);
             Assert.Equal(ESSubsetSortDirection.DESC, loaded.SubsetDefns[0].SortDirection);
             Assert.Equal("TopRegions", loaded.SubsetDefns[0].GetMethodName());
+
+            string whole = File.ReadAllText(PathOf("Subsets.xml"));
+            File.WriteAllText(PathOf("Subsets.xml"), whole.Substring(0, whole.Length / 2));
+            Assert.Throws<Exception>(() => ESSubsetConfig.Load(PathOf("Subsets.xml")));
+            Assert.Equal(whole.Length / 2, File.ReadAllText(PathOf("Subsets.xml")).Length);
         }
 
         [Fact]
@@ -73,6 +78,10 @@ namespace Backend.Tests.ESObjects
             var loaded = SQLStoredProcConfig.Load(PathOf("StoredProcs.xml"));
             Assert.Equal("usp Totals", loaded.PublishedStoredProcs[0].StoredProcDefn.Name);
             Assert.True(loaded.PublishedStoredProcs[0].StoredProcDefn.ReturnsData);
+
+            loaded.PublishedStoredProcs.Clear();
+            loaded.Save();
+            Assert.Empty(SQLStoredProcConfig.Load(PathOf("StoredProcs.xml")).PublishedStoredProcs);
         }
 
         [Fact]
