@@ -233,8 +233,9 @@ namespace DrameVel
 		}
 
 		/// <summary>
-		/// On any read or parse failure this writes a default file at sFilePath and still returns
-		/// null. An exception from Create escapes from the catch block.
+		/// A missing file gets a default file written at sFilePath, and null is returned. Any
+		/// other read or parse failure throws and leaves the file as it is. An exception from
+		/// Create escapes from the catch block.
 		/// </summary>
 		public static Configuration Load(string sFilePath)
 		{
@@ -249,7 +250,7 @@ namespace DrameVel
 					config.ConfigurationFilePath = sFilePath;
 				}
 			}
-			catch (Exception)
+			catch (FileNotFoundException)
 			{
 				Create(sFilePath);
 			}

@@ -28,6 +28,17 @@ namespace Backend.Tests.ESExportService
         }
 
         [Fact]
+        public void AMalformedConfigurationIsLeftAsItIs()
+        {
+            Directory.CreateDirectory(_dir);
+            string path = Path.Combine(_dir, "Configuration.xml");
+            File.WriteAllText(path, "<Configuration><Uri>");
+
+            Assert.ThrowsAny<Exception>(() => DrameVel.Configuration.Load(path));
+            Assert.Equal("<Configuration><Uri>", File.ReadAllText(path));
+        }
+
+        [Fact]
         public void TheAgentPollsTheWebServiceLogsItsRefusalAndGoesOnPolling()
         {
             // The DataAgent.config beside the program, polling every second and logging in a folder
