@@ -190,18 +190,18 @@ namespace ESWebService
                                 // First, check if view matches preconfigured cache views
                                 if (globalCacheEnabled && !ESCache.ViewGlobalExists(instanceId))
                                 {
-                                    cacheView = _esConfig.GlobalCacheViews.FirstOrDefault(x => x.CacheLoadMethod == CacheLoadMethod.OnDemand && !String.IsNullOrEmpty(x.Name) && x.Name.ToLower() == esViewDefn.GetMethodName().ToLower());
-                                    loadIntoCache = cacheView != null;
+                                    var configView = _esConfig.GlobalCacheViews.FirstOrDefault(x => x.CacheLoadMethod == CacheLoadMethod.OnDemand && !String.IsNullOrEmpty(x.Name) && x.Name.ToLower() == esViewDefn.GetMethodName().ToLower());
+                                    loadIntoCache = configView != null;
                                     if (loadIntoCache)
                                     {
                                         // View found, get any other info from view (schedule, etc.)
                                         WriteLog(LogLevel.Debug, EvviTix.ES.AppSection.WS, "View [" + esViewDefn.GetMethodName() + "] is configured as on-demand and will be added to global cache...");
+                                        // The config entry keeps its name for later requests; this
+                                        // instance is cached as a copy of it.
+                                        cacheView = new CachedView { TTL = configView.TTL, RefreshFrequency = configView.RefreshFrequency, CacheRefresh = configView.CacheRefresh, CacheLoadMethod = configView.CacheLoadMethod };
                                         cacheView.CacheScope = CacheScope.Global;
                                         cacheView.CacheStoreMethod = CacheStoreMethod.SQLiteDB;
                                         cacheView.SQLTableName = instanceId;
-                                        // The matched config entry is changed in place, so its
-                                        // Name and SQLTableName become the instance id for later
-                                        // lookups as well.
                                         cacheView.Name = instanceId;
                                         cacheView.ViewDefn = esViewDefn;
                                         // TTL and Schedule are already set from config

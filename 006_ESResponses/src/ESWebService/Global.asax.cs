@@ -250,9 +250,9 @@ namespace ESWebService
 				string sError = "<!DOCTYPE html>" +
 								"<html>" +
 								"   <H2>Error occured during startup</H2>" +
-								"   Error: " + poException.Message + "<br><br>" +
-								(poException.InnerException == null ? "" : "   Inner: " + poException.InnerException.Message + "<br><br>") +
-								"   Trace: " + poException.StackTrace +
+								"   Error: " + HttpUtility.HtmlEncode(poException.Message) + "<br><br>" +
+								(poException.InnerException == null ? "" : "   Inner: " + HttpUtility.HtmlEncode(poException.InnerException.Message) + "<br><br>") +
+								"   Trace: " + HttpUtility.HtmlEncode(poException.StackTrace) +
 								"</html>";
 				Response.Write(sError);
 				Server.ClearError();
@@ -790,7 +790,7 @@ namespace ESWebService
 					//I believe this is the last fall back - so I'll leave it here.
 					//Ideally, we identify this in the config
 					if (!bPredefined && pHttpContext != null)
-						sTM1UserName = pHttpContext.Request["LOGON_USER"];
+						sTM1UserName = pHttpContext.Request.ServerVariables["LOGON_USER"];
 
 					//this is the predefined TM1 user (set in configuration/connection)
 					if (!string.IsNullOrEmpty(sTM1UserName))
