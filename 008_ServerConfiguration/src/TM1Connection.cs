@@ -17,5 +17,10 @@ namespace ServerConfiguration
         public string CAMNamespace { get; set; }
         public string HeadlessBrowserPath { get; set; }
         public string AuthScript { get; set; }
+
+        public TM1Connection Clone()
+        {
+            return (TM1Connection)MemberwiseClone();
+        }
     }
 }

@@ -166,10 +166,9 @@ namespace ServerConfiguration
 
         private void btnTestConnections_Click(object sender, RoutedEventArgs e)
         {
-            // Both locals hold the same object as tm1Connection when TM1Connection is a class, so
-            // clearing or setting credentials here changes the shared connection and each other.
-            TM1Connection tempTM1 = tm1Connection;
-            TM1Connection tempTM1Admin = tm1Connection;
+            // Each test runs on its own copy, so the stored connection keeps its credentials.
+            TM1Connection tempTM1 = tm1Connection.Clone();
+            TM1Connection tempTM1Admin = tm1Connection.Clone();
             tempTM1.Username = "";
             tempTM1.Password = "";
             tempTM1Admin.Username = "";
@@ -210,8 +209,6 @@ namespace ServerConfiguration
 
                 if (!isIntegrated)
                 {
-                    // This overwrites the user credentials set above on the same object, so the
-                    // user test must run before this assignment.
                     tempTM1Admin.Username = txtAdminUsername.Text;
                     tempTM1Admin.Password = txtAdminPassword.Password;
 

@@ -227,6 +227,7 @@ namespace ServerConfiguration
                         Lgr.LogError("Error Updating App Pool and/or Auth for Application: " + e.Message, e);
                         if ((ap != null) && (ap.State == ObjectState.Stopped))
                             ap.Start();
+                        return false;
                     }
                 }
 
