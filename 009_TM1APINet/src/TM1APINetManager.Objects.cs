@@ -136,7 +136,7 @@ namespace TM1APINet
             IntPtr hFolder;
             IntPtr hObjectBlob;
             IntPtr hProperty2;
-            IntPtr hBlob;
+            IntPtr hBlob = IntPtr.Zero;
             IntPtr hBlobEntry = IntPtr.Zero;
             var sRef = "";
             var lBlobSize = 0;
@@ -145,8 +145,8 @@ namespace TM1APINet
             var sContent = "";
             ESApplicationType eApp = default(ESApplicationType);
 
-            // The finally block closes the blob entry and destroys hWorkPool, so the caller's pool
-            // cannot be used after this method returns.
+            // The finally block closes the blob entry once, when it was opened; hWorkPool is the
+            // caller's to destroy.
             try
             {
                 IntPtr hName;
@@ -248,8 +248,6 @@ namespace TM1APINet
                                                 // Binary content is carried as Base64 text in Data.
                                                 sContent = Convert.ToBase64String(rData);
                                             }
-
-                                            TM1BlobClose(hWorkPool, hBlobEntry);
                                         }
                                     }
                                 }
@@ -357,7 +355,7 @@ namespace TM1APINet
                     }
                 }
             }
-            finally { if (hBlobEntry != IntPtr.Zero && !TM1IsError(hBlobEntry)) TM1BlobClose(hWorkPool, hBlobEntry); TM1ValPoolDestroy(hWorkPool); }
+            finally { if (hBlob != IntPtr.Zero && !TM1IsError(hBlob)) TM1BlobClose(hWorkPool, hBlobEntry); }
 
             return oDef;
         }

@@ -509,10 +509,9 @@ namespace TM1APINet
 
                     IntPtr varNamesArray = this.TM1ValArray(valuePool, varNames);
                     IntPtr varUIDataArray = this.TM1ValArray(valuePool, varUIDataV);
-                    // The from/to arrays are built in the pool but are never assigned to a process
-                    // property.
-                    this.TM1ValArray(valuePool, varPositionsFrom);
-                    this.TM1ValArray(valuePool, varPositionsTo);
+                    // The from/to arrays are the byte ranges of a position-delimited source.
+                    IntPtr varPositionsFromArray = this.TM1ValArray(valuePool, varPositionsFrom);
+                    IntPtr varPositionsToArray = this.TM1ValArray(valuePool, varPositionsTo);
                     IntPtr varPositionsArray = this.TM1ValArray(valuePool, varPositionsV.ToArray());
                     IntPtr varTypesArray = this.TM1ValArray(valuePool, varTypes);
 
@@ -520,6 +519,11 @@ namespace TM1APINet
                     TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesTypes(), varTypesArray);
                     TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesPositions(), varPositionsArray);
                     TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesUIData(), varUIDataArray);
+                    if (b_PositionType == true)
+                    {
+                        TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesStartingBytes(), varPositionsFromArray);
+                        TM1ObjectPropertySet(valuePool, processObject, TM1ProcessVariablesEndingBytes(), varPositionsToArray);
+                    }
 
                     if (processDefn.WizardData != null && processDefn.WizardData.AdditionalValues != null)
                     {

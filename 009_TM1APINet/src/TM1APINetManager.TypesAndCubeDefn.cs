@@ -1120,8 +1120,7 @@ namespace TM1APINet
         }
 
         /// <summary>
-        /// UseLabels is not used, and no cube or view name reaches the definition-based call, so
-        /// the result depends on a null definition.
+        /// UseLabels is not used. Without a definition the named view is fetched.
         /// </summary>
         public ESView TM1View(String CubeName, String ViewName, Boolean UseLabels)
         {
@@ -1134,12 +1133,12 @@ namespace TM1APINet
         }
 
         /// <summary>
-        /// Only viewDefn and PrivateView are forwarded. CubeName, ViewName and viewOpts are
-        /// ignored.
+        /// A definition is fetched with PrivateView; without one, the view named by CubeName and
+        /// ViewName is. viewOpts is ignored.
         /// </summary>
         protected ESView TM1View(String CubeName, String ViewName, ESViewDefn viewDefn, XMLViewOptions viewOpts, Boolean PrivateView)
         {
-            return TM1ViewByDefn(viewDefn, PrivateView);
+            return viewDefn == null ? TM1View(CubeName, ViewName) : TM1ViewByDefn(viewDefn, PrivateView);
         }
 
         /// <summary>

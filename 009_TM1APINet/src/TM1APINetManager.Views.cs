@@ -728,6 +728,7 @@ namespace TM1APINet
 
                 if (hDim == IntPtr.Zero || TM1IsError(hDim))
                 {
+                    j4 = j4 + 1;
                     continue;
                 }
 
@@ -930,8 +931,7 @@ namespace TM1APINet
 
         public ESView TM1ViewByDefn(ESViewDefn viewDefn, int largeViewThreshold, ref bool isAboveThreshold, bool privateView = false)
         {
-            // largeViewThreshold is not forwarded, and 0 is passed in its place.
-            return TM1ViewByDefn(viewDefn, 0, ref isAboveThreshold, false, privateView);
+            return TM1ViewByDefn(viewDefn, largeViewThreshold, ref isAboveThreshold, false, privateView);
         }
 
         public ESView TM1ViewByDefn(ESViewDefn viewDefn, int largeViewThreshold, ref bool isAboveThreshold, bool setParent, bool privateView = false)
