@@ -72,15 +72,22 @@ namespace QvTM1FormsConnector
             _table.TableName = _defn.GetMethodName();
             try
             {
-                // The table is always filled from the SQL results; the view definition only
-                // supplies the table name.
-                ESResponses.ESViewBySqlResponse viewResponse = _es.WebService.ESViewBySql(_sql);
-                if (viewResponse == null || viewResponse.Results == null)
+                // A query fills the table from the SQL results; without one, the table holds
+                // the view that the definition gives.
+                if (_sql == null)
                 {
-                    throw new Exception("Data table is empty");
+                    _view = _es.ViewByDefnGet(_defn);
                 }
+                else
+                {
+                    ESResponses.ESViewBySqlResponse viewResponse = _es.WebService.ESViewBySql(_sql);
+                    if (viewResponse == null || viewResponse.Results == null)
+                    {
+                        throw new Exception("Data table is empty");
+                    }
 
-                _dataTable = viewResponse.Results;
+                    _dataTable = viewResponse.Results;
+                }
                 _table.GetRows += GetRows;
                 // CreateFields returns null instead of throwing, so the null check below is the
                 // only way a field failure becomes visible.

@@ -53,6 +53,12 @@ namespace QvTM1FormsConnector
             return Results(response.ErrorInfo, response.Results);
         }
 
+        public ESView ViewByDefnGet(ESViewDefn defn)
+        {
+            var response = WebService.TM1ViewByDefn(NamespacelessXmlSerializer.Serialize(defn, defn.GetType()));
+            return Results(response.ErrorInfo, response.Results);
+        }
+
         public ESSubset SubsetByDefnGet(ESDimensionDefn defn)
         {
             var response = WebService.TM1SubsetByDefn(NamespacelessXmlSerializer.Serialize(defn, defn.GetType()));

@@ -38,6 +38,18 @@ namespace Backend.Tests.QvTM1FormsConnector
         }
 
         [Fact]
+        public void ATableFromADefinitionAloneAsksTheWebServiceForThatView()
+        {
+            var webService = new global::QvTM1FormsConnector.WebServiceManager();
+            webService.Initialize("http://127.0.0.1:8080", new TM1Connection { AuthType = "TM1", UserName = "admin", Password = "apple" });
+            Type viewTableType = typeof(ESConnection).Assembly.GetType("QvTM1FormsConnector.ESViewTable");
+
+            var invoked = Assert.Throws<System.Reflection.TargetInvocationException>(() => viewTableType.GetConstructor(new[] { typeof(global::QvTM1FormsConnector.WebServiceManager), typeof(ESViewDefn) })
+                .Invoke(new object[] { webService, new ESViewDefn { CubeName = "Sales", MethodName = "UnitsByRegion" } }));
+            Assert.Contains("Software is not registered or the registration key is invalid.", invoked.InnerException.Message);
+        }
+
+        [Fact]
         public void TheSelectKeepsEachDimensionsChoiceInTheWebServicesForms()
         {
             var view = new ESViewDefn { CubeName = "Sales", MethodName = "UnitsByRegion" };
