@@ -634,6 +634,8 @@ namespace TM1APINet
             {
                 if (errorInfo != null)
                     errorInfo = new Error("E-ESAPI-CHOR-0002", ex.Message, ex);
+                else
+                    throw;
             }
             finally
             {

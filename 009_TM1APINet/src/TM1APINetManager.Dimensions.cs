@@ -475,7 +475,11 @@ namespace TM1APINet
             RenneNia.Error errorInfo = new RenneNia.Error();
 
 
-            return TM1DimensionCreate(sDimName, ref errorInfo);
+            IntPtr hDimension = TM1DimensionCreate(sDimName, ref errorInfo);
+            // A failure recorded in the local error object is thrown, so the caller never goes on
+            // with a zero or bad handle.
+            if (!errorInfo.Success) throw new Exception(errorInfo.Message, errorInfo.Exception);
+            return hDimension;
 
 
         }

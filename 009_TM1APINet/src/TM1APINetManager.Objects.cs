@@ -47,8 +47,9 @@ namespace TM1APINet
 
                 hParent = TM1ObjectPropertyGet(hPool, hServer, TM1ServerFolder());
 
-                // The loop walks down from the server's root folder. A segment that is not found
-                // leaves hParent unchanged, so the next segment is searched in the same folder.
+                // The loop walks down from the server's root folder. An empty segment is skipped,
+                // and a folder segment that is not found ends the delete, so nothing in a higher
+                // folder is deleted in its place.
                 foreach (String _sFolderName in _sFolders)
                 {
                     IntPtr hObjectName;
@@ -68,6 +69,7 @@ namespace TM1APINet
                             break;
                         }
                     }
+                    if (_iEntry > _iCol && _iIndex < _sFolders.Length - 1 && !String.IsNullOrEmpty(_sFolderName)) return;
 
                     _iIndex++;
                 }
@@ -710,7 +712,9 @@ namespace TM1APINet
 
                 if (hKey == IntPtr.Zero) throw new Exception("Attribute [" + sAttribName + "] was not found or could not be accessed.");
 
-                if (!TM1IsError(hKey))
+                hGet = _dllTM1ObjectAttributeValueGet(hPool, hObject, hKey);
+
+                if (!TM1IsError(hKey) && !TM1IsError(hGet))
                 {
                     if ((int)TM1ValType(hGet) == TM1ValTypeReal())
                     {
@@ -721,10 +725,6 @@ namespace TM1APINet
                         sGet = TM1ValStringGet(hGet);
                     }
                 }
-
-                // This value read overwrites whatever was set above, so the returned string always
-                // comes from this call when it succeeds.
-                hGet = _dllTM1ObjectAttributeValueGet(hPool, hObject, hKey);
 
                 if (!TM1IsError(hGet))
                 {
@@ -764,7 +764,7 @@ namespace TM1APINet
             {
                 hGet = _dllTM1ObjectAttributeValueGet(hPool, hObject, hAttribute);
 
-                if (!TM1IsError(hAttribute))
+                if (!TM1IsError(hGet))
                 {
                     if ((int)TM1ValType(hGet) == TM1ValTypeReal())
                     {
@@ -916,13 +916,18 @@ namespace TM1APINet
             {
                 hCheck = _dllTM1ObjectRegister(hPool, hParent, hObject, TM1ValString(hPool, sName));
 
-                // If the name is already registered, the object is deleted and registration is
-                // tried once more. A second failure throws.
+                // If the name is already registered, the object registered under it is deleted
+                // and registration is tried once more. A second failure throws.
                 if (TM1ValErrorCode(hCheck) == TM1ErrorObjectIsRegistered())
                 {
                     // The delete must come before the retry, or the second registration would hit
-                    // the same already-registered error.
-                    TM1ObjectDelete(hPool, hObject);
+                    // the same already-registered error. The registered object is found in the
+                    // parent's list for the new object's type.
+                    int type = TM1ObjectType(hPool, hObject);
+                    IntPtr hList = type == TM1TypeView() ? TM1CubeViews() : type == TM1TypeSubset() ? TM1DimensionSubsets()
+                        : type == TM1TypeDimension() ? TM1ServerDimensions() : type == TM1TypeCube() ? TM1ServerCubes()
+                        : type == TM1TypeProcess() ? TM1ServerProcesses() : TM1ServerChores();
+                    TM1ObjectDelete(hPool, TM1ObjectListHandleByNameGet(hPool, hParent, hList, sName));
 
                     hCheck = _dllTM1ObjectRegister(hPool, hParent, hObject, TM1ValString(hPool, sName));
                 }

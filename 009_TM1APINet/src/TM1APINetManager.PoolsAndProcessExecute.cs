@@ -806,39 +806,33 @@ namespace TM1APINet
         }
 
         /// <summary>
-        /// Returns value handles from a pool that is destroyed before return, so the handles do not
-        /// outlive the call.
+        /// Returns value handles from the caller's pool, so the handles live as long as that pool.
+        /// The values are added after any already in it.
         /// </summary>
-        private IntPtr[] TM1GetPropertyHandles(IntPtr[] aryObjectHandles, IntPtr hProperty)
+        private IntPtr[] TM1GetPropertyHandles(IntPtr hPropPool, IntPtr[] aryObjectHandles, IntPtr hProperty)
         {
-            IntPtr hPropPool;
             IntPtr[] aryPropertyHandles;
+            int nStart = TM1ValPoolCount(hPropPool);
 
-            hPropPool = TM1ValPoolCreate();
+            for (int n = 0; n < aryObjectHandles.Length; n++)
+                TM1ObjectPropertyGet(hPropPool, aryObjectHandles[n], hProperty);
 
-            try
-            {
-                for (int n = 0; n < aryObjectHandles.Length; n++)
-                    TM1ObjectPropertyGet(hPropPool, aryObjectHandles[n], hProperty);
+            aryPropertyHandles = new IntPtr[aryObjectHandles.Length];
 
-                aryPropertyHandles = new IntPtr[aryObjectHandles.Length];
-
-                for (int n = 0; n < aryObjectHandles.Length; n++)
-                    aryPropertyHandles[n] = TM1ValPoolGet(hPropPool, n);
-            }
-            finally
-            {
-                TM1ValPoolDestroy(hPropPool);
-            }
+            for (int n = 0; n < aryObjectHandles.Length; n++)
+                aryPropertyHandles[n] = TM1ValPoolGet(hPropPool, nStart + n);
 
             return aryPropertyHandles; // user needs to check null             
         }
 
-        private IntPtr[] TM1GetObjectListHandles(IntPtr hObject, IntPtr hListProperty)
+        /// <summary>
+        /// Returns the list's handles from the caller's pool, so they live as long as that pool.
+        /// </summary>
+        private IntPtr[] TM1GetObjectListHandles(IntPtr hPool, IntPtr hObject, IntPtr hListProperty)
         {
             int nCount;
             IntPtr hEmptyPool = TM1ValPoolCreate(); // empty
-            IntPtr hPool = TM1ValPoolCreate();
+            int nStart = TM1ValPoolCount(hPool);
             IntPtr[] aryHandles;
 
             try
@@ -853,12 +847,11 @@ namespace TM1APINet
                 aryHandles = new IntPtr[nCount];
 
                 for (int n = 0; n < nCount; n++)
-                    aryHandles[n] = TM1ValPoolGet(hPool, n);
+                    aryHandles[n] = TM1ValPoolGet(hPool, nStart + n);
             }
             finally
             {
                 TM1ValPoolDestroy(hEmptyPool);
-                TM1ValPoolDestroy(hPool);
             }
 
             return aryHandles; // user needs to check if null             

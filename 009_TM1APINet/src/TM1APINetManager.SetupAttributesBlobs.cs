@@ -827,6 +827,8 @@ namespace TM1APINet
             {
                 if (errorInfo != null)
                     errorInfo = new RenneNia.Error("W-ESAPI-DIM-0001", e.Message, e);
+                else
+                    throw;
             }
             finally
             {

@@ -224,7 +224,7 @@ namespace TM1APINet
                         // requested name can be mapped to its 1-based position by exact,
                         // case-sensitive comparison. The lists are rebuilt with one entry per
                         // requested attribute, taking names and types from the pool by name.
-                        attributeHandles = TM1GetObjectListHandles(hObjList, TM1ObjectAttributes());
+                        attributeHandles = TM1GetObjectListHandles(hDimPool, hObjList, TM1ObjectAttributes());
                         var attrNames = TM1GetStringProperty(attributeHandles, TM1ObjectName());
                         var poolNames = options.AttributeNameList;
                         var poolTypes = options.AttributeTypeList;

@@ -340,12 +340,13 @@ namespace TM1APINet
                                             iIndex++;
                                             // This is the path for when the column dimension is
                                             // not the last one. Each row gets one column per
-                                            // subset member, and all of those columns carry this
-                                            // first cell's value.
+                                            // subset member, and each column's value is read from
+                                            // the cube at the row's elements and its member.
                                             if (iExtractColIndex != (iDimCount - 1))
                                             {
                                                 Columns[j] = TM1ObjectListHandleByNameGet(hPool2,
-                                                    hWork, TM1DimensionElements(), sParentElemName);
+                                                    TM1ObjectListHandleByIndexGet(hPool2, hCube, TM1CubeDimensions(), j + 1),
+                                                    TM1DimensionElements(), sParentElemName);
                                             }
                                         }
                                     }
@@ -366,8 +367,10 @@ namespace TM1APINet
                                             {
                                                 Columns[iExtractColIndex] = hWork2;
                                                 sParentElemName = TM1ValStringGet(TM1ObjectPropertyGet(hPool3, hWork2, TM1ObjectName()));
+                                                IntPtr hCell = TM1CubeCellValueGet(hPool3, hCube, Columns);
+                                                bool isRealCell = TM1ValType(hCell) == iRealType;
                                                 esRow.Columns.Add(GetColumnForViewExtract(sParentElemName, sElem_Name,
-                                                    Values[i], iValType == iStringType));
+                                                    isRealCell ? (object)TM1ValRealGet(hCell) : TM1ValStringGet(hCell), !isRealCell));
                                                 esView.RowSet.ColDims = sElemID;
                                                 iIndex++;
                                             }

@@ -301,6 +301,7 @@ namespace TM1APINet
                                             {
                                                 atrb.Value = TM1ObjectAttributeValueGet(hWorkPool, hElmsLst, hAttbsList);
                                             }
+                                            dim.Attributes.Add(atrb);
                                         }
                                     }
                                 }

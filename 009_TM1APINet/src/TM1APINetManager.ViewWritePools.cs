@@ -242,7 +242,7 @@ namespace TM1APINet
 
         private bool ProcessNonExistingRowElement(IntPtr hWorkPool, ESMemberHandlingMethod memberHandlingMethod, ESAutoInsertMethod autoInsertMethod, ESRowDimension rowDim)
         {
-            string element = "";
+            string autoNumberFormat = rowDim.AutoNumberFormat;
             string autoNumberedMemberName = "";
             string dimName = rowDim.DimName;
             string parentId = rowDim.ParentID;
@@ -257,7 +257,7 @@ namespace TM1APINet
             else if (memberHandlingMethod != ESMemberHandlingMethod.DefaultBehavior)
             {
                 // try to create the element
-                InsertRowElement(hWorkPool, elementId, elementName, parentId, dimName, memberHandlingMethod, autoInsertMethod, element, ref autoNumberedMemberName);
+                InsertRowElement(hWorkPool, elementId, elementName, parentId, dimName, memberHandlingMethod, autoInsertMethod, autoNumberFormat, ref autoNumberedMemberName);
                 // The row then refers to the member that was just created, including any
                 // auto-numbered name.
                 rowDim.ID = autoNumberedMemberName;
@@ -317,6 +317,8 @@ namespace TM1APINet
                 autoInsertMethod = esRowDim.AutoInsertMethod;
                 autoNumberFormat = esRowDim.AutoNumberFormat;
             }
+            // The format in force is kept on the row dimension for a member created later on.
+            esRowDim.AutoNumberFormat = autoNumberFormat;
 
             // If ParentId was passed in as a semicolon-delimited list of parents given the attributes of the row dimension, the
             // user must have edited them directly in the client grid. In this case take the first parent in the list.

@@ -99,12 +99,14 @@ namespace TM1APINet
                 throw new Exception("Error occurred while accessing view [" + ViewName + "] for cube [" + CubeName + "]. Error received: " + TM1ValErrorString(hView));
             }
 
-            // These pools own the names and elements read below. Only the work pool is passed in,
-            // so these are never destroyed here.
+            // These pools own the names and elements read below, and are destroyed when the list
+            // is built.
             tupleInfo.hDimNamePool = TM1ValPoolCreate();
             tupleInfo.hElemPool = TM1ValPoolCreate();
             tupleInfo.hElemIDPool = TM1ValPoolCreate();
             tupleInfo.hElemNamePool = TM1ValPoolCreate();
+            try
+            {
 
             /* title dimensions */
             nint hViewSubsets = TM1ObjectPropertyGet(hWorkPool, hView, TM1ViewTitleSubsets());
@@ -213,9 +215,7 @@ namespace TM1APINet
                         // expression. Named subsets and expression subsets report 0.
                         if (String.IsNullOrEmpty(TM1ValStringGet(sn)))
                         {
-                            // This row branch passes the name value sn to TM1SubsetExpression,
-                            // while the column branch below passes the subset handle.
-                            var subsetExpr = TM1SubsetExpression(sn, hDim);
+                            var subsetExpr = TM1SubsetExpression(hCurrObject, hDim);
                             if (!String.IsNullOrEmpty(subsetExpr))
                             {
                                 esList.Items.Add(new ESDimensionItem(Title, 0));
@@ -292,6 +292,16 @@ namespace TM1APINet
             }
 
             return esList;
+            }
+            finally
+            {
+                TM1ValPoolDestroy(tupleInfo.hDimNamePool);
+                TM1ValPoolDestroy(tupleInfo.hElemPool);
+                TM1ValPoolDestroy(tupleInfo.hElemIDPool);
+                TM1ValPoolDestroy(tupleInfo.hElemNamePool);
+                TM1ValPoolDestroy(tupleRowInfo.hDimNamePool);
+                TM1ValPoolDestroy(tupleColInfo.hDimNamePool);
+            }
         }
 
         /// <summary>
@@ -513,10 +523,9 @@ namespace TM1APINet
                 esView.RowSet.ColDims = colNames;
 
 
-                // The loop bound runs from dimCount+1 to memCountCol, which gives memCountCol -
-                // dimCount iterations. It relies on the counts computed above, so changing the +1
-                // adjustments shifts the number of rows.
-                for (int j = dimCount + 1; j <= memCountCol; j++)
+                // The loop runs from dimCount+1 to below memCountCol+dimCount, which gives one
+                // iteration per row-axis tuple whatever the number of dimensions.
+                for (int j = dimCount + 1; j < memCountCol + dimCount; j++)
                 {
                     ESRow esRow = new ESRow();
                     esView.RowSet.Rows.Add(esRow);
@@ -555,7 +564,7 @@ namespace TM1APINet
                     // column headers.
                     int memItem = 0;
 
-                    for (i = dimCountCol + 1; i <= memCountRow; i++)
+                    for (i = dimCountCol + 1; i < memCountRow + dimCountCol; i++)
                     {
                         rowIDs = "";
                         rowNames = "";
@@ -608,8 +617,17 @@ namespace TM1APINet
             }
             finally
             {
-                // Destroys the locally created pools. The tuple info pools created inside the try
-                // block are not destroyed here.
+                // Destroys the locally created pools, the tuple info pools included.
+                TM1ValPoolDestroy(rowTupleInfo.hDimNamePool);
+                TM1ValPoolDestroy(rowTupleInfo.hElemIDPool);
+                TM1ValPoolDestroy(rowTupleInfo.hElemNamePool);
+                TM1ValPoolDestroy(colTupleInfo.hDimNamePool);
+                TM1ValPoolDestroy(colTupleInfo.hElemIDPool);
+                TM1ValPoolDestroy(colTupleInfo.hElemNamePool);
+                TM1ValPoolDestroy(titleTupleInfo.hDimNamePool);
+                TM1ValPoolDestroy(titleTupleInfo.hElemPool);
+                TM1ValPoolDestroy(titleTupleInfo.hElemIDPool);
+                TM1ValPoolDestroy(titleTupleInfo.hElemNamePool);
                 TM1ValPoolDestroy(hPool2);
                 TM1ValPoolDestroy(hPool3);
                 TM1ValPoolDestroy(hElementPool1);
