@@ -278,8 +278,8 @@ namespace ESObjects
         /// </summary>
         public string GetInstanceId()
         {
-            // XOR is order-independent, and identical contributions cancel out. Two row dimensions
-            // with the same member, or two dims with the same MDX, add nothing to the hash.
+            // XOR is order-independent. Each selection text is hashed with its dimension's name,
+            // so two dimensions with the same member or MDX don't cancel each other out.
             int hash = 0;
             hash ^= RowLimit;
 
@@ -300,19 +300,19 @@ namespace ESObjects
                         id = dim.LibraryToMDX().ToLower();
                         // string.GetHashCode is not guaranteed stable across processes or
                         // runtimes, so this id should not be persisted and compared later.
-                        hash ^= id.GetHashCode();
+                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
                     }
                     else if (memSelMethod == MemberSelectionMethod.MDX)
                     {
                         id = dim.MDX.ToLower();
-                        hash ^= id.GetHashCode();
+                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
                     }
                     else if (memSelMethod == MemberSelectionMethod.Member)
                     {
                         // A title contributes only its first member, since only that member is
                         // used in the WHERE clause of ToMDX.
                         if (dim.Members != null && dim.Members.Count > 0)
-                            hash ^= dim.Members[0].ToLower().GetHashCode();
+                            hash ^= (dim.Name + ":" + dim.Members[0]).ToLower().GetHashCode();
                     }
                 }
             }
@@ -330,12 +330,12 @@ namespace ESObjects
                     if (memSelMethod == MemberSelectionMethod.Library)
                     {
                         id = dim.LibraryToMDX().ToLower();
-                        hash ^= id.GetHashCode();
+                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
                     }
                     else if (memSelMethod == MemberSelectionMethod.MDX)
                     {
                         id = dim.MDX.ToLower();
-                        hash ^= id.GetHashCode();
+                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
                     }
                     else if (memSelMethod == MemberSelectionMethod.Member)
                     {
@@ -346,7 +346,7 @@ namespace ESObjects
                                 // Empty members are skipped here, just as ToMDX skips them.
                                 if (string.IsNullOrEmpty(member))
                                     continue;
-                                hash ^= member.ToLower().GetHashCode();
+                                hash ^= (dim.Name + ":" + member).ToLower().GetHashCode();
                             }
                         }
                     }
@@ -366,9 +366,8 @@ namespace ESObjects
                     if (memSelMethod == MemberSelectionMethod.Library)
                         id = dim.LibraryToMDX();
 
-                    // Unlike title and row dims, column dims hash the id whatever the method is. A
-                    // null id would throw here.
-                    hash ^= id.ToLower().GetHashCode();
+                    // Unlike title and row dims, column dims hash the id whatever the method is.
+                    hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
                 }
             }
 

@@ -50,6 +50,15 @@ namespace Backend.Tests.ESObjects
             b.TitleDims[0].Members[0] = "Budget";
             Assert.NotEqual(a.GetInstanceId(), b.GetInstanceId());
             Assert.StartsWith("ByRegion_", a.GetInstanceId());
+
+            // Two titles that share a member don't cancel out: Total and Total isn't All and All.
+            var c = SalesView();
+            var d = SalesView();
+            c.TitleDims[0].Members[0] = "Total";
+            c.TitleDims[1].Members = new ESDimensionMemberList(new[] { "Total" });
+            d.TitleDims[0].Members[0] = "All";
+            d.TitleDims[1].Members = new ESDimensionMemberList(new[] { "All" });
+            Assert.NotEqual(c.GetInstanceId(), d.GetInstanceId());
         }
 
         [Fact]
