@@ -738,6 +738,9 @@ namespace ESWebService
 				sTM1UserName = pUserName;
 
 				//If this user is already logged in - use the same session
+				// The table is locked while it is enumerated, as other requests and the timers
+				// add and remove sessions.
+				lock (userNameHashTable.SyncRoot)
 				foreach (ESWebService.Utils.ESSession oTestSession in userNameHashTable.Values)
 				{
 					string sTestUserName = oTestSession.ESManager.UserName;
@@ -797,6 +800,7 @@ namespace ESWebService
 					{
 						//Before creating a session, make sure this user name is not already mapped to a user session
 						//If we are using a  predefined TM1 user, there's no reason to ever create a session for that user
+						lock (userNameHashTable.SyncRoot)
 						foreach (ESWebService.Utils.ESSession oTestSession in userNameHashTable.Values)
 						{
 							if (string.IsNullOrEmpty(oTestSession.ESManager.UserName) == false)
@@ -874,6 +878,7 @@ namespace ESWebService
 
 				//Get the list of sessions
 				Hashtable userNameHashTable = (Hashtable)_application["SessionID_to_UserName"];
+				lock (userNameHashTable.SyncRoot)
 				foreach (string sUsernameKey in userNameHashTable.Keys)
 				{
 					UserNameData oUserNameData = (UserNameData)userNameHashTable[sUsernameKey];
@@ -897,6 +902,7 @@ namespace ESWebService
 				//get the list of tm1 user names
 				ESSession oESSession;
 				Hashtable sessionHashTable = (Hashtable)_application["UserName_to_TM1Session"];
+				lock (sessionHashTable.SyncRoot)
 				foreach (string userNameKey in sessionHashTable.Keys)
 				{
 					oESSession = (ESSession)sessionHashTable[userNameKey];
@@ -934,6 +940,7 @@ namespace ESWebService
 				//get the list of tm1 user names
 				ESSession oESSession;
 				Hashtable sessionHashTable = (Hashtable)_application["UserName_to_TM1Session"];
+				lock (sessionHashTable.SyncRoot)
 				foreach (string userNameKey in sessionHashTable.Keys)
 				{
 					oESSession = (ESSession)sessionHashTable[userNameKey];

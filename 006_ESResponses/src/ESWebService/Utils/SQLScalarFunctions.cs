@@ -2063,9 +2063,9 @@ namespace ESWebService.Utils
             switch (interval.ToLower())
             {
                 case "sql_tsi_frac_second": return diff.TotalSeconds;
-                // SQL_TSI_SECOND returns only the seconds component (0-59) of the difference. The
-                // other intervals return totals.
-                case "sql_tsi_second": return diff.Seconds;
+                // SQL_TSI_SECOND returns the whole seconds of the difference; the other intervals
+                // return totals with their fractions.
+                case "sql_tsi_second": return Math.Truncate(diff.TotalSeconds);
                 case "sql_tsi_minute": return diff.TotalMinutes;
                 case "sql_tsi_hour": return diff.TotalHours;
                 case "sql_tsi_day": return diff.TotalDays;
