@@ -282,6 +282,7 @@ namespace ESObjects
             // so two dimensions with the same member or MDX don't cancel each other out.
             int hash = 0;
             hash ^= RowLimit;
+            int SelectionHash(ESDimensionDefn dim, string text) => (dim.Name + ":" + text).ToLower().GetHashCode();
 
             // title dims
             if (TitleDims != null)
@@ -300,19 +301,19 @@ namespace ESObjects
                         id = dim.LibraryToMDX().ToLower();
                         // string.GetHashCode is not guaranteed stable across processes or
                         // runtimes, so this id should not be persisted and compared later.
-                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
+                        hash ^= SelectionHash(dim, id);
                     }
                     else if (memSelMethod == MemberSelectionMethod.MDX)
                     {
                         id = dim.MDX.ToLower();
-                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
+                        hash ^= SelectionHash(dim, id);
                     }
                     else if (memSelMethod == MemberSelectionMethod.Member)
                     {
                         // A title contributes only its first member, since only that member is
                         // used in the WHERE clause of ToMDX.
                         if (dim.Members != null && dim.Members.Count > 0)
-                            hash ^= (dim.Name + ":" + dim.Members[0]).ToLower().GetHashCode();
+                            hash ^= SelectionHash(dim, dim.Members[0]);
                     }
                 }
             }
@@ -330,12 +331,12 @@ namespace ESObjects
                     if (memSelMethod == MemberSelectionMethod.Library)
                     {
                         id = dim.LibraryToMDX().ToLower();
-                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
+                        hash ^= SelectionHash(dim, id);
                     }
                     else if (memSelMethod == MemberSelectionMethod.MDX)
                     {
                         id = dim.MDX.ToLower();
-                        hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
+                        hash ^= SelectionHash(dim, id);
                     }
                     else if (memSelMethod == MemberSelectionMethod.Member)
                     {
@@ -346,7 +347,7 @@ namespace ESObjects
                                 // Empty members are skipped here, just as ToMDX skips them.
                                 if (string.IsNullOrEmpty(member))
                                     continue;
-                                hash ^= (dim.Name + ":" + member).ToLower().GetHashCode();
+                                hash ^= SelectionHash(dim, member);
                             }
                         }
                     }
@@ -367,7 +368,7 @@ namespace ESObjects
                         id = dim.LibraryToMDX();
 
                     // Unlike title and row dims, column dims hash the id whatever the method is.
-                    hash ^= (dim.Name + ":" + id).ToLower().GetHashCode();
+                    hash ^= SelectionHash(dim, id);
                 }
             }
 

@@ -714,18 +714,6 @@ namespace TM1APINet
 
                 hGet = _dllTM1ObjectAttributeValueGet(hPool, hObject, hKey);
 
-                if (!TM1IsError(hKey) && !TM1IsError(hGet))
-                {
-                    if ((int)TM1ValType(hGet) == TM1ValTypeReal())
-                    {
-                        sGet = TM1ValRealGet(hGet).ToString();
-                    }
-                    else
-                    {
-                        sGet = TM1ValStringGet(hGet);
-                    }
-                }
-
                 if (!TM1IsError(hGet))
                 {
                     // Real values are formatted with ToString under the current culture. Any other

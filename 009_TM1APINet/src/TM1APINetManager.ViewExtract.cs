@@ -32,7 +32,6 @@ namespace TM1APINet
             IntPtr hPool1 = IntPtr.Zero;
             IntPtr hPool2 = IntPtr.Zero;
             IntPtr hPool3 = IntPtr.Zero;
-            IntPtr hWork = IntPtr.Zero;
             IntPtr hWorkSubset = IntPtr.Zero;
 
             int iValType = 0;
@@ -156,10 +155,12 @@ namespace TM1APINet
 
                 int iDimCount = TM1ObjectListCountGet(hPool1, hCube, TM1CubeDimensions());
                 Dims = new List<System.Collections.DictionaryEntry>();
+                // The dimension handles in cube order, for the element lookups of each row.
+                IntPtr[] DimHandles = new IntPtr[iDimCount];
 
                 for (int i = 0; i < iDimCount; i++)
                 {
-                    IntPtr hDim = TM1ObjectListHandleByIndexGet(hPool2, hCube, TM1CubeDimensions(), i + 1);
+                    IntPtr hDim = DimHandles[i] = TM1ObjectListHandleByIndexGet(hPool2, hCube, TM1CubeDimensions(), i + 1);
                     if (!string.IsNullOrEmpty(viewOpts.extractViewColumnDim))
                     {
                         sElemID = TM1ObjectNameGet(hPool2, hDim);
@@ -345,8 +346,7 @@ namespace TM1APINet
                                             if (iExtractColIndex != (iDimCount - 1))
                                             {
                                                 Columns[j] = TM1ObjectListHandleByNameGet(hPool2,
-                                                    TM1ObjectListHandleByIndexGet(hPool2, hCube, TM1CubeDimensions(), j + 1),
-                                                    TM1DimensionElements(), sParentElemName);
+                                                    DimHandles[j], TM1DimensionElements(), sParentElemName);
                                             }
                                         }
                                     }
